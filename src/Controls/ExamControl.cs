@@ -26,8 +26,8 @@ namespace ExamCreator.Controls
                 // changes.
                 if (Tag is DataClass.Exam ex) ex.Title = value;
                 else if (Tag is DataClass.Question2 que) que.Name = value;
-                else if (Tag is DataClass.Exam3 sec) sec.Name = value;
-                else if (Tag is DataClass.QuestionBlock block) block.Name = value;
+                else if (Tag is DataClass.Exam3 sec) sec.Title = value;
+                else if (Tag is DataClass.QuestionBlock block) block.Title = value;
             }
         }
         /// <summary>

@@ -245,7 +245,7 @@ namespace ExamCreator.Controls
                 {
                     // The answer box keeps its position on the new picture, and SaveMarkerLayout
                     // records it again for the question.
-                    Guid PictureGuid = ImageRegistry.AddImage(bmp);
+                    Guid PictureGuid = ImageRegistry.Register(bmp);
 
                     question.ImageId = PictureGuid;
 
@@ -303,9 +303,9 @@ namespace ExamCreator.Controls
                 // The PNG extension is matched without regard to case. Any other extension is
                 // written as JPEG.
                 if (string.Equals(Path.GetExtension(dialog.FileName), Properties.Resources.Extension_DotPng, StringComparison.OrdinalIgnoreCase))
-                    ImageHelper.SavePng(cm.Tag as Image, dialog.FileName);
+                    ImageHelper.SaveAsPng(cm.Tag as Image, dialog.FileName);
                 else
-                    ImageHelper.SaveJpg(cm.Tag as Image, dialog.FileName);
+                    ImageHelper.SaveAsJpeg(cm.Tag as Image, dialog.FileName);
             }
         }
 
@@ -329,7 +329,7 @@ namespace ExamCreator.Controls
             // The Tag strings come from the XAML: "0.5", "1", "1.5" and "2".
             double scale = ImageUtility.ParseScale(mi.Tag as string);
 
-            ImageHelper.ScaleImage(cm.Tag as Image, scale, scale);
+            ImageHelper.ScaleImageControl(cm.Tag as Image, scale, scale);
         }
 
         private void CutSelfMenuItem_Click(object sender, EventArgs e)
@@ -445,7 +445,7 @@ namespace ExamCreator.Controls
 
                 // The embedded picture is registered as a new image, and the question now points
                 // at it.
-                Guid guid = ImageRegistry.AddImage(img.Source as BitmapImage);
+                Guid guid = ImageRegistry.Register(img.Source as BitmapImage);
 
                 q.ImageId = guid;
 
@@ -642,7 +642,7 @@ namespace ExamCreator.Controls
 
             // A zoom of 1 means nothing to apply. Other values scale both axes equally.
             if (1 != dw.SelectedZoom)
-                ImageHelper.ScaleImage(cm.Tag as Image, dw.SelectedZoom, dw.SelectedZoom);
+                ImageHelper.ScaleImageControl(cm.Tag as Image, dw.SelectedZoom, dw.SelectedZoom);
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
@@ -658,7 +658,7 @@ namespace ExamCreator.Controls
             // The question is marked dirty only when the event reports real changes.
             if (0 < e.Changes.Count)
             {
-                AppState.MarkDirty();
+                AppState.EnableTestMode();
             }
         }
 
@@ -666,7 +666,7 @@ namespace ExamCreator.Controls
         {
             if (0 < e.Changes.Count)
             {
-                AppState.MarkDirty();
+                AppState.EnableTestMode();
             }
         }
     }

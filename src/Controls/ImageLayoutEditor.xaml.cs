@@ -67,7 +67,7 @@ namespace ExamCreator.Controls
 
             // Register the picture and point the question at it. SaveLayout then runs for the
             // question with its new image id.
-            System.Guid imageId = ExamCreator.DataClass.ImageRegistry.AddImage(image);
+            System.Guid imageId = ExamCreator.DataClass.ImageRegistry.Register(image);
 
             question.ImageId = imageId;
 
@@ -727,9 +727,9 @@ namespace ExamCreator.Controls
                 // Saves as PNG when the chosen extension matches, and as JPEG for any other
                 // extension.
                 if (System.IO.Path.GetExtension(saveDialog.FileName) == ExamCreator.Properties.Resources.Extension_DotPng)
-                    ExamCreator.ServiceClasses.ImageHelper.SavePng(cm.Tag as Image, saveDialog.FileName);
+                    ExamCreator.ServiceClasses.ImageHelper.SaveAsPng(cm.Tag as Image, saveDialog.FileName);
                 else
-                    ExamCreator.ServiceClasses.ImageHelper.SaveJpg(cm.Tag as Image, saveDialog.FileName);
+                    ExamCreator.ServiceClasses.ImageHelper.SaveAsJpeg(cm.Tag as Image, saveDialog.FileName);
             }
         }
 
@@ -745,7 +745,7 @@ namespace ExamCreator.Controls
                 return;
 
             var scale = ExamCreator.ServiceClasses.ImageUtility.ParseScale(mi.Tag as string);
-            ExamCreator.ServiceClasses.ImageHelper.ScaleImage(cm.Tag as Image, scale, scale);
+            ExamCreator.ServiceClasses.ImageHelper.ScaleImageControl(cm.Tag as Image, scale, scale);
         }
 
         private void btnContextMenuCut_Click(object sender, EventArgs e)
@@ -836,7 +836,7 @@ namespace ExamCreator.Controls
             if (question != null)
             {
                 Image image = cm.Tag as Image;
-                Guid id = DataClass.ImageRegistry.AddImage(image.Source as System.Windows.Media.Imaging.BitmapImage);
+                Guid id = DataClass.ImageRegistry.Register(image.Source as System.Windows.Media.Imaging.BitmapImage);
                 question.ImageId = id;
 
                 // Pulls the bound Image again so that PreviewImage shows the new picture.
@@ -1058,7 +1058,7 @@ namespace ExamCreator.Controls
 
             // Scales only when the chosen zoom differs from 1.
             if (!(1 == zoomWindow.SelectedZoom))
-                ExamCreator.ServiceClasses.ImageHelper.ScaleImage(cm.Tag as Image, zoomWindow.SelectedZoom, zoomWindow.SelectedZoom);
+                ExamCreator.ServiceClasses.ImageHelper.ScaleImageControl(cm.Tag as Image, zoomWindow.SelectedZoom, zoomWindow.SelectedZoom);
         }
 
         private void QuestionEditor_TextChanged(object sender, TextChangedEventArgs e)
@@ -1066,7 +1066,7 @@ namespace ExamCreator.Controls
             // Marks the document dirty only when the text actually changed.
             if (e.Changes.Count > 0)
             {
-                ExamCreator.DataClass.AppState.MarkDirty();
+                ExamCreator.DataClass.AppState.EnableTestMode();
             }
         }
 
@@ -1074,7 +1074,7 @@ namespace ExamCreator.Controls
         {
             if (e.Changes.Count > 0)
             {
-                ExamCreator.DataClass.AppState.MarkDirty();
+                ExamCreator.DataClass.AppState.EnableTestMode();
             }
         }
     }

@@ -143,7 +143,7 @@ namespace ExamCreator.Controls
         }
 
         /// <summary>
-        /// Only Option2 questions rebuild RightAnswers from the checkboxes, in panel order. For
+        /// Only Paragraph2 questions rebuild RightAnswers from the checkboxes, in panel order. For
         /// example, with A and C checked the result is "AC". Other types keep their RightAnswers,
         /// but every type is validated. Returns "" when there is no Question2.
         /// </summary>
@@ -152,7 +152,7 @@ namespace ExamCreator.Controls
             var multipleChoice = DataContext as Question2;
             if (multipleChoice != null)
             {
-                if (multipleChoice.Type == QuestionKind.Option2)
+                if (multipleChoice.Type == QuestionKind.Paragraph2)
                 {
                     multipleChoice.RightAnswers = "";
                     multipleChoice.ReadPlainText();

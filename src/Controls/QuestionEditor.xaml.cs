@@ -96,7 +96,7 @@ namespace ExamCreator.Controls
 
                 ServiceClasses.ExamFactory.SaveQuestion(dgeExam);
 
-                DataClass.AppState.MarkDirty();
+                DataClass.AppState.EnableTestMode();
                 RebuildAnswers();
             } // if
         }
@@ -122,7 +122,7 @@ namespace ExamCreator.Controls
                     // from the new rows.
                     dgeExam.AssignLabels();
 
-                    DataClass.AppState.MarkDirty();
+                    DataClass.AppState.EnableTestMode();
                     RebuildAnswers();
                     CollectCorrectAnswer();
                 } // if
@@ -204,9 +204,9 @@ namespace ExamCreator.Controls
                             // Only an extension equal to the PNG resource, compared
                             // case-sensitively, is saved as PNG; anything else is written as JPG.
                             if (System.IO.Path.GetExtension(ctrDiarog.FileName) == ExamCreator.Properties.Resources.Extension_DotPng)
-                                ServiceClasses.ImageHelper.SavePng(ctrImage, ctrDiarog.FileName);
+                                ServiceClasses.ImageHelper.SaveAsPng(ctrImage, ctrDiarog.FileName);
                             else
-                                ServiceClasses.ImageHelper.SaveJpg(ctrImage, ctrDiarog.FileName);
+                                ServiceClasses.ImageHelper.SaveAsJpeg(ctrImage, ctrDiarog.FileName);
                         } // if
                     }
         }
@@ -230,7 +230,7 @@ namespace ExamCreator.Controls
             // A Tag of "0.5" gives factor 0.5 for both width and height, which keeps the aspect
             // ratio.
             double width = ServiceClasses.ImageUtility.ParseScale(ctrMenuItemAlignment.Tag as string);
-            ServiceClasses.ImageHelper.ScaleImage(ctrImage, width, width);
+            ServiceClasses.ImageHelper.ScaleImageControl(ctrImage, width, width);
         }
 
         /// <summary>
@@ -353,7 +353,7 @@ namespace ExamCreator.Controls
 
             // A zoom of 1 counts as unchanged, and no scaling is done.
             if (wsImageResize.SelectedZoom != 1)
-                ServiceClasses.ImageHelper.ScaleImage(ctrImage, wsImageResize.SelectedZoom, wsImageResize.SelectedZoom);
+                ServiceClasses.ImageHelper.ScaleImageControl(ctrImage, wsImageResize.SelectedZoom, wsImageResize.SelectedZoom);
         }
 
         private void QuestionText_TextChanged(object sender, TextChangedEventArgs e)
@@ -361,7 +361,7 @@ namespace ExamCreator.Controls
             // The document is marked dirty only when the event reports at least one change.
             if (0 < e.Changes.Count)
             {
-                DataClass.AppState.MarkDirty();
+                DataClass.AppState.EnableTestMode();
             } // if
 
             return;
@@ -371,7 +371,7 @@ namespace ExamCreator.Controls
         {
             if (0 < e.Changes.Count)
             {
-                DataClass.AppState.MarkDirty();
+                DataClass.AppState.EnableTestMode();
             } // if
 
             return;

@@ -128,14 +128,14 @@ namespace ExamCreator.Controls
         }
 
         /// <summary>
-        /// For Option3, RightAnswers is rebuilt from every answer in panel order, so answers A, B,
+        /// For Table2, RightAnswers is rebuilt from every answer in panel order, so answers A, B,
         /// C give "ABC". Returns RightAnswers after validation, or "" when there is no Question2.
         /// </summary>
         public string BuildText()
         {
             if (DataContext as Question2 is Question2 question)
             {
-                if (question.Type == QuestionKind.Option3)
+                if (question.Type == QuestionKind.Table2)
                 {
                     question.RightAnswers = "";
                     question.ReadPlainText();

@@ -81,7 +81,7 @@ namespace ExamCreator.Controls
                 {
                     // The picked image is registered and the question points at its new id.
                     // Existing areas keep their positions and are saved again.
-                    Guid l_iDataImageID = DataClass.ImageRegistry.AddImage(l_oImage);
+                    Guid l_iDataImageID = DataClass.ImageRegistry.Register(l_oImage);
                     l_oCurrentQuestion.ImageId = l_iDataImageID;
                     SaveAnswers();
                 }
@@ -227,9 +227,9 @@ namespace ExamCreator.Controls
             DataClass.Question2 l_oCurrentQuestion = DataContext as DataClass.Question2;
             if (l_oCurrentQuestion != null)
             {
-                // Areas are serialized only for Option5 questions. For other kinds, RightAnswers
+                // Areas are serialized only for Note questions. For other kinds, RightAnswers
                 // is left untouched and only validated.
-                if (l_oCurrentQuestion.Type == DataClass.QuestionKind.Option5)
+                if (l_oCurrentQuestion.Type == DataClass.QuestionKind.Note)
                 {
                     l_oCurrentQuestion.RightAnswers = "";
                     l_oCurrentQuestion.ReadPlainText();
@@ -650,7 +650,7 @@ namespace ExamCreator.Controls
                 Image l_oImage = l_oContextMenu.Tag as Image;
                 // The image source must be a BitmapImage. Any other ImageSource makes this cast
                 // throw.
-                Guid l_iDataImageID = DataClass.ImageRegistry.AddImage((BitmapImage)l_oImage.Source);
+                Guid l_iDataImageID = DataClass.ImageRegistry.Register((BitmapImage)l_oImage.Source);
                 l_oCurrentQuestion.ImageId = l_iDataImageID;
                 // This makes QuestionImage re-read ImageId through its binding after the value is
                 // set in code.

@@ -66,7 +66,7 @@ namespace ExamCreator.Controls
             // The Tag holds the Guid boxed in RefreshImages, so ToString gives its text form and
             // parsing turns it back into the same id.
             Guid imageGuid = ImageUtility.ParseGuidOrEmpty( parentContextMenu.Tag.ToString() );
-            vm.Dependencies.ImageIds.Remove( imageGuid );
+            vm.Dependencies.Images.Remove( imageGuid );
 
             RefreshImages();
         }
@@ -99,7 +99,7 @@ namespace ExamCreator.Controls
 
             if( 0 < vm.Dependencies.ImageCount )
             {
-                foreach( Guid guid in vm.Dependencies.ImageIds )
+                foreach( Guid guid in vm.Dependencies.Images )
                 {
                     Image img = new Image();
                     img.Source = ImageRegistry.GetImage( guid );

@@ -67,13 +67,13 @@ namespace ExamCreator.Converters
 				case QuestionKind.Paragraph2:
 					return Resources.LabelMultipleChoiceMultipleAnswers;
 				case QuestionKind.Table2:
-					return Resources.Label_l57171f3da9db7067ce9811c158d341fa;
+					return Resources.Label_FillInTheBlank;
 				case QuestionKind.Image2:
-					return Resources.Label_lb70ff797921faf9c5fee9d2c2ed0c52a;
+					return Resources.Label_PointAndShoot;
 				case QuestionKind.Note:
-					return Resources.Label_lb106ab41b7ba506ec8e1ff1962d5f069;
+					return Resources.Label_HotArea;
 				case QuestionKind.Footer:
-					return Resources.Label_l8955ce7787eadf31a22939f318db25b4;
+					return Resources.Label_DragAndDrop;
 			}
 			// This fallback text is not translated, unlike the labels above.
 			return "Unknown";

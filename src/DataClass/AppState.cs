@@ -1,14 +1,11 @@
-using ExamCreator.Helpers;
 using ExamCreator.Windows;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Threading.Tasks;
-using static ExamCreator.SettingWindow;
 
 using ExamCreator.ServiceClasses;
-using ExamCreator.ViewModels;
 using ExamCreator.Controls;
 using System.Security.Cryptography;
 
@@ -174,7 +171,7 @@ namespace ExamCreator.DataClass
             }
             else if (parent is QuestionBlock block)
             {
-                block.Items.Remove(item);
+                block.Questions.Remove(item);
             }
         }
 

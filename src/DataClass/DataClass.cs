@@ -2,8 +2,6 @@ using ExamCreator.DataClass;
 using ExamCreator.ServiceClasses;
 using HtmlAgilityPack;
 using Newtonsoft.Json;
-using Spire.Pdf;
-using Spire.Pdf.Graphics;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -102,7 +100,7 @@ namespace ExamCreator.DataClass
                     if (child == section) return this;
                     // The cast in foreach throws if a child is not a QuestionBlock, so this search
                     // assumes a group's children are all blocks.
-                    foreach (QuestionBlock block in section.Children)
+                    foreach (QuestionBlock block in section.Items)
                     {
                         if (child == block) return section;
                         foreach (Question2 question in block.Questions)
@@ -163,7 +161,7 @@ namespace ExamCreator.DataClass
         public Exam FindQuestionByName(string name)
         {
             // Returns the first match by name; returns null if there is none.
-            return Questions.FirstOrDefault(x => x.Name == name);
+            return Questions.FirstOrDefault(x => x.Title == name);
         }
 
         public Exam FindQuestionById(Guid id)
@@ -199,7 +197,7 @@ namespace ExamCreator.DataClass
                 int res = 0;
                 foreach (Exam section in Questions)
                 {
-                    foreach (object o in section.Children)
+                    foreach (object o in section.Items)
                     {
                         // Children may hold Exam3 or QuestionBlock items; any other type adds
                         // nothing to the count.
@@ -222,7 +220,7 @@ namespace ExamCreator.DataClass
                 {
                     // Same assumption as above: a non-QuestionBlock child makes the cast throw.
                     // Matching is by question Id, not by reference.
-                    foreach (QuestionBlock child in section.Children)
+                    foreach (QuestionBlock child in section.Items)
                     {
                         Question2 res = child.Questions.FirstOrDefault(x => x.Id == key.QuestionId);
                         if (res != null) return res;
@@ -252,7 +250,7 @@ namespace ExamCreator.DataClass
         {
             // The list is copied first because removing items while enumerating Questions would
             // throw.
-            var emptyContainers = Questions.Where(x => x.Questions.Count == 0 && x.Children.Count == 0).ToList();
+            var emptyContainers = Questions.Where(x => x.Questions.Count == 0 && x.Items.Count == 0).ToList();
 
             for (int i = 0; i < emptyContainers.Count; i++)
             {
@@ -271,7 +269,7 @@ namespace ExamCreator.DataClass
             {
                 foreach (Exam section in Questions)
                 {
-                    foreach (object sub in section.Children)
+                    foreach (object sub in section.Items)
                     {
                         if (child == sub) return section;
                     }
@@ -290,7 +288,7 @@ namespace ExamCreator.DataClass
                     // Matching is by reference, so a copy of a question with the same Id is not
                     // found.
                     if (0 < section.Questions.Count && section.Questions.FirstOrDefault(x => x == item) != null) return section;
-                    foreach (object child in section.Children)
+                    foreach (object child in section.Items)
                     {
                         // Returns the child container, not the group, when the question is nested.
                         if (child is Exam3 && (child as Exam3).Questions.FirstOrDefault(x => x == item) != null) return child;
@@ -313,7 +311,7 @@ namespace ExamCreator.DataClass
                 // the add took place, so an unsupported target leaves the tree unchanged.
                 if (newParent is Exam3) (newParent as Exam3).Questions.Add(o);
                 else if (newParent is QuestionBlock) (newParent as QuestionBlock).Questions.Add(o);
-                else if (newParent is Exam && (newParent as Exam).Children.Count == 0) (newParent as Exam).Questions.Add(o);
+                else if (newParent is Exam && (newParent as Exam).Items.Count == 0) (newParent as Exam).Questions.Add(o);
                 else return;
 
                 if (parent is Exam3) (parent as Exam3).Questions.Remove(o);
@@ -348,7 +346,7 @@ namespace ExamCreator.DataClass
                     // Same cast assumption as FindParentOf. Order is exam, then per group: the
                     // group, each block followed by its questions, then the group's direct
                     // questions.
-                    foreach (QuestionBlock block in section.Children)
+                    foreach (QuestionBlock block in section.Items)
                     {
                         res.Add(block);
                         foreach (Question2 question in block.Questions)

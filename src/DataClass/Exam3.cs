@@ -42,8 +42,8 @@ namespace ExamCreator.DataClass
         {
             Exam3 e = new Exam3(true);
             e.Id = Guid.NewGuid();
-            // The title goes into Title2, not Title3.
-            e.Title2 = title;
+            // The title goes into Title, not Title3.
+            e.Title = title;
             return e;
         }
 

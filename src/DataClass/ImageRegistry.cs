@@ -15,7 +15,7 @@ namespace ExamCreator.DataClass
         /// Stores the picture once per content hash and returns its id; the same image always
         /// yields the id first stored.
         /// </summary>
-        public static Guid SavePicture(BitmapImage bm)
+        public static Guid Register(BitmapImage bm)
         {
             string har = ImageUtility.ComputeImageHash(bm);
             // When the image hash is empty, an MD5 of the PNG base64 text is used as the key
@@ -25,12 +25,12 @@ namespace ExamCreator.DataClass
                 var buff = ImageUtility.ToBase64Png(bm);
                 har = ImageUtility.ComputeMd5Hex(buff);
             }
-            var test = l_im.FirstOrDefault(x => x.Label == har);
+            var test = Images.FirstOrDefault(x => x.Label == har);
             if (test != null) return test.Id;
             else
             {
                 ImageItem img = new ImageItem() { Thumbnail = bm, Label = har, Id = Guid.NewGuid() };
-                l_im.Add(img);
+                Images.Add(img);
                 return img.Id;
             }
         }
@@ -38,7 +38,7 @@ namespace ExamCreator.DataClass
         /// <summary>
         /// Reads the whole file into memory first, so the file is not held open.
         /// </summary>
-        public static Guid SavePicture(string localPath)
+        public static Guid Register(string localPath)
         {
             System.Windows.Media.Imaging.BitmapImage bmi = new System.Windows.Media.Imaging.BitmapImage();
             byte[] buffer = System.IO.File.ReadAllBytes(localPath);
@@ -58,7 +58,7 @@ namespace ExamCreator.DataClass
                     bmi.Freeze();
                 }
 
-                return SavePicture(bmi);
+                return Register(bmi);
             }
         }
 
@@ -66,7 +66,7 @@ namespace ExamCreator.DataClass
         /// Adds without checking the hash, so keys and ids can repeat; the given id is used as is,
         /// even Guid.Empty.
         /// </summary>
-        public static Guid SavePicture(BitmapImage bm, Guid guid)
+        public static Guid Register(BitmapImage bm, Guid guid)
         {
             string har = ImageUtility.ComputeImageHash(bm);
             if (string.IsNullOrEmpty(har))
@@ -75,7 +75,7 @@ namespace ExamCreator.DataClass
                 har = ImageUtility.ComputeMd5Hex(buff);
             }
             ImageItem img = new ImageItem() { Thumbnail = bm, Label = har, Id = guid };
-            l_im.Add(img);
+            Images.Add(img);
             return img.Id;
         }
 
@@ -83,12 +83,12 @@ namespace ExamCreator.DataClass
         /// Loads from base64; an existing picture with the same hash keeps its own id and the given
         /// id is dropped.
         /// </summary>
-        public static Guid SavePicture(string base64, Guid guid)
+        public static Guid Register(string base64, Guid guid)
         {
             System.Windows.Media.Imaging.BitmapImage bm = ImageUtility.FromBase64Image(base64);
 
             string har = ImageUtility.ComputeImageHash(bm);
-            var test = l_im.FirstOrDefault(x => x.Label == har);
+            var test = Images.FirstOrDefault(x => x.Label == har);
             if (test != null) return test.Id;
             else
             {
@@ -96,30 +96,30 @@ namespace ExamCreator.DataClass
                 if (Guid.Empty == guid)
                     guid = Guid.NewGuid();
                 ImageItem img = new ImageItem() { Thumbnail = bm, Label = har, Id = guid };
-                l_im.Add(img);
+                Images.Add(img);
                 return img.Id;
             }
         }
 
-        internal static System.Windows.Media.Imaging.BitmapImage GetPictureFromList(Guid guid)
+        internal static System.Windows.Media.Imaging.BitmapImage GetImage(Guid guid)
         {
-            var test = l_im.FirstOrDefault(x => x.Id == guid);
+            var test = Images.FirstOrDefault(x => x.Id == guid);
 
             if (test != null) return test.Thumbnail;
             return null;
         }
 
-        internal static ImageItem GetImageFromList(Guid guid)
+        internal static ImageItem FindImage(Guid guid)
         {
-            var test = l_im.FirstOrDefault(x => x.Id == guid);
+            var test = Images.FirstOrDefault(x => x.Id == guid);
 
             if (test != null) return test;
             return null;
         }
 
-        internal static ImageItem GetImageFromList(string key)
+        internal static ImageItem FindByHash(string key)
         {
-            var test = l_im.FirstOrDefault(x => x.Label == key);
+            var test = Images.FirstOrDefault(x => x.Label == key);
 
             if (test != null) return test;
             return null;
@@ -131,15 +131,15 @@ namespace ExamCreator.DataClass
         /// </summary>
         static internal void clear()
         {
-            foreach (var item in l_im)
+            foreach (var item in Images)
             {
                 item.Thumbnail = null;
             }
-            l_im.Clear();
+            Images.Clear();
         }
         /// <summary>
         /// Shared store for the whole app; entries live until clear is called.
         /// </summary>
-        static public List<ImageItem> l_im { get; set; } = new List<ImageItem>();
+        static public List<ImageItem> Images { get; set; } = new List<ImageItem>();
     }
 }

@@ -51,7 +51,7 @@ namespace ExamCreator.DataClass
                 setProperty(ref _imageId, value, nameof(ImageId));
                 // The lookup runs after setProperty, so it uses the new id. An id not in the
                 // registry leaves Image null rather than keeping the old thumbnail.
-                ImageItem imageItem = ImageRegistry.FindById(ImageId);
+                ImageItem imageItem = ImageRegistry.FindImage(ImageId);
                 if (imageItem != null)
                     Image = imageItem.Thumbnail;
                 else

@@ -6,18 +6,18 @@ using ExamCreator.ServiceClasses;
 namespace ExamCreator.DataClass {
 
     /// <summary>
-    /// Question block of an exam; Title changes made while lockItemChange is set switch the app
+    /// Question block of an exam; Title changes made while TrackChanges is set switch the app
     /// into test mode.
     /// </summary>
     public class QuestionBlock : ObservableObject {
-        public Guid qID { get; set; }
+        public Guid Id { get; set; }
 
         private string  _caseName = "";
         public string Title { get => _caseName;
             set {
                 // Only a real change of title on a locked block triggers test mode, so assigning
                 // the same text again does nothing.
-                if (lockItemChange && _caseName != value)
+                if (TrackChanges && _caseName != value)
                 {
                     AppState.EnableTestMode();
                 }
@@ -28,7 +28,7 @@ namespace ExamCreator.DataClass {
         }
 
         private ObservableCollection<Question2> _questions = new ObservableCollection<Question2>();
-        public ObservableCollection<Question2> Children { get => _questions;
+        public ObservableCollection<Question2> Questions { get => _questions;
             set => setProperty(ref _questions, value);
         }
 
@@ -38,30 +38,43 @@ namespace ExamCreator.DataClass {
             set => setProperty(ref _sortKey, value);
         }
 
-        public bool lockItemChange = true;
+        public bool TrackChanges = true;
 
-        public int blockSize { get; set; } = 20;
+        public int Capacity { get; set; } = 20;
+
+        public string Description { get; set; } = "";
+
+        public string Code { get; set; } = "";
 
         /// <summary>
         /// Pass false when building blocks in code, such as while loading, so setting Title does
         /// not count as a user edit.
         /// </summary>
-        public QuestionBlock(bool _lockItemChange=true) { lockItemChange = _lockItemChange; }
+        public QuestionBlock(bool _lockItemChange=true) { TrackChanges = _lockItemChange; }
 
         /// <summary>
         /// Questions clear their own content before the list is emptied, so no question keeps its
         /// data after the block is cleared.
         /// </summary>
         internal void ClearContent() {
-            foreach (var q in Children) q.ClearContent();
-            Children.Clear();
+            foreach (var q in Questions) q.ClearContent();
+            Questions.Clear();
+        }
+
+        /// <summary>
+        /// Releases the content of a block taken out of the document.
+        /// </summary>
+        public void RemoveBindings()
+        {
+            if (this is Exam3 testlet) testlet.Release();
+            else ClearContent();
         }
     }
 
     public class QuestionLink
     {
-        public Question2 sq { get; set; }
-        public string sourceQID { get; set; }
+        public Question2 Question { get; set; }
+        public string Field { get; set; }
     }
 
 }

@@ -10,16 +10,16 @@ namespace ExamCreator.DataClass
     /// </summary>
     public class Bounds {
         [JsonProperty(PropertyName = "d0")]
-        public double x {get;set;}
+        public double X {get;set;}
         [JsonProperty(PropertyName = "d1")]
-        public double y {get;set;}
+        public double Y {get;set;}
         [JsonProperty(PropertyName = "d2")]
-        public double width {get;set;}
+        public double Width {get;set;}
         [JsonProperty(PropertyName = "d3")]
-        public double height {get;set;}
+        public double Height {get;set;}
 
         public Bounds(double x, double y, double w, double h) {
-            this.x = x; this.y = y; width = w; height = h;
+            X = x; Y = y; Width = w; Height = h;
         }
         /// <summary>
         /// Left and top edges count as inside, right and bottom do not: a 10 wide box at x=0 holds
@@ -27,8 +27,8 @@ namespace ExamCreator.DataClass
         /// </summary>
         public bool Contains(double x, double y)
         {
-            return x >= this.x && x < this.x + width &&
-                   y >= this.y && y < this.y + height;
+            return x >= X && x < X + Width &&
+                   y >= Y && y < Y + Height;
         }
 
         /// <summary>
@@ -36,16 +36,25 @@ namespace ExamCreator.DataClass
         /// </summary>
         public bool Contains(Bounds rect)
         {
-            return x <= rect.x && y <= rect.y &&
-                   (x + width) >= (rect.x + rect.width) &&
-                   (y + height) >= (rect.y + rect.height);
+            return X <= rect.X && Y <= rect.Y &&
+                   (X + Width) >= (rect.X + rect.Width) &&
+                   (Y + Height) >= (rect.Y + rect.Height);
+        }
+
+        /// <summary>
+        /// True when the two rectangles share some area; touching edges do not count.
+        /// </summary>
+        public bool IntersectsWith(Bounds rect)
+        {
+            return rect.X < X + Width && X < rect.X + rect.Width &&
+                   rect.Y < Y + Height && Y < rect.Y + rect.Height;
         }
     }
 
     public class Exam : ObservableObject
     {
         [JsonProperty(PropertyName = "id")]
-        public Guid RowID { get; set; }
+        public Guid Id { get; set; }
 
         private string _categoryName = "";
 
@@ -56,7 +65,7 @@ namespace ExamCreator.DataClass
             set
             {
                 // Only a real change of title on a locked exam switches the app into test mode.
-                if (lockItemChange && _categoryName != value)
+                if (TrackChanges && _categoryName != value)
                 {
                     AppState.EnableTestMode();
                 }
@@ -71,13 +80,13 @@ namespace ExamCreator.DataClass
         /// </summary>
         private ObservableCollection<object> _items = new ObservableCollection<object>();
         [JsonProperty(PropertyName = "items")]
-        public ObservableCollection<object> items { get => _items; 
+        public ObservableCollection<object> Items { get => _items; 
             set => setProperty(ref _items, value);
         }
 
         private ObservableCollection<Question2> _questions = new ObservableCollection<Question2>();
         [JsonProperty(PropertyName = "questions")]
-        public ObservableCollection<Question2> questions
+        public ObservableCollection<Question2> Questions
         {
             get { return _questions; }
             set
@@ -101,11 +110,11 @@ namespace ExamCreator.DataClass
         /// </summary>
         public void removeQuestion(Guid id)
         {
-            foreach (Question2 q in questions)
+            foreach (Question2 q in Questions)
             {
                 if (id == q.Id)
                 {
-                    questions.Remove(q);
+                    Questions.Remove(q);
                     break;
                 }
             }
@@ -116,7 +125,7 @@ namespace ExamCreator.DataClass
         /// </summary>
         public Question2 findQuestion(Guid id)
         {
-            foreach (Question2 q in questions)
+            foreach (Question2 q in Questions)
             {
                 if (id == q.Id) return q;
             }
@@ -124,86 +133,108 @@ namespace ExamCreator.DataClass
         }
 
         /// <summary>
-        /// Items are released or cleared but stay in the list; only the direct questions are
+        /// Items are released or cleared but stay in the list; only the direct Questions are
         /// removed.
         /// </summary>
         public void ClearContent()
         {
-            foreach (var o in items)
+            foreach (var o in Items)
             {
                 if (o is Exam3 exam3)
                     exam3.Release();
                 else if (o is QuestionBlock block)
                     block.ClearContent();
             }
-            foreach (var q in questions)
+            foreach (var q in Questions)
             {
                 q.ClearContent();
             }
-            questions.Clear();
+            Questions.Clear();
         }
 
-        public bool lockItemChange = true;
+        public bool TrackChanges = true;
 
         [JsonProperty(PropertyName = "testId")]
-        public Guid testId { get; set; } = Guid.Empty;
+        public Guid TestId { get; set; } = Guid.Empty;
 
         [JsonProperty(PropertyName = "caseStudy")]
         public string caseStudy { get; set; } = "";
 
-        public Exam(bool _lockItemChange = true)
+        [JsonProperty(PropertyName = "description")]
+        public string Description { get; set; } = "";
+
+        [JsonProperty(PropertyName = "code")]
+        public string Code { get; set; } = "";
+
+        /// <summary>
+        /// Raises change notifications for every property, so views show values set in code.
+        /// </summary>
+        public void Refresh()
         {
-            lockItemChange = _lockItemChange;
-
-
-            items = new ObservableCollection<object>();
-            questions = new ObservableCollection<Question2>();
+            OnPropertyChanged(string.Empty);
         }
 
         /// <summary>
-        /// Copies identity and text fields only; the copy starts with empty items and questions.
+        /// Releases the content of an exam taken out of the document.
+        /// </summary>
+        public void RemoveBindings()
+        {
+            ClearContent();
+        }
+
+        public Exam(bool _lockItemChange = true)
+        {
+            TrackChanges = _lockItemChange;
+
+
+            Items = new ObservableCollection<object>();
+            Questions = new ObservableCollection<Question2>();
+        }
+
+        /// <summary>
+        /// Copies identity and text fields only; the copy starts with empty Items and Questions.
         /// </summary>
         public Exam(Exam exam)
         {
-            RowID = exam.RowID;
-            // lockItemChange is still true here, so copying a title that differs from the empty
+            Id = exam.Id;
+            // TrackChanges is still true here, so copying a title that differs from the empty
             // default triggers test mode.
             Title = exam.Title;
-            testId = exam.testId;
+            TestId = exam.TestId;
             caseStudy = exam.caseStudy;
 
-            items = new ObservableCollection<object>();
-            questions = new ObservableCollection<Question2>();
+            Items = new ObservableCollection<object>();
+            Questions = new ObservableCollection<Question2>();
         }
 
         ~Exam()
         {
-            questions.Clear();
+            Questions.Clear();
         }
 
         public int getQuestionsCount()
         {
             int cnt = 0;
-            // Counts marks, not questions: two questions with 3 marks each give 6.
-            foreach (Question2 q in questions) cnt += q.Dependencies.MarksCount;
+            // Counts marks, not Questions: two Questions with 3 marks each give 6.
+            foreach (Question2 q in Questions) cnt += q.Dependencies.Count;
             return cnt;
         }
 
         /// <summary>
-        /// True only when the exam has no direct questions and no block in items has any children.
+        /// True only when the exam has no direct Questions and no block in Items has any children.
         /// </summary>
-        public bool lempty()
+        public bool IsEmpty()
         {
             int cnt = 0;
-            foreach (var o in items) { if (o is QuestionBlock block) cnt += block.Children.Count; }
+            foreach (var o in Items) { if (o is QuestionBlock block) cnt += block.Questions.Count; }
 
-            if (questions.Count == 0 && cnt == 0) return true;
+            if (Questions.Count == 0 && cnt == 0) return true;
             return false;
         }
 
         public void clearChildsAnswers()
         {
-            foreach (var q in questions)
+            foreach (var q in Questions)
             {
                 q.ReadPlainText();
             }

@@ -25,7 +25,7 @@ namespace ExamCreator.Models
             this.Name = source.Name;
             this.Summary = source.QuestionText;
             this.Category = source.Type;
-            this.Text = source.SectionLink?.Text ?? "-";
+            this.Text = source.SectionLink?.Name ?? "-";
             // IsSelected starts from the source's IsInvalid flag rather than false.
             this.IsSelected = source.IsInvalid;
             this.Parent = parent;

@@ -13,7 +13,7 @@ namespace ExamCreator.ServiceClasses
         public static ExamCreator.DataClass.Exam FindById(ObservableCollection<ExamCreator.DataClass.Exam> exams, Guid examId)
         {
             foreach (var exam in exams)
-                if (exam.ExamId == examId) return exam;
+                if (exam.Id == examId) return exam;
 
             return null;
         }

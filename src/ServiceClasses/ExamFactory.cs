@@ -43,24 +43,24 @@ namespace ExamCreator.ServiceClasses
         {
             return new Exam(isChangedState)
             {
-                ExamId = Guid.NewGuid(),
-                ExamName = examName
+                Id = Guid.NewGuid(),
+                Title = examName
             };
         }
         public static Exam3 CreateTextBlock(String textBlockName, Boolean isChangedState = true)
         {
             return new Exam3(isChangedState)
             {
-                BlockId = Guid.NewGuid(),
-                BlockName = textBlockName
+                Id = Guid.NewGuid(),
+                Title = textBlockName
             };
         }
         public static QuestionBlock CreateQuestionSet(String testQuestionSetName, Boolean isChangedState = true)
         {
             return new QuestionBlock(isChangedState)
             {
-                BlockId = Guid.NewGuid(),
-                BlockName = testQuestionSetName,
+                Id = Guid.NewGuid(),
+                Title = testQuestionSetName,
 
             };
         }
@@ -123,9 +123,9 @@ namespace ExamCreator.ServiceClasses
                 QuestionBlock testQuestionSetFirst = CreateQuestionSet(global::ExamCreator.Properties.Resources.Text_QuestionSet, true);
                 testQuestionSetFirst.Questions = new ObservableCollection<Question2>(testExam.Questions);
                 testExam.Questions = new ObservableCollection<Question2>();
-                testExam.Blocks.Add(testQuestionSetFirst);
+                testExam.Items.Add(testQuestionSetFirst);
             }
-            testExam.Blocks.Add(testQuestionSet);
+            testExam.Items.Add(testQuestionSet);
 
             return testQuestionSet;
         }
@@ -185,9 +185,9 @@ namespace ExamCreator.ServiceClasses
                 QuestionBlock testQuestionSetFirst = CreateQuestionSet(global::ExamCreator.Properties.Resources.Text_QuestionSet, true);
                 testQuestionSetFirst.Questions = new ObservableCollection<Question2>(testExam.Questions);
                 testExam.Questions = new ObservableCollection<Question2>();
-                testExam.Blocks.Add(testQuestionSetFirst);
+                testExam.Items.Add(testQuestionSetFirst);
             }            
-            testExam.Blocks.Add(textBlock);
+            testExam.Items.Add(textBlock);
 
             return textBlock;
         }
@@ -204,7 +204,7 @@ namespace ExamCreator.ServiceClasses
         {
             if (testExam != null)
             {
-                testExam.Blocks.Remove(textBlock);
+                testExam.Items.Remove(textBlock);
                 textBlock.RemoveBindings();
                 textBlock = null;
             }
@@ -214,7 +214,7 @@ namespace ExamCreator.ServiceClasses
         {
             if (testExam != null)
             {
-                testExam.Blocks.Remove(testQuestionSet);
+                testExam.Items.Remove(testQuestionSet);
                 testQuestionSet.RemoveBindings();
                 testQuestionSet = null;
             }

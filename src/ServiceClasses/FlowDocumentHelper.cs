@@ -384,7 +384,7 @@ namespace ExamCreator.ServiceClasses
             ImageItem item = null;
 
             if (tag != null)
-                item = ImageRegistry.GetById(ImageUtility.ParseGuidOrEmpty(tag.ToString()));
+                item = ImageRegistry.FindImage(ImageUtility.ParseGuidOrEmpty(tag.ToString()));
 
             // A tag that does not resolve to a registry entry falls back to matching the picture's
             // content hash, then to a bitmap lookup. The result can still be null, and callers
@@ -394,15 +394,15 @@ namespace ExamCreator.ServiceClasses
                 // The cast assumes every picture source is a BitmapImage; any other ImageSource
                 // throws here.
                 string base64 = ImageUtility.ToBase64Png((BitmapImage)image.Source);
-                item = ImageRegistry.GetByHash(ImageUtility.ComputeMd5Hex(base64));
+                item = ImageRegistry.FindByHash(ImageUtility.ComputeMd5Hex(base64));
 
 
             }
 
             if (item == null) // IMAGE WAS REMOVED
             {
-                Guid id = ImageRegistry.FindImageId((BitmapImage)image.Source);
-                item = ImageRegistry.GetById(id);
+                Guid id = ImageRegistry.Register((BitmapImage)image.Source);
+                item = ImageRegistry.FindImage(id);
             }
 
             return item;

@@ -16,7 +16,7 @@ namespace ExamCreator.ServiceClasses
 
         public void AddImage(BitmapImage image)
         {
-            var imageId = ImageRegistry.AddImage(image);
+            var imageId = ImageRegistry.Register(image);
             Images.Add(imageId);
         }
 

@@ -240,9 +240,9 @@ namespace ExamCreator.ServiceClasses
 			{
 				qZw.Reference = ImageUtility.ToBase64Png(ImageRegistry.GetImage(question.ImageId));
 			}
-			foreach (Guid imageId in question.Dependencies.ImageIds)
+			foreach (Guid imageId in question.Dependencies.Images)
 			{
-				ImageItem imageItem = ImageRegistry.GetImageItem(imageId);
+				ImageItem imageItem = ImageRegistry.FindImage(imageId);
 				if (imageItem != null)
 					qZw.Tags.Add(ImageUtility.ToBase64Png(imageItem.Thumbnail));
 			}
@@ -325,13 +325,13 @@ namespace ExamCreator.ServiceClasses
 					{
 						// An empty Guid means the image was not registered, and that tag is
 						// skipped.
-						Guid imageId = ImageRegistry.RegisterImage(tag, Guid.Empty);
+						Guid imageId = ImageRegistry.Register(tag, Guid.Empty);
 						if (Guid.Empty != imageId)
-							newData.Dependencies.ImageIds.Add(imageId);
+							newData.Dependencies.Images.Add(imageId);
 					}
 					if (!string.IsNullOrEmpty(questionsData.Reference))
 					{
-						Guid referenceId = ImageRegistry.RegisterImage(ImageUtility.FromBase64Image(questionsData.Reference));
+						Guid referenceId = ImageRegistry.Register(ImageUtility.FromBase64Image(questionsData.Reference));
 						newData.ImageId = referenceId;
 					}
 					// Sections are matched by exact name. When none matches, a new section with

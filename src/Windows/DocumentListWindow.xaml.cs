@@ -77,7 +77,7 @@ namespace ExamCreator.Windows
                             }
                         }
                         // remove highlights if any
-                        examPage.Service.ImageIds.Remove(image.Id);
+                        examPage.Service.Images.Remove(image.Id);
                         continue;
                     }
                     if (!(paragraphEntity is QuestionBlock questionBlock))
@@ -87,7 +87,7 @@ namespace ExamCreator.Windows
                         // Remove this image from the question and its explanation
                         FlowDocumentHelper.RemoveImage(query.QuestionDocument, image);
                         FlowDocumentHelper.RemoveImage(query.ExplanationDocument, image);
-                        query.Dependencies.ImageIds.Remove(image.Id);
+                        query.Dependencies.Images.Remove(image.Id);
                         // For Heading and Paragraph2 questions the images sit inside the answer
                         // documents. For every other kind the image is held by ImageId, which is
                         // reset to Guid.Empty when it matches.
@@ -177,7 +177,7 @@ namespace ExamCreator.Windows
                                     }
                                 }
                                 // check highlights
-                                if (examPage.Service.ImageIds.Contains(image.Id))
+                                if (examPage.Service.Images.Contains(image.Id))
                                 {
                                     ExamCreator.DataClass.AppState.Instance.MainWindow.NavigateTo(examPage, null); // Goto Page
                                     ViewModel.IsBusy = false;
@@ -215,7 +215,7 @@ namespace ExamCreator.Windows
                                         return;
                                     }
                                     // check highlights
-                                    if (query.Dependencies.ImageIds.Contains(image.Id))
+                                    if (query.Dependencies.Images.Contains(image.Id))
                                     {
                                         ExamCreator.DataClass.AppState.Instance.MainWindow.NavigateTo(query, null); // Goto Test Question query
                                         ViewModel.IsBusy = false;
@@ -259,7 +259,7 @@ namespace ExamCreator.Windows
                                 return;
                             }
                             // check highlights
-                            if (query.Dependencies.ImageIds.Contains(image.Id))
+                            if (query.Dependencies.Images.Contains(image.Id))
                             {
                                 ExamCreator.DataClass.AppState.Instance.MainWindow.NavigateTo(query, null); // Goto Test Question query
                                 ViewModel.IsBusy = false;

@@ -35,26 +35,26 @@ namespace ExamCreator.Windows {
         
         /// <summary>
         /// All six radio buttons share one panel, so at most one is checked. The chain maps type1
-        /// to type6 onto Option1 to Option6 in that order.
+        /// to type6 onto Heading to Footer in that order.
         /// </summary>
         private void OkButton_Click(object sender, System.Windows.RoutedEventArgs e) {
             if (type1.IsChecked.Value) {
-                SelectedType = global::ExamCreator.DataClass.QuestionKind.Option1;
+                SelectedType = global::ExamCreator.DataClass.QuestionKind.Heading;
             }
             else if (type2.IsChecked.Value) {
-                SelectedType = global::ExamCreator.DataClass.QuestionKind.Option2;
+                SelectedType = global::ExamCreator.DataClass.QuestionKind.Paragraph2;
             }
             else if (type3.IsChecked.Value) {
-                SelectedType = global::ExamCreator.DataClass.QuestionKind.Option3;
+                SelectedType = global::ExamCreator.DataClass.QuestionKind.Table2;
             }
             else if (type4.IsChecked.Value) {
-                SelectedType = global::ExamCreator.DataClass.QuestionKind.Option4;
+                SelectedType = global::ExamCreator.DataClass.QuestionKind.Image2;
             }
             else if (type5.IsChecked.Value) {
-                SelectedType = global::ExamCreator.DataClass.QuestionKind.Option5;
+                SelectedType = global::ExamCreator.DataClass.QuestionKind.Note;
             }
             else if (type6.IsChecked.Value) {
-                SelectedType = global::ExamCreator.DataClass.QuestionKind.Option6;
+                SelectedType = global::ExamCreator.DataClass.QuestionKind.Footer;
             }
             // Setting DialogResult closes a window shown with ShowDialog and makes that call
             // return true.
@@ -70,17 +70,17 @@ namespace ExamCreator.Windows {
         
         private void Window_Loaded(object sender, System.Windows.RoutedEventArgs e) {
             if (CurrentQuestion!=null){
-                if (CurrentQuestion.Type==global::ExamCreator.DataClass.QuestionKind.Option1) {
+                if (CurrentQuestion.Type==global::ExamCreator.DataClass.QuestionKind.Heading) {
                     type1.IsChecked = true;
                     type2.IsChecked = false;
                     type3.IsChecked = false;
                 }
-                else if (CurrentQuestion.Type==global::ExamCreator.DataClass.QuestionKind.Option2) {
+                else if (CurrentQuestion.Type==global::ExamCreator.DataClass.QuestionKind.Paragraph2) {
                     type1.IsChecked = false;
                     type2.IsChecked = true;
                     type3.IsChecked = false;
                 }
-                else if (CurrentQuestion.Type==global::ExamCreator.DataClass.QuestionKind.Option3) {
+                else if (CurrentQuestion.Type==global::ExamCreator.DataClass.QuestionKind.Table2) {
                     type1.IsChecked = false;
                     type2.IsChecked = false;
                     type3.IsChecked = true;

@@ -59,9 +59,9 @@ namespace ExamCreator.Controls.Case_Study_Parts
                 // The check is case-sensitive. Only a lowercase ".png" extension saves as PNG, and
                 // every other name, ".PNG" included, goes through the JPG path.
                 if (Path.GetExtension(windows.FileName) == ".png")
-                    ImageHelper.SaveUIElementAsPNG(t.Tag as Image, windows.FileName);
+                    ImageHelper.SaveAsPng(t.Tag as Image, windows.FileName);
                 else
-                    ImageHelper.SaveUIElementAsJPG(t.Tag as Image, windows.FileName);
+                    ImageHelper.SaveAsJpeg(t.Tag as Image, windows.FileName);
             }
         }
 
@@ -78,7 +78,7 @@ namespace ExamCreator.Controls.Case_Study_Parts
             if (t == null || !(t.Tag is Image))
                 return;
             var scale = NumberHelper.ParseDouble(menuItem.Tag as string);
-            ImageHelper.ResizeImage(t.Tag as Image, scale, scale);
+            ImageHelper.ScaleImageControl(t.Tag as Image, scale, scale);
         }
 
         private void cutMenuItem_Click(object sender, EventArgs e)
@@ -139,7 +139,7 @@ namespace ExamCreator.Controls.Case_Study_Parts
             // A factor of exactly 1 leaves the image unchanged. Any other factor scales width and
             // height equally.
             if (resizeWindow.ScaleFactor != 1)
-                ImageHelper.ResizeImage(t.Tag as Image, resizeWindow.ScaleFactor, resizeWindow.ScaleFactor);
+                ImageHelper.ScaleImageControl(t.Tag as Image, resizeWindow.ScaleFactor, resizeWindow.ScaleFactor);
         }
     }
 }

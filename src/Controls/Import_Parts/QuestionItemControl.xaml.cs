@@ -66,10 +66,10 @@ using System.Windows;
             // Options are listed ordered by Symbol, whatever their order in Answers.
             foreach (DataClass.AnswerOption ans in data.Answers.OrderBy(x => x.Symbol))
             {
-                // Option2 allows several correct symbols, tested with Contains. Option1 allows
+                // Paragraph2 allows several correct symbols, tested with Contains. Heading allows
                 // exactly one, tested with equality. Any other kind gets a plain item with no
                 // correct mark.
-                if (data.Type == DataClass.QuestionKind.Option2)
+                if (data.Type == DataClass.QuestionKind.Paragraph2)
                 {
                     Controls.Answers.RichAnswerEditor cntrl = new Controls.Answers.RichAnswerEditor();
                     cntrl.CorrectCheckBox.IsChecked = data.RightAnswers.Contains(ans.Symbol);
@@ -80,7 +80,7 @@ using System.Windows;
                     cntrl.DataContext = ans;
                     AnswersPanel.Children.Add(cntrl);
                 }
-                else if (data.Type == DataClass.QuestionKind.Option1)
+                else if (data.Type == DataClass.QuestionKind.Heading)
                 {
                     Controls.Answers.RadioAnswerEditor cntrl = new Controls.Answers.RadioAnswerEditor();
                     cntrl.CorrectRadio.IsChecked = data.RightAnswers == ans.Symbol;

@@ -4,9 +4,7 @@ using System.Linq;
 using HtmlAgilityPack;
 using System.IO;
 using ExamCreator.DataClass;
-using Spire.Pdf;
 using System.Threading.Tasks;
-using Spire.Pdf.Graphics;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -79,7 +77,7 @@ namespace ExamCreator.ServiceClasses.PDF_Parsers
                 // next file is handled.
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    Guid imageId = ImageRegistry.RegisterImage(imagePath);
+                    Guid imageId = ImageRegistry.Register(imagePath);
                     // Matches only placeholders whose img src was exactly this bare file name.
                     content = content.Replace("[IMG_" + fileName + "_IMG]", "[@_img_" + imageId.ToString() + "_@]");
                 }));

@@ -1,8 +1,6 @@
 using ExamCreator.ServiceClasses.PDF_Parsers;
 using HtmlAgilityPack;
 using ExamCreator.DataClass;
-using Spire.Pdf;
-using Spire.Pdf.Graphics;
 using System.Windows;
 using System.Windows.Threading;
 

@@ -82,7 +82,7 @@ namespace ExamCreator.DataClass.File_Formats.V10
 				// An ID with no matching reference is skipped silently. With duplicate IDs, the
 				// first match wins.
 				if (image != null)
-					page.Service.ImageGuids.Add(image.UniqueId);
+					page.Service.Images.Add(image.UniqueId);
 			}
 			return page;
 		}

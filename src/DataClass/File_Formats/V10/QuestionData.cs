@@ -161,7 +161,7 @@ namespace ExamCreator.DataClass.File_Formats.V10
 			foreach (Guid imageGuid in ImageGuids)
 			{
 				// Hozzáadjuk a függőségekhez.
-				question.Dependencies.ImageGuids.Add(imageGuid);
+				question.Dependencies.Images.Add(imageGuid);
 			}
 			// Végül visszatérünk az új kérdéssel.
 			return question;

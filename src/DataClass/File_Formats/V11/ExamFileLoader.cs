@@ -159,7 +159,7 @@ namespace ExamCreator.DataClass.File_Formats.V11
                             if (Math.Round(loadImage.DpiX, 0) != 96)
                                 loadImage = ImageHelper.CloneBitmapImage(loadImage);
 
-                            ImageRegistry.addImage(loadImage, new Guid(imageGuidString));
+                            ImageRegistry.Register(loadImage, new Guid(imageGuidString));
                         });
 
                         worker.ReportProgress(RichTextHelper.ComputePercent(total, count++));

@@ -43,8 +43,8 @@ namespace ExamCreator.DataClass.File_Formats.V11
             // turns each node back into a model.
             Questions = new ObservableCollection<ContentNode>();
             // The model's image ids are stored under QuestionIds, and ToSource puts them back into
-            // Service.ImageIds, so the two must stay paired.
-            foreach (Guid item in mCE.Service.ImageIds)
+            // Service.Images, so the two must stay paired.
+            foreach (Guid item in mCE.Service.Images)
             {
                 QuestionIds.Add(item);
             }
@@ -68,7 +68,7 @@ namespace ExamCreator.DataClass.File_Formats.V11
             }
             foreach (Guid item in QuestionIds)
             {
-                temp.Service.ImageIds.Add(item);
+                temp.Service.Images.Add(item);
             }
             return temp;
         }

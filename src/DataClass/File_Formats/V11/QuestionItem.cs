@@ -85,7 +85,7 @@ namespace ExamCreator.DataClass.File_Formats.V11
             {
                 Answers.Add(new Answer2(option));
             }
-            foreach (Guid item in question.Dependencies.ImageIds)
+            foreach (Guid item in question.Dependencies.Images)
             {
                 AttachmentIds.Add(item);
             }
@@ -122,7 +122,7 @@ namespace ExamCreator.DataClass.File_Formats.V11
             }
             foreach (Guid item in AttachmentIds)
             {
-                question.Dependencies.ImageIds.Add(item);
+                question.Dependencies.Images.Add(item);
             }
             return question;
         }

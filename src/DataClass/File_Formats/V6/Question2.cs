@@ -57,7 +57,7 @@ namespace ExamCreator.DataClass.File_Formats.V6
             var model = new DataClass.Question2(true) { Id = Key, Prompt = Text, Explanation = Explanation, RightAnswers = RightAnswers, IsEncrypted = IsCrypted, Type = (QuestionKind)Type, ImageId = System.Guid.Empty, Name = Name };
             // Answer keys are copied as they are at this moment; keys added later are not carried
             // over.
-            foreach (var key in AnswerKeys) model.Dependencies.AnswerKeys.Add(key);
+            foreach (var key in AnswerKeys) model.Dependencies.Images.Add(key);
             // Only these two kinds keep their stored answers; other kinds except Table2 end up
             // with no answers.
             if (model.Type == QuestionKind.Paragraph2 || model.Type == QuestionKind.Heading)

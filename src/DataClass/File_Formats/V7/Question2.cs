@@ -79,7 +79,7 @@ namespace ExamCreator.DataClass.File_Formats.V7
             };
             // Answer ids are copied into the model's dependencies, so AnswerLocalIds must be
             // filled before this runs.
-            foreach (Guid s in AnswerLocalIds) tmpQ.Dependencies.AnswerLocalIds.Add(s);
+            foreach (Guid s in AnswerLocalIds) tmpQ.Dependencies.Images.Add(s);
             // Only Paragraph2 and Heading questions take their stored answers; other kinds, Table2
             // aside, come out with no answers.
             if (tmpQ.Type == QuestionKind.Paragraph2 || tmpQ.Type == QuestionKind.Heading)

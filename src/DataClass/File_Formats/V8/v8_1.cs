@@ -114,7 +114,7 @@ namespace ExamCreator.DataClass.File_Formats.V8
             // AnswerGuids must be filled before ToRecord runs, because only the entries present at
             // this moment are copied into the dependencies.
             foreach (var rar in this.AnswerGuids)
-                thisQuestion.Dependencies.AnswerGuids.Add(rar);
+                thisQuestion.Dependencies.Images.Add(rar);
 
 
             // Only these two kinds keep the answer list from the file; any other kind apart from

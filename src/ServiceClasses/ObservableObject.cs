@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
-namespace ExamCreator.Controls
+namespace ExamCreator.ServiceClasses
 {
-    public class NotifyBase : INotifyPropertyChanged
+    public class ObservableObject : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -20,7 +20,7 @@ namespace ExamCreator.Controls
         /// Assigns and raises PropertyChanged only when the default equality comparer sees a
         /// different value. The property name is filled in by CallerMemberName.
         /// </summary>
-        protected void SetField<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        protected void setProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         {
             if (!EqualityComparer<T>.Default.Equals(field, value))
             {
