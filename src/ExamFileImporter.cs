@@ -28,7 +28,7 @@ namespace ExamCreator
         /// Inicializa el proceso al abrir un archivo
         /// </summary>
         /// <param name="fileName"></param>
-        public void StartImport(string fileName)
+        public void OpenFile(string fileName)
         {
             // A new worker is created for every call, so each import runs on its own worker with
             // its own handlers.
@@ -51,7 +51,7 @@ namespace ExamCreator
                 DataClass.AppState.Instance.ReplaceSelection(DataClass.AppState.Instance.SelectedExam);
 
                 // Only when the default exam has no header profile is the saved exam loaded.
-                if (string.IsNullOrEmpty(DataClass.AppState.Instance.SelectedExam.Header.Profile))
+                if (string.IsNullOrEmpty(DataClass.AppState.Instance.SelectedExam.ApiKey.Profile))
                 {
                     ServiceClasses.ExamLoader.LoadSavedExam();
                 }
@@ -272,11 +272,19 @@ namespace ExamCreator
         /// Agrega el ejercicio
         /// </summary>
         /// <param name="fileName"></param>
-        public void Export(string fileName)
+        public void SaveFile(string fileName)
         {
             // Exports always use the V11 format, whichever version the exam was loaded from.
             DataClass.File_Formats.V11.ExamFileExporter _newVersion = new DataClass.File_Formats.V11.ExamFileExporter();
             _newVersion.StartExport(fileName);//agregar el archivo
+        }
+
+        /// <summary>
+        /// Saves the exam just opened from the command line under the new file name it was given.
+        /// </summary>
+        public void PassLicenseRefreshTarget(string fileName)
+        {
+            SaveFile(fileName);
         }
     }
 }

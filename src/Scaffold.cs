@@ -8,6 +8,10 @@ namespace ExamCreator
         public void OpenQuestion(object item) { }
         public void RefreshTree() { }
     }
+    public partial class App : System.Windows.Application
+    {
+        public ExamFileImporter Importer = null;
+    }
 }
 namespace ExamCreator.Windows
 {

@@ -94,7 +94,7 @@ namespace ExamCreator.Controls
                 if (dgeExam.Answers.Count >= DataClass.AppState.AppSession.MaxAnswers.Length)
                     return;
 
-                ServiceClasses.ExamFactory.SaveQuestion(dgeExam);
+                ServiceClasses.ExamFactory.AddAnswer(dgeExam);
 
                 DataClass.AppState.EnableTestMode();
                 RebuildAnswers();

@@ -143,6 +143,15 @@ namespace ExamCreator.ServiceClasses
             return question;
         }
 
+        /// <summary>
+        /// Adds a question built elsewhere (the question editor window) to the question set.
+        /// </summary>
+        public static void AddQuestion(QuestionBlock testQuestionSet, Question2 question)
+        {
+            question.Parent = testQuestionSet;
+            testQuestionSet.Questions.Add(question);
+        }
+
         public static AnswerOption CreateAnswer(string answerLetter = "A")
         {
             return new AnswerOption()

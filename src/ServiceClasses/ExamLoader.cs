@@ -62,19 +62,19 @@ namespace ExamCreator.ServiceClasses
 
                 if (response == null)
                 {
-                    AppState.Instance.SelectedExam.ActiveKeyPair = new KeyPair();
+                    AppState.Instance.SelectedExam.ApiKey = new KeyPair();
                     return;
                 }
 
                 try
                 {
-                    AppState.Instance.SelectedExam.ActiveKeyPair = JsonConvert.DeserializeObject<KeyPair>(response);
-                    if (AppState.Instance.SelectedExam.ActiveKeyPair != null && !string.IsNullOrEmpty(AppState.Instance.SelectedExam.ActiveKeyPair.PrivateKey))
-                        SaveExam(AppState.Instance.SelectedExam.ActiveKeyPair);
+                    AppState.Instance.SelectedExam.ApiKey = JsonConvert.DeserializeObject<KeyPair>(response);
+                    if (AppState.Instance.SelectedExam.ApiKey != null && !string.IsNullOrEmpty(AppState.Instance.SelectedExam.ApiKey.PrivateKey))
+                        SaveExam(AppState.Instance.SelectedExam.ApiKey);
                 }
                 catch
                 {
-                    AppState.Instance.SelectedExam.ActiveKeyPair = new KeyPair();
+                    AppState.Instance.SelectedExam.ApiKey = new KeyPair();
                 }
             }).Wait();
         }

@@ -22,11 +22,11 @@ namespace ExamCreator.DataClass.File_Formats
             ObservableCollection<Section2> CourseSections = new ObservableCollection<Section2>();
             foreach (var section in Records)
             {
-                section.Key = System.Guid.NewGuid();
+                section.UniqueId = System.Guid.NewGuid();
                 CourseSections.Add(new Section2 {
-                    Id = section.Key,
+                    Id = section.UniqueId,
                     Counter = 0,
-                    Name = section.Name
+                    Name = section.Description
                 });
             }
             
@@ -34,19 +34,19 @@ namespace ExamCreator.DataClass.File_Formats
         }
 
         /// <summary>
-        /// Same positional mapping as the newer format: Description to Number, Language to Author,
-        /// Subject to ExamDate, Minutes to MaxPoints. Info must not be null.
+        /// Same mapping by JSON key as the newer format: AgeGroup (d2) to Number, Rule (d5) to
+        /// Description, SuccessText (d9) to Author, MaxPoints (d3) to MaxPoints. Info must not be null.
         /// </summary>
         internal Exam2 ToSummary() {
             return new Exam2(true) {
-                Name = Info.Name,
-                Number = Info.Description,
-                TestVersion = Info.Author,
-                TimeLimitMinutes = Info.Attempts,
-                Author = Info.Language,
-                Description = Info.Instructions,
-                ExamDate = Info.Subject,
-                MaxPoints = Info.Minutes
+                Name = Info.Description,
+                Number = Info.AgeGroup,
+                TestVersion = Info.Format,
+                TimeLimitMinutes = Info.AnswerCount,
+                Author = Info.SuccessText,
+                Description = Info.Rule,
+                ExamDate = Info.ExamDate,
+                MaxPoints = Info.MaxPoints
             };
         }
 

@@ -150,7 +150,7 @@ namespace ExamCreator.DataClass.File_Formats.V10
                     {
                         string encId = FileHelper.ReadLengthPrefixedText(fs);
 
-                        ExamImage image = new ExamImage { lb6c4a2e25658ac25ec1fe377ba47705d = encId };
+                        ExamImage image = new ExamImage { ImageName = encId };
 
                         // The bitmap is read from the shared stream inside the UI-thread call. The
                         // Invoke is synchronous, so the stream position has advanced past the
@@ -159,11 +159,11 @@ namespace ExamCreator.DataClass.File_Formats.V10
                         {
                             BitmapImage icon = FileHelper.ReadImage(fs);
                             image.SetImage(icon);
-                            image.le9f14fa8dc7bdfc076cfb128d695da79 = ImageRegistry.Register(icon);
+                            image.UniqueId = ImageRegistry.Register(icon);
                         }));
                         // The Base64 PNG is filled in only when the image does not already carry
                         // one, so an existing value is kept.
-                        if (string.IsNullOrEmpty(image.l9db48b75179fcef2806df3fc7d65ccd8)) image.l9db48b75179fcef2806df3fc7d65ccd8 = ImageUtility.ToBase64Png(image.GetImage());
+                        if (string.IsNullOrEmpty(image.ImageData)) image.ImageData = ImageUtility.ToBase64Png(image.GetImage());
 
                         imageList.Add(image);
 
@@ -185,7 +185,7 @@ namespace ExamCreator.DataClass.File_Formats.V10
                     System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
                         var referenceImage = FileHelper.ReadImage(fs);
-                        examFile.Groups.Add(new ImageReference { lf1564385376d62365318ef6aa355083d = referenceName, ld082680c7f0f3592538e41c32b787b17 = ImageUtility.ParseIntOrZero(referenceIdText), ldb20be565a8c525d0e65001e84ae4b38 = referenceImage, le9f14fa8dc7bdfc076cfb128d695da79 = ImageRegistry.Register(referenceImage) });
+                        examFile.Groups.Add(new ImageReference { FilePath = referenceName, Id = ImageUtility.ParseIntOrZero(referenceIdText), Image = referenceImage, UniqueId = ImageRegistry.Register(referenceImage) });
                     }));
                     worker.ReportProgress((int)RichTextHelper.ComputePercent(progressTotal, progressCount++));
 
@@ -221,7 +221,7 @@ namespace ExamCreator.DataClass.File_Formats.V10
                         question = JsonConvert.DeserializeObject<QuestionData>(questionText);
                         // Each parsed question gets a fresh Guid. This Guid, not the numeric id in
                         // the file, identifies it in the editor.
-                        question.le9f14fa8dc7bdfc076cfb128d695da79 = Guid.NewGuid();
+                        question.UniqueId = Guid.NewGuid();
                     }
                     catch (Exception) { continue; }
                     if (question == null) continue;
@@ -237,26 +237,26 @@ namespace ExamCreator.DataClass.File_Formats.V10
                 {
                     foreach (ExamImage image in imageList)
                     {
-                        question.lb141906afac31af72ed0aaf0595e16d6 = question.lb141906afac31af72ed0aaf0595e16d6.Replace("[@_" + image.lb6c4a2e25658ac25ec1fe377ba47705d + "_@]", "[@_img_" + image.le9f14fa8dc7bdfc076cfb128d695da79 + "_@]");
-                        question.laeeebd251ae309b978987d9d63d8123a = question.laeeebd251ae309b978987d9d63d8123a.Replace("[@_" + image.lb6c4a2e25658ac25ec1fe377ba47705d + "_@]", "[@_img_" + image.le9f14fa8dc7bdfc076cfb128d695da79 + "_@]");
+                        question.Prompt = question.Prompt.Replace("[@_" + image.ImageName + "_@]", "[@_img_" + image.UniqueId + "_@]");
+                        question.Explanation = question.Explanation.Replace("[@_" + image.ImageName + "_@]", "[@_img_" + image.UniqueId + "_@]");
 
-                        if (question.lbd8ca28d7efe10113f8f26ae4f7c6052 == 2 || question.lbd8ca28d7efe10113f8f26ae4f7c6052 == 1)
+                        if (question.Type == 2 || question.Type == 1)
                         {
-                            foreach (AnswerItem answer in question.l1006717e8704d89aae9213e848440eb4)
+                            foreach (AnswerItem answer in question.Answers)
                             {
-                                answer.l5871882d285aab299828f8b0f1ebe17d = answer.l5871882d285aab299828f8b0f1ebe17d.Replace("[@_" + image.lb6c4a2e25658ac25ec1fe377ba47705d + "_@]", "[@_img_" + image.le9f14fa8dc7bdfc076cfb128d695da79 + "_@]");
+                                answer.Text = answer.Text.Replace("[@_" + image.ImageName + "_@]", "[@_img_" + image.UniqueId + "_@]");
                             }
                         }
                     }
                     // Numeric resource ids from the file are mapped to the Guids of the matching
                     // references. Ids with no matching reference are ignored.
-                    foreach (int resourceId in question.lea9e7bb76dd74f158bbbd8d5b0deb343)
+                    foreach (int resourceId in question.ImageIds)
                     {
-                        ImageReference reference = examFile.Groups.FirstOrDefault(x => x.ld082680c7f0f3592538e41c32b787b17 == resourceId);
-                        if (reference != null) question.l0c245616d370aabb8d6380935db36751.Add(reference.le9f14fa8dc7bdfc076cfb128d695da79);
+                        ImageReference reference = examFile.Groups.FirstOrDefault(x => x.Id == resourceId);
+                        if (reference != null) question.ImageGuids.Add(reference.UniqueId);
                     }
-                    ImageReference mainReference = examFile.Groups.FirstOrDefault(x => x.ld082680c7f0f3592538e41c32b787b17 == question.l32220fc54915bc9d8569ae94b2ab59d9);
-                    if (mainReference != null) question.l702be9a6f83a2a3e8a8996f4e3929e00 = mainReference.le9f14fa8dc7bdfc076cfb128d695da79;
+                    ImageReference mainReference = examFile.Groups.FirstOrDefault(x => x.Id == question.AdditionalValue);
+                    if (mainReference != null) question.ImageGuid = mainReference.UniqueId;
                 }
 
                 // The summary is built from the parsed file and replaces loadedExam. The image
@@ -269,7 +269,7 @@ namespace ExamCreator.DataClass.File_Formats.V10
 
                 foreach (ExamImage image in imageList)
                 {
-                    loadedExam.Description = loadedExam.Description.Replace("[@_" + image.lb6c4a2e25658ac25ec1fe377ba47705d + "_@]", "[@_img_" + image.le9f14fa8dc7bdfc076cfb128d695da79 + "_@]");
+                    loadedExam.Description = loadedExam.Description.Replace("[@_" + image.ImageName + "_@]", "[@_img_" + image.UniqueId + "_@]");
                 }
                 // FlowDocuments are WPF objects, so they are created on the UI thread, while the
                 // parsing around them runs on the worker thread.
@@ -281,25 +281,25 @@ namespace ExamCreator.DataClass.File_Formats.V10
                 {
                     foreach (ExamImage image in imageList)
                     {
-                        page.l66ccec45b30b74cd8706a6be6bd007f0 = page.l66ccec45b30b74cd8706a6be6bd007f0.Replace("[@_" + image.lb6c4a2e25658ac25ec1fe377ba47705d + "_@]", "[@_img_" + image.le9f14fa8dc7bdfc076cfb128d695da79 + "_@]");
+                        page.Title = page.Title.Replace("[@_" + image.ImageName + "_@]", "[@_img_" + image.UniqueId + "_@]");
 
-                        foreach (QuestionNode node in page.ld8e8d5ced274b379de7fd53b60976ecc)
+                        foreach (QuestionNode node in page.Sections)
                         {
-                            node.l77286d346980a4c2dbe71189a6f6cf76 = node.l77286d346980a4c2dbe71189a6f6cf76.Replace("[@_" + image.lb6c4a2e25658ac25ec1fe377ba47705d + "_@]", "[@_img_" + image.le9f14fa8dc7bdfc076cfb128d695da79 + "_@]");
-                            foreach (QuestionNode childNode in node.l6d5d3451918520ee458aef69c50e9540)
+                            node.Text = node.Text.Replace("[@_" + image.ImageName + "_@]", "[@_img_" + image.UniqueId + "_@]");
+                            foreach (QuestionNode childNode in node.Children)
                             {
-                                childNode.l77286d346980a4c2dbe71189a6f6cf76 = childNode.l77286d346980a4c2dbe71189a6f6cf76.Replace("[@_" + image.lb6c4a2e25658ac25ec1fe377ba47705d + "_@]", "[@_img_" + image.le9f14fa8dc7bdfc076cfb128d695da79 + "_@]");
+                                childNode.Text = childNode.Text.Replace("[@_" + image.ImageName + "_@]", "[@_img_" + image.UniqueId + "_@]");
                             }
                         }
                     }
                     // Pages are converted after their HTML has been rewritten, so the page models
                     // see the final image placeholders.
-                    Exam3 pageModel = page.ToPage(loadedExam, examFile.Groups);
+                    Exam3 pageModel = page.ToExam3(loadedExam, examFile.Groups);
 
                     pages.Add(pageModel);
                 }
 
-                foreach (ExamGroup group in examFile.Resources) blocks.Add(group.ToBlock());
+                foreach (ExamGroup group in examFile.Resources) blocks.Add(group.ToQuestionBlock());
 
                 foreach (ExamSection section in examFile.ExamInfos)
                 {
@@ -307,12 +307,12 @@ namespace ExamCreator.DataClass.File_Formats.V10
 
                     // A section item id is looked up first among pages and then among groups. An
                     // id found in neither adds nothing, and no progress is reported for it.
-                    foreach (int itemId in section.lb32d9e7d52b28e4a51b526b5018327b9)
+                    foreach (int itemId in section.AnswerIds)
                     {
-                        ExamPage pageDto = examFile.Options.FirstOrDefault(x => x.ld082680c7f0f3592538e41c32b787b17 == itemId);
+                        ExamPage pageDto = examFile.Options.FirstOrDefault(x => x.Id == itemId);
                         if (pageDto != null)
                         {
-                            Guid pageGuid = pageDto.le9f14fa8dc7bdfc076cfb128d695da79;
+                            Guid pageGuid = pageDto.UniqueId;
                             Exam3 pageModel = pages.FirstOrDefault(x => x.Id == pageGuid);
                             if (pageModel != null)
                             {
@@ -329,27 +329,27 @@ namespace ExamCreator.DataClass.File_Formats.V10
                                     }
                                 }));
 
-                                foreach (int questionId in pageDto.l4aca09d5aac5e3f5f29e3be05bbf68e6)
+                                foreach (int questionId in pageDto.CorrectAnswers)
                                 {
                                     // Progress advances once per listed question id, even when
                                     // that id matches no question. This mirrors the second weight
                                     // of each question in progressTotal.
-                                    QuestionData question = examFile.Questions.FirstOrDefault(x => x.ld082680c7f0f3592538e41c32b787b17 == questionId);
+                                    QuestionData question = examFile.Questions.FirstOrDefault(x => x.Id == questionId);
                                     if (question != null)
                                     {
                                         Question2 questionModel = question.ToQuestion();
                                         // TestletId ties the question to the page that contains
                                         // it.
                                         questionModel.TestletId = pageModel.Id;
-                                        questionModel.ExamId = exam.ExamId;
+                                        questionModel.ExamId = exam.Id;
                                         if (questionModel != null)
                                         {
-                                            Category category = examFile.Records.FirstOrDefault(x => x.ld082680c7f0f3592538e41c32b787b17 == question.ldcec2b1aa8fdff0e88fc97b75109f4f2);
-                                            if (category != null) questionModel.SectionLink = loadedExam.GetSectionById(category.le9f14fa8dc7bdfc076cfb128d695da79);
+                                            Category category = examFile.Records.FirstOrDefault(x => x.Id == question.TimeLimit);
+                                            if (category != null) questionModel.SectionLink = loadedExam.GetSectionById(category.UniqueId);
                                             System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                                             {
-                                                questionModel.QuestionDocument = FlowDocumentHelper.HtmlToFlowDocument(question.lb141906afac31af72ed0aaf0595e16d6);
-                                                questionModel.ExplanationDocument = FlowDocumentHelper.HtmlToFlowDocument(question.laeeebd251ae309b978987d9d63d8123a);
+                                                questionModel.QuestionDocument = FlowDocumentHelper.HtmlToFlowDocument(question.Prompt);
+                                                questionModel.ExplanationDocument = FlowDocumentHelper.HtmlToFlowDocument(question.Explanation);
                                                 foreach (AnswerOption option in questionModel.Answers)
                                                 {
                                                     option.Document = FlowDocumentHelper.HtmlToFlowDocument(option.Answer);
@@ -370,13 +370,13 @@ namespace ExamCreator.DataClass.File_Formats.V10
                         }
                         else
                         {
-                            ExamGroup groupDto = examFile.Resources.FirstOrDefault(x => x.ld082680c7f0f3592538e41c32b787b17 == itemId);
+                            ExamGroup groupDto = examFile.Resources.FirstOrDefault(x => x.Id == itemId);
                             if (groupDto != null)
                             {
-                                QuestionBlock block = blocks.FirstOrDefault(x => x.Id == groupDto.le9f14fa8dc7bdfc076cfb128d695da79);
-                                foreach (int questionId in groupDto.l4aca09d5aac5e3f5f29e3be05bbf68e6)
+                                QuestionBlock block = blocks.FirstOrDefault(x => x.Id == groupDto.UniqueId);
+                                foreach (int questionId in groupDto.CorrectAnswers)
                                 {
-                                    QuestionData question = examFile.Questions.FirstOrDefault(x => x.ld082680c7f0f3592538e41c32b787b17 == questionId);
+                                    QuestionData question = examFile.Questions.FirstOrDefault(x => x.Id == questionId);
                                     if (question != null)
                                     {
                                         Question2 questionModel = question.ToQuestion();
@@ -384,15 +384,15 @@ namespace ExamCreator.DataClass.File_Formats.V10
                                         // were built from the same groups above, so one should
                                         // exist.
                                         questionModel.TestletId = block.Id;
-                                        questionModel.ExamId = exam.ExamId;
+                                        questionModel.ExamId = exam.Id;
                                         if (questionModel != null)
                                         {
-                                            Category category = examFile.Records.FirstOrDefault(x => x.ld082680c7f0f3592538e41c32b787b17 == question.ldcec2b1aa8fdff0e88fc97b75109f4f2);
-                                            if (category != null) questionModel.SectionLink = loadedExam.GetSectionById(category.le9f14fa8dc7bdfc076cfb128d695da79);
+                                            Category category = examFile.Records.FirstOrDefault(x => x.Id == question.TimeLimit);
+                                            if (category != null) questionModel.SectionLink = loadedExam.GetSectionById(category.UniqueId);
                                             System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                                             {
-                                                questionModel.QuestionDocument = FlowDocumentHelper.HtmlToFlowDocument(question.lb141906afac31af72ed0aaf0595e16d6);
-                                                questionModel.ExplanationDocument = FlowDocumentHelper.HtmlToFlowDocument(question.laeeebd251ae309b978987d9d63d8123a);
+                                                questionModel.QuestionDocument = FlowDocumentHelper.HtmlToFlowDocument(question.Prompt);
+                                                questionModel.ExplanationDocument = FlowDocumentHelper.HtmlToFlowDocument(question.Explanation);
                                                 foreach (AnswerOption option in questionModel.Answers)
                                                 {
                                                     option.Document = FlowDocumentHelper.HtmlToFlowDocument(option.Answer);
@@ -415,22 +415,22 @@ namespace ExamCreator.DataClass.File_Formats.V10
 
                     // These are questions placed directly in the section, outside any page or
                     // group. They get no TestletId.
-                    foreach (int itemId in section.l4aca09d5aac5e3f5f29e3be05bbf68e6)
+                    foreach (int itemId in section.CorrectAnswers)
                     {
-                        QuestionData question = examFile.Questions.FirstOrDefault(x => x.ld082680c7f0f3592538e41c32b787b17 == itemId);
+                        QuestionData question = examFile.Questions.FirstOrDefault(x => x.Id == itemId);
                         if (question != null)
                         {
                             Question2 questionModel = question.ToQuestion();
 
-                            questionModel.ExamId = exam.ExamId;
+                            questionModel.ExamId = exam.Id;
                             if (questionModel != null)
                             {
-                                Category category = examFile.Records.FirstOrDefault(x => x.ld082680c7f0f3592538e41c32b787b17 == question.ldcec2b1aa8fdff0e88fc97b75109f4f2);
-                                if (category != null) questionModel.SectionLink = loadedExam.GetSectionById(category.le9f14fa8dc7bdfc076cfb128d695da79);
+                                Category category = examFile.Records.FirstOrDefault(x => x.Id == question.TimeLimit);
+                                if (category != null) questionModel.SectionLink = loadedExam.GetSectionById(category.UniqueId);
                                 System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
-                                    questionModel.QuestionDocument = FlowDocumentHelper.HtmlToFlowDocument(question.lb141906afac31af72ed0aaf0595e16d6);
-                                    questionModel.ExplanationDocument = FlowDocumentHelper.HtmlToFlowDocument(question.laeeebd251ae309b978987d9d63d8123a);
+                                    questionModel.QuestionDocument = FlowDocumentHelper.HtmlToFlowDocument(question.Prompt);
+                                    questionModel.ExplanationDocument = FlowDocumentHelper.HtmlToFlowDocument(question.Explanation);
                                     foreach (AnswerOption option in questionModel.Answers)
                                     {
                                         option.Document = FlowDocumentHelper.HtmlToFlowDocument(option.Answer);

@@ -31,11 +31,11 @@ namespace ExamCreator.DataClass.File_Formats.V11
             string path = e.Argument as string;
             string fileName = System.IO.Path.GetFileName(path);
             worker.ReportProgress((int)ProgressSignal.Start);
-            if (!(AppState.Instance.SelectedExam.Keys != null && !System.String.IsNullOrEmpty(AppState.Instance.SelectedExam.Keys.PublicKey)) || TextUtilities.DecryptText("57Gt1WIxTIIFqjV7QRRdXA==") == AppState.Instance.SelectedExam.Keys.PublicKey) ExamLoader.LoadSavedExam();
-            KeyPair keyPair = AppState.Instance.SelectedExam.Keys;
+            if (!(AppState.Instance.SelectedExam.ApiKey != null && !System.String.IsNullOrEmpty(AppState.Instance.SelectedExam.ApiKey.PublicKey)) || TextUtilities.DecryptText("57Gt1WIxTIIFqjV7QRRdXA==") == AppState.Instance.SelectedExam.ApiKey.PublicKey) ExamLoader.LoadSavedExam();
+            KeyPair keyPair = AppState.Instance.SelectedExam.ApiKey;
             ExamFile examFile = new ExamFile();
             examFile.Info = new ExamInfo(AppState.Instance.SelectedExam);
-            foreach (Exam exam in AppState.Instance.SelectedExam.ExamInfos)
+            foreach (Exam exam in AppState.Instance.SelectedExam.Questions)
             {
                 ExamRecord record = new ExamRecord(exam);
                 foreach (object item in exam.Items)
@@ -80,7 +80,7 @@ namespace ExamCreator.DataClass.File_Formats.V11
                 }
                 examFile.ExamInfos.Add(record);
             }
-            foreach (Section2 entry in AppState.Instance.SelectedExam.Records)
+            foreach (Section2 entry in AppState.Instance.SelectedExam.Sections)
             {
                 examFile.Records.Add(new NamedReference(entry));
             }
@@ -88,7 +88,7 @@ namespace ExamCreator.DataClass.File_Formats.V11
             Application.Current.Dispatcher.Invoke(
                 () =>
                 {
-                    examFile.Info.Instructions = FlowDocumentHelper.FlowDocumentToHtml(AppState.Instance.SelectedExam.InstructionsDocument);
+                    examFile.Info.Instructions = FlowDocumentHelper.FlowDocumentToHtml(AppState.Instance.SelectedExam.Document);
                 }
             );
             worker.ReportProgress(2);
@@ -276,7 +276,7 @@ namespace ExamCreator.DataClass.File_Formats.V11
             if (e.Cancelled) { }
             else
             {
-                if (!(AppState.Instance.SelectedExam.Minutes > 100)) AppState.Instance.SelectedExam.Minutes = AppState.Instance.SelectedExam.Minutes * 10;
+                if (!(AppState.Instance.SelectedExam.MaxPoints > 100)) AppState.Instance.SelectedExam.MaxPoints = AppState.Instance.SelectedExam.MaxPoints * 10;
                 AppState.DisableTestMode();
                 if (AppState.Instance.AutoSave) AppState.Instance.MainWindow.Close();
             }

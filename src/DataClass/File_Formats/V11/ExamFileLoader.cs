@@ -265,10 +265,10 @@ namespace ExamCreator.DataClass.File_Formats.V11
                         // Make text rendering nice
                         Application.Current.Dispatcher.Invoke(() => {
                             questionWidget.Document = FlowDocumentHelper.HtmlToFlowDocument(questionWidget.Title3);
-                            foreach(ContentNode answer in questionWidget.Sections)
+                            foreach(DataClass.ContentNode answer in questionWidget.Sections)
                             {
                                 answer.Document = FlowDocumentHelper.HtmlToFlowDocument(answer.Text);
-                                foreach(ContentNode subitem in answer.Children)
+                                foreach(DataClass.ContentNode subitem in answer.Children)
                                 {
                                     subitem.Document = FlowDocumentHelper.HtmlToFlowDocument(subitem.Text);
                                 }
@@ -339,7 +339,7 @@ namespace ExamCreator.DataClass.File_Formats.V11
                 if(0 < testInstance.SectionIds.Count)
                 {
                     QuestionBlock defaultSection = new QuestionBlock(true) {
-                        Id = Guid.NewGuid(), SectionName = Properties.Resources.Text_QuestionSet
+                        Id = Guid.NewGuid(), Title = Properties.Resources.Text_QuestionSet
                     };
 
                     foreach(Guid QuestionID in testInstance.SectionIds)
@@ -439,7 +439,7 @@ namespace ExamCreator.DataClass.File_Formats.V11
             }
 
             // refresh main window
-            AppState.Instance.MainWindow.RefreshLists();
+            AppState.Instance.MainWindow.RefreshTree();
 
             // Final data restoration
             if (AppState.Instance.isDirty)

@@ -27,11 +27,11 @@ namespace ExamCreator.DataClass.File_Formats.V11
         }
 
         // Konstruktor podporující kopírování
-        public ExamRecord(ExamSummary summary)
+        public ExamRecord(Exam summary)
         {
             // Only the id and name are copied; the question and section lists stay empty.
             Id = summary.Id;
-            Name = summary.Name;
+            Name = summary.Title;
 
             Source = summary;
         }
@@ -41,12 +41,12 @@ namespace ExamCreator.DataClass.File_Formats.V11
         [JsonIgnore]
         public object Source { get; set; }
 
-        internal ExamSummary ToSummary()
+        internal Exam ToSummary()
         {
-            return new ExamSummary(true)
+            return new Exam(true)
             {
                 Id = Id,
-                Name = Name
+                Title = Name
             };
         }
     }

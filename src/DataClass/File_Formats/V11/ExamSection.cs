@@ -37,7 +37,7 @@ namespace ExamCreator.DataClass.File_Formats.V11
         {
             Id = mCE.Id;
             Description = mCE.Title3;
-            Name = mCE.Name;
+            Name = mCE.Title;
             Capacity = mCE.Capacity;
             // Questions starts empty here; only the loaded list in a file fills it, and ToSource
             // turns each node back into a model.
@@ -59,7 +59,7 @@ namespace ExamCreator.DataClass.File_Formats.V11
             {
                 Id = Id,
                 Title3 = Description,
-                Name = Name,
+                Title = Name,
                 Sections = new ObservableCollection<ExamCreator.DataClass.ContentNode>()
             };
             foreach (ContentNode section in Questions)

@@ -22,7 +22,7 @@ namespace ExamCreator.DataClass.File_Formats.V11
         public TagGroup(QuestionBlock questionGUI)
         {
             Id = questionGUI.Id;
-            Name = questionGUI.Name;
+            Name = questionGUI.Title;
             Source = questionGUI;
         }
         /// <summary>
@@ -33,7 +33,7 @@ namespace ExamCreator.DataClass.File_Formats.V11
             return new QuestionBlock(true)
             {
                 Id = Id,
-                Name = Name,
+                Title = Name,
             };
         }
 

@@ -182,9 +182,9 @@ public class ExamFileImporter : ExamContext
                     var testlet = new Exam3(true)
                     {
                         Id = Guid.NewGuid(),
-                        Name = "Testlet " + (scenarioModel.Testlets.Count+1).ToString(),
+                        Title = "Testlet " + (scenarioModel.Items.Count+1).ToString(),
                         Title3 = scenario.CaseStudy,
-                        SplitPercent = 20
+                        Capacity = 20
                     };
                     foreach (var image in images)
                         testlet.Title3 = testlet.Title3.Replace(
@@ -300,7 +300,7 @@ public class ExamFileImporter : ExamContext
                 // The testlet is attached only after all its questions are added, and the scenario
                 // is added to the exam last.
                 if(container is Exam3)
-                    scenarioModel.Testlets.Add((container as Exam3)!);
+                    scenarioModel.Items.Add((container as Exam3)!);
                 importedExam.Questions.Add(scenarioModel);
             }
         }
@@ -357,6 +357,6 @@ public class ExamFileImporter : ExamContext
                 ExamLoader.LoadSavedExam();
             }
         }
-        AppState.Instance.MainWindow.Refresh();
+        AppState.Instance.MainWindow.RefreshTree();
     }
 }

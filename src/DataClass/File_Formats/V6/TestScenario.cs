@@ -41,7 +41,7 @@ namespace ExamCreator.DataClass.File_Formats.V6
             // A fresh key is generated on every call, so converting twice gives two different
             // exams; other records must read Key only after this call.
             Key = Guid.NewGuid();
-            return new Exam(true) { Id = Key, Name = Name };
+            return new Exam(true) { Id = Key, Title = Name };
         }
     }
 }

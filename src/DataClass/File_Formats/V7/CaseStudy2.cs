@@ -59,7 +59,7 @@ namespace ExamCreator.DataClass.File_Formats.V7
             return new DataClass.Exam(true)
             {
                 Id = LocalId,
-                Name = Name
+                Title = Name
             };
         }
     }

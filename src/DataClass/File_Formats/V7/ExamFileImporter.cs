@@ -292,9 +292,9 @@ namespace ExamCreator.DataClass.File_Formats.V7
                         Exam3 caseStudyTestlet = new Exam3(true)
                         {
                             Id = Guid.NewGuid(),
-                            Name = "Testlet " + (testlet.Testlets.Count + 1).ToString(),
+                            Title = "Testlet " + (testlet.Items.Count + 1).ToString(),
                             Title3 = caseStudy.CaseStudyText,
-                            TimeLimit = 20
+                            Capacity = 20
                         };
 
                         foreach (ExamImage examImage in images)
@@ -417,7 +417,7 @@ namespace ExamCreator.DataClass.File_Formats.V7
                     }
 
                     if (container is Exam3)
-                        testlet.Testlets.Add(container as Exam3);
+                        testlet.Items.Add(container as Exam3);
 
                     importedExam.Questions.Add(testlet);
                 }

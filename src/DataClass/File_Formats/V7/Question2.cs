@@ -86,7 +86,7 @@ namespace ExamCreator.DataClass.File_Formats.V7
             {
                 foreach (Answer x in Answers)
                 {
-                    AnswerOption tmpAn = x.ToModel();
+                    AnswerOption tmpAn = x.ToRecord();
                     // The document is built on the UI thread through the dispatcher because this
                     // method can run on a worker thread, where the text would show as nothing.
                     System.Windows.Application.Current.Dispatcher.Invoke(() => { tmpAn.Document = FlowDocumentHelper.HtmlToFlowDocument(tmpAn.Answer); }); // need to do this as it is called from a thread or the text will show as nothing

@@ -199,7 +199,7 @@ namespace ExamCreator.DataClass.File_Formats.V8
                     // study. Otherwise its questions go straight into the set record.
                     if (!string.IsNullOrEmpty(TextUtilities.StripHtml(question.CaseStudy).Trim()) || metadata.Questions.Where(x => x.ExamId == question.Id && !string.IsNullOrEmpty(x.TrimmedCaseStudy)).Count() != 0)
                     {
-                        var internalObj = new Exam3(true) { Guid = Guid.NewGuid(), Name = $"Testlet {(questionOrTestlet.Testlets.Count + 1).ToString()}", Title3 = question.CaseStudy, Points = 20 };
+                        var internalObj = new Exam3(true) { Id = Guid.NewGuid(), Title = $"Testlet {(questionOrTestlet.Items.Count + 1).ToString()}", Title3 = question.CaseStudy, Capacity = 20 };
                         foreach (var imageElement in imageElements)
                             internalObj.Title3 = internalObj.Title3.Replace($"[@_{imageElement.ImageName}_@]", $"[@_img_{imageElement.Guid.ToString()}_@]");
                         Application.Current.Dispatcher.Invoke(new Action(() => { internalObj.Document = FlowDocumentHelper.HtmlToFlowDocument(internalObj.Title3); }));
@@ -243,7 +243,7 @@ namespace ExamCreator.DataClass.File_Formats.V8
                             var questionInQuestionnaire = questionVariation.ToRecord();
                             questionInQuestionnaire.ExamId = questionOrTestlet.Id;
                             questionInQuestionnaire.AssignLabels();
-                            if (internalObject is Exam3) questionInQuestionnaire.TestletId = (internalObject as Exam3).Guid;
+                            if (internalObject is Exam3) questionInQuestionnaire.TestletId = (internalObject as Exam3).Id;
                             // This assumes Section is set. It is null only when the header had no
                             // sections, and the resulting exception is caught by the outer
                             // handler.
@@ -264,7 +264,7 @@ namespace ExamCreator.DataClass.File_Formats.V8
                         }
                         backgroundWorker.ReportProgress(RichTextHelper.ComputePercent(totalOperations, completedOperations++));
                     }
-                    if (internalObject is Exam3) questionOrTestlet.Testlets.Add(internalObject as Exam3);
+                    if (internalObject is Exam3) questionOrTestlet.Items.Add(internalObject as Exam3);
                     importedExam.Questions.Add(questionOrTestlet);
                 }
             }
@@ -319,7 +319,7 @@ namespace ExamCreator.DataClass.File_Formats.V8
                     ExamLoader.LoadSavedExam();
                 }
             }
-            AppState.Instance.MainWindow.Refresh();
+            AppState.Instance.MainWindow.RefreshTree();
         }
 
         private Exam2 importedExam = new Exam2(true);

@@ -46,7 +46,7 @@ namespace ExamCreator.DataClass.File_Formats.V8
             return new DataClass.Exam(true)
             {
                 Id = Guid,
-                Name = Name
+                Title = Name
             };
         }
     }
