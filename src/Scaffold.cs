@@ -11,10 +11,14 @@ namespace ExamCreator
 }
 namespace ExamCreator.Windows
 {
-    public class AboutWindow2 : System.Windows.Window { }
-    public class HelpWindow : System.Windows.Window { }
-    public class MainWindow2 : System.Windows.Window { }
     public class DocumentListWindow : System.Windows.Window { }
     public class SearchWindow : System.Windows.Window { }
 }
 namespace ExamCreator.ServiceClasses.PDF_Parsers { }
+namespace ExamCreator.ServiceClasses
+{
+    public class ZipHelper
+    {
+        public static System.Collections.Generic.List<string> UnzipFile(string publicZipFile, string outFolder) => new System.Collections.Generic.List<string>();
+    }
+}

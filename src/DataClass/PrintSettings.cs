@@ -59,7 +59,7 @@ namespace ExamCreator.DataClass
 		/// Состояние панели печати
 		/// </summary>
 		[JsonProperty(PropertyName = "wnd_state")]
-		public int wnd_state { get; set; } = 0;
+		public int State { get; set; } = 0;
 
 		/// <summary>
 		/// Конструктор класса по умолчанию
@@ -75,7 +75,7 @@ namespace ExamCreator.DataClass
 		/// <summary>
 		/// Прочитать параметры из файла настроек
 		/// </summary>
-		public void ReadParams()
+		public void LoadAll()
 		{
 			try
 			{
@@ -90,7 +90,7 @@ namespace ExamCreator.DataClass
 				{
 					// With no file, the current values are written out so a file exists on the
 					// next start.
-					SaveParams();
+					SaveAll();
 				}
 
 			}
@@ -101,7 +101,7 @@ namespace ExamCreator.DataClass
 		/// <summary>
 		/// Записать параметры в файл настроек
 		/// </summary>
-		public void SaveParams()
+		public void SaveAll()
 		{
 			try
 			{
@@ -111,5 +111,8 @@ namespace ExamCreator.DataClass
 			}
 			catch { }
 		}
+
+		// Called when the main window's state changes; the file holds all settings at once.
+		public void Save() => SaveAll();
 	}
 }

@@ -41,7 +41,7 @@ namespace ExamCreator.Windows {
             // prefix in four-part form, such as 2.1.0.5.
             this.VersionText.Text = global::ExamCreator.ServiceClasses.TextUtilities.DecryptText("DvmyTmgg8loLjZyzQVBMxg==")+version.ToString();
             if (global::ExamCreator.DataClass.AppState.Instance.RefreshLicenseStatus()) {
-                this.LicenseStatusText.Text = global::ExamCreator.DataClass.LicenseManager.GetInstance().ActivationData.License.Owner.Name;
+                this.LicenseStatusText.Text = global::ExamCreator.DataClass.LicenseManager.GetInstance().ActivationData.Activation.Owner.Name;
                 this.DeactivateButton.Visibility = System.Windows.Visibility.Visible;
             }
             else {
@@ -60,7 +60,7 @@ namespace ExamCreator.Windows {
         private void DeactivateButton_Click(object sender, System.Windows.RoutedEventArgs e) {
             try {
                 if ((System.Windows.MessageBox.Show(global::ExamCreator.Properties.Resources.Question_DeactivateLicense, global::ExamCreator.Properties.Resources.AppName, System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question, System.Windows.MessageBoxResult.Yes) == System.Windows.MessageBoxResult.Yes)) {
-                    bool? result = global::ExamCreator.DataClass.LicenseManager.ValidateAsync(global::ExamCreator.DataClass.LicenseManager.GetInstance().GetActivationId(), global::ExamCreator.DataClass.LicenseManager.GetInstance().ActivationData.License).Result;
+                    bool? result = global::ExamCreator.DataClass.LicenseManager.ValidateAsync(global::ExamCreator.DataClass.LicenseManager.GetInstance().GetActivationId(), global::ExamCreator.DataClass.LicenseManager.GetInstance().ActivationData.Activation).Result;
                     // A null or false result keeps the current licence and display unchanged. Only
                     // true clears them.
                     if ((result.HasValue && result.Value)) {

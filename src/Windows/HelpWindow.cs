@@ -28,9 +28,9 @@ namespace ExamCreator.Windows {
             // The first topic is selected by default, which matches its highlighted border.
             TagName = TopicBorderOne.Tag as string;
             TopicBorderOne.BorderBrush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.CornflowerBlue);
-            // Pre-fills the e-mail box with the licence owner's name, or leaves it empty when any
+            // Pre-fills the e-mail box with the licence owner's e-mail, or leaves it empty when any
             // part of the activation data is missing.
-            EmailTextBox.Text = ExamCreator.DataClass.LicenseManager.GetInstance().ActivationData?.License?.Owner?.Name ?? "";
+            EmailTextBox.Text = ExamCreator.DataClass.LicenseManager.GetInstance().ActivationData?.Activation?.Owner?.Email ?? "";
         }
         
         /// <summary>

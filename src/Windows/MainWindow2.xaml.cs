@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Media.Media3D;
 using ExamCreator.DataClass;
 using ExamCreator.ServiceClasses;
-using ExamCreator.Support_Classes;
 using ExamCreator.Windows;
 using Material.Icons;
 using ExamCreator.ServiceClasses.PDF_Parsers;
@@ -81,19 +80,19 @@ namespace ExamCreator.Windows
                 if (AppState.Instance.RefreshLicenseStatus())
                 {
                     LicenseState = 1;
-                    Licensee = LicenseManager.GetInstance().ActivationData.License.User.Name + " (" + LicenseManager.GetInstance().ActivationData.License.User.Email + ")";
+                    Licensee = LicenseManager.GetInstance().ActivationData.Activation.Owner.Name + " (" + LicenseManager.GetInstance().ActivationData.Activation.Owner.Email + ")";
                     // Only two license types set ExpirationText. Any other type leaves the
                     // previous text in place.
-                    if (TextUtilities.DecryptText("/tB1ZLbhw+R0FoI+uHeWlA==") == LicenseManager.GetInstance().ActivationData.License.Type)
+                    if (TextUtilities.DecryptText("/tB1ZLbhw+R0FoI+uHeWlA==") == LicenseManager.GetInstance().ActivationData.Activation.LicenseType)
                     {
                         ExpirationText = Properties.Resources.Text_ExpirationDateLifetime;
                     }
-                    else if (TextUtilities.DecryptText("+/q9pCeRq96e5sP9wJb1vw==") == LicenseManager.GetInstance().ActivationData.License.Type)
+                    else if (TextUtilities.DecryptText("+/q9pCeRq96e5sP9wJb1vw==") == LicenseManager.GetInstance().ActivationData.Activation.LicenseType)
                     {
                         // Expires is in Unix milliseconds and is shown in local time. For example,
                         // 1700000000000 becomes a date in mid-November 2023, and the exact day
                         // depends on the time zone.
-                        ExpirationText = DateTimeOffset.FromUnixTimeMilliseconds(LicenseManager.GetInstance().ActivationData.License.Expires).LocalDateTime.ToLongDateString();
+                        ExpirationText = DateTimeOffset.FromUnixTimeMilliseconds(LicenseManager.GetInstance().ActivationData.Activation.EndDate).LocalDateTime.ToLongDateString();
                     }
                 }
                 else
@@ -163,14 +162,15 @@ namespace ExamCreator.Windows
                     {
                         // For the Loaded status, the returned items are shown in a modal dialog
                         // owned by this window.
-                        ActivationDialog requestLicenseDialog = new ActivationDialog();
+                        ActivationWindow requestLicenseDialog = new ActivationWindow();
                         requestLicenseDialog.Owner = this;
                         requestLicenseDialog.Items = result.Items;
                         requestLicenseDialog.ShowDialog();
                     }
                     else
                     {
-                        Console.WriteLine("ERROR");
+                        // None (no reply) and Unknown (an error the dialog has no text for).
+                        MessageBox.Show(Properties.Resources.TextUnableToConnectToServer, Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
             }
@@ -186,7 +186,7 @@ namespace ExamCreator.Windows
                 ViewModel.IsBusy = true;
                 // Deactivates only when validation returns a value. Otherwise the license stays
                 // and the view is not reloaded.
-                if (LicenseManager.ValidateAsync(LicenseManager.GetInstance().GetActivationId(), LicenseManager.GetInstance().ActivationData.License).Result.HasValue)
+                if (LicenseManager.ValidateAsync(LicenseManager.GetInstance().GetActivationId(), LicenseManager.GetInstance().ActivationData.Activation).Result.HasValue)
                 {
                     LicenseManager.GetInstance().Deactivate();
                     ViewModel.LoadLicense();
