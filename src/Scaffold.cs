@@ -19,10 +19,3 @@ namespace ExamCreator.Windows
     public class SearchWindow : System.Windows.Window { }
 }
 namespace ExamCreator.ServiceClasses.PDF_Parsers { }
-namespace ExamCreator.ServiceClasses
-{
-    public class ZipHelper
-    {
-        public static System.Collections.Generic.List<string> UnzipFile(string publicZipFile, string outFolder) => new System.Collections.Generic.List<string>();
-    }
-}
