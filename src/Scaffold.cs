@@ -14,7 +14,5 @@ namespace ExamCreator.Windows
     public class AboutWindow2 : System.Windows.Window { }
     public class HelpWindow : System.Windows.Window { }
     public class MainWindow2 : System.Windows.Window { }
-    public class DocumentListWindow : System.Windows.Window { }
-    public class SearchWindow : System.Windows.Window { }
 }
 namespace ExamCreator.ServiceClasses.PDF_Parsers { }

@@ -18,7 +18,7 @@ namespace ExamCreator.ServiceClasses
                 Tag = category,
                 IsExpanded = true,
                 Icon = RichTextHelper.GetIconKind(category),
-                ContextMenu = resources["resourceContextMenu_Testlet"] as ContextMenu,
+                ItemContextMenu2 = resources["resourceContextMenu_Testlet"] as ContextMenu,
                 IconForeground = resources["colorIconQSet"] as SolidColorBrush
             };
             return items;
@@ -31,7 +31,7 @@ namespace ExamCreator.ServiceClasses
                 Tag = qset,
                 IsExpanded = true,
                 Icon = RichTextHelper.GetIconKind(qset),
-                ContextMenu = resources["resourceContextMenu_QuestionSet"] as ContextMenu,
+                ItemContextMenu2 = resources["resourceContextMenu_QuestionSet"] as ContextMenu,
                 IconForeground = resources["colorIconQSet"] as SolidColorBrush
             };
             return items;
@@ -44,7 +44,7 @@ namespace ExamCreator.ServiceClasses
                 Tag = question,
                 IsExpanded = true,
                 Icon = RichTextHelper.GetIconKind(question),
-                ContextMenu = resources["resourceContextMenu_Question"] as ContextMenu,
+                ItemContextMenu2 = resources["resourceContextMenu_Question"] as ContextMenu,
                 IconForeground = resources["colorIconQuestion"] as SolidColorBrush,
             };
             return items;
@@ -57,7 +57,7 @@ namespace ExamCreator.ServiceClasses
                 Tag = exam,
                 Icon = RichTextHelper.GetIconKind(exam),
                 IsExpanded = true,
-                ContextMenu = resources["resourceContectMenu_Exam"] as ContextMenu,
+                ItemContextMenu2 = resources["resourceContectMenu_Exam"] as ContextMenu,
                 IconForeground = resources["colorIconExam"] as SolidColorBrush,
             };
             return items;

@@ -53,14 +53,14 @@ namespace ExamCreator.Windows
             // Any answer other than No goes ahead, and nothing has been touched before this point,
             // so No leaves the project as it was.
             if (MessageBox.Show(Properties.Resources.TextQuestionDeleteImage, Properties.Resources.AppName, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No) { return; }
-            FlowDocumentHelper.RemoveImage(AppState.Instance.SelectedExam.QuestionsDocument, image);
+            FlowDocumentHelper.RemoveImage(AppState.Instance.SelectedExam.Document, image);
             // Deletion has to reach every place that can hold the image id: page documents,
             // section and child documents, page highlight ids, question and explanation documents,
             // question highlight ids, answer documents and the answer image id. Any place that is
             // skipped keeps a reference to an image that is no longer in the registry.
-            foreach (Exam exam in AppState.Instance.SelectedExam.Exams)
+            foreach (Exam exam in AppState.Instance.SelectedExam.Questions)
             {
-                foreach (object paragraphEntity in exam.Content)
+                foreach (object paragraphEntity in exam.Items)
                 {
                     if (paragraphEntity is Exam3 examPage)
                     {
@@ -126,7 +126,7 @@ namespace ExamCreator.Windows
                 if (ItemsListBox.SelectedItem is ImageItem image)
                 {
                     // Check the test questions
-                    if (ContainsId(ExamCreator.DataClass.AppState.Instance.SelectedExam.QuestionsDocument, image.Id))
+                    if (ContainsId(ExamCreator.DataClass.AppState.Instance.SelectedExam.Document, image.Id))
                     {
                         // Each hit clears IsBusy before returning, because the return skips the
                         // reset at the end of the method.
@@ -135,10 +135,10 @@ namespace ExamCreator.Windows
                         return;
                     }
 
-                    foreach (Exam exam in AppState.Instance.SelectedExam.Exams)
+                    foreach (Exam exam in AppState.Instance.SelectedExam.Questions)
                     {
                         // Check page content
-                        foreach (object paragraphEntity in exam.Content)
+                        foreach (object paragraphEntity in exam.Items)
                         {
                             // A page counts as a hit if its own document, a Page-kind section, any
                             // section child or its highlight ids contain the image. Every one of

@@ -47,9 +47,9 @@ namespace ExamCreator.Windows
 
             Results.Clear();
             ProgressPanel.Visibility = Visibility.Collapsed;
-            foreach (Exam exam in AppState.AppSession.DocumentStore.Exams)
+            foreach (Exam exam in AppState.Instance.SelectedExam.Questions)
             {
-                foreach (QuestionBlock block in exam.Blocks)
+                foreach (QuestionBlock block in exam.Items)
                 {
                     foreach (Question2 question in block.Questions)
                     {
@@ -125,7 +125,7 @@ namespace ExamCreator.Windows
             QuestionLink selected = ResultsList.SelectedItem as QuestionLink;
             if (null == selected) return;
             // Opening happens on selection, so choosing the same entry again does not reopen it.
-            AppState.AppSession.Navigator.ShowQuestion(selected.Question, null);
+            AppState.Instance.MainWindow.NavigateTo(selected.Question, null);
         }
 
         private void Window_KeyUp(object sender, KeyEventArgs e)

@@ -160,7 +160,7 @@ namespace ExamCreator.Controls.Document_Tree
                 {
                     // Calling .Result blocks the UI thread until the lookup completes. If no
                     // parent is found, nothing is removed.
-                    Exam testletParent = AppState.AppSession.DocumentStore.FindParentExamAsync(selectedObject).Result;
+                    Exam testletParent = AppState.Instance.SelectedExam.FindQuestionOf(selectedObject).Result;
 
                     if (null != testletParent)
                     {

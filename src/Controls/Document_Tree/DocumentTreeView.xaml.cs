@@ -117,8 +117,8 @@ namespace ExamCreator.Controls.Document_Tree
                             // ignored. Remove precedes add, as for questions.
                             if (sourceExam != nodeDropTarget && sourceExam is Exam exam)
                             {
-                                exam.Blocks.Remove(dragedNode);
-                                nodeDropTarget.Blocks.Add(dragedNode);
+                                exam.Items.Remove(dragedNode);
+                                nodeDropTarget.Items.Add(dragedNode);
                                 AppState.EnableTestMode();
                             }
                         }
@@ -135,8 +135,8 @@ namespace ExamCreator.Controls.Document_Tree
                                 // exam, not beside it.
                                 if (sourceExam != targetExam && sourceExam is Exam exam && targetExam is Exam examTarget)
                                 {
-                                    exam.Blocks.Remove(dragedNode);
-                                    examTarget.Blocks.Add(dragedNode);
+                                    exam.Items.Remove(dragedNode);
+                                    examTarget.Items.Add(dragedNode);
                                     AppState.EnableTestMode();
                                 }
                             }
@@ -272,6 +272,15 @@ namespace ExamCreator.Controls.Document_Tree
             }
         }
         #endregion
+
+        /// <summary>
+        /// The tree follows AppState.Instance.SelectedExams through its binding; this rebuilds the
+        /// item containers of the shown exam.
+        /// </summary>
+        public void RefreshTree()
+        {
+            questionTree.Items.Refresh();
+        }
         
         /// <summary>
         /// Expands the whole tree each time the TreeView is loaded.

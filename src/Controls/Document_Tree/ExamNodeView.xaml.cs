@@ -23,7 +23,7 @@ public partial class ExamNodeView
         // The new exam is numbered one past the current count. With 3 exams the name is the
         // Text_Exam resource followed by " 4". After a deletion this can repeat an existing
         // number.
-        var neuname = Properties.Resources.Text_Exam + " " + (AppState.Instance.SelectedExam.Exams.Count + 1);
+        var neuname = Properties.Resources.Text_Exam + " " + (AppState.Instance.SelectedExam.Questions.Count + 1);
         ExamFactory.AddExam(AppState.Instance.SelectedExam, neuname);
         AppState.EnableTestMode();
     }

@@ -76,7 +76,7 @@ public partial class QuestionNodeView
             // The lookup is async but is waited on here with .Result, blocking the UI thread until
             // the parent is found. A parent that is not a QuestionBlock leaves the exam unchanged.
             var parent = AppState.Instance.SelectedExam
-                .FindParentAsync(question).Result;
+                .FindParentOf(question).Result;
             if (parent is QuestionBlock block)
             {
                 ExamFactory.AddQuestion(block,
@@ -91,7 +91,7 @@ public partial class QuestionNodeView
         if (DataContext is Question2 question)
         {
             var parent = AppState.Instance.SelectedExam
-                .FindParentAsync(question).Result;
+                .FindParentOf(question).Result;
             if (parent is QuestionBlock block)
             {
                 ExamFactory.AddQuestion(block,
@@ -106,7 +106,7 @@ public partial class QuestionNodeView
         if (DataContext is Question2 question)
         {
             var parent = AppState.Instance.SelectedExam
-                .FindParentAsync(question).Result;
+                .FindParentOf(question).Result;
             if (parent is QuestionBlock block)
             {
                 ExamFactory.AddQuestion(block,
@@ -121,7 +121,7 @@ public partial class QuestionNodeView
         if (DataContext is Question2 question)
         {
             var parent = AppState.Instance.SelectedExam
-                .FindParentAsync(question).Result;
+                .FindParentOf(question).Result;
             if (parent is QuestionBlock block)
             {
                 ExamFactory.AddQuestion(block,
@@ -136,7 +136,7 @@ public partial class QuestionNodeView
         if (DataContext is Question2 question)
         {
             var parent = AppState.Instance.SelectedExam
-                .FindParentAsync(question).Result;
+                .FindParentOf(question).Result;
             if (parent is QuestionBlock block)
             {
                 ExamFactory.AddQuestion(block,
@@ -151,7 +151,7 @@ public partial class QuestionNodeView
         if (DataContext is Question2 question)
         {
             var parent = AppState.Instance.SelectedExam
-                .FindParentAsync(question).Result;
+                .FindParentOf(question).Result;
             if (parent is QuestionBlock block)
             {
                 ExamFactory.AddQuestion(block,
@@ -185,7 +185,7 @@ public partial class QuestionNodeView
             Mouse.SetCursor(Cursors.Wait);
             RichTextHelper.CopyItemToClipboard(question, false);
             var parent = AppState.Instance.SelectedExam
-                .FindParentAsync(question).Result;
+                .FindParentOf(question).Result;
             if (parent is QuestionBlock block)
             {
                 block.Questions.Remove(question);
@@ -205,7 +205,7 @@ public partial class QuestionNodeView
             try
             {
                 var parent = AppState.Instance.SelectedExam
-                    .FindParentAsync(question).Result;
+                    .FindParentOf(question).Result;
                 if (parent is QuestionBlock block)
                 {
                     // Items are taken from the clipboard with the target block passed in, before
@@ -245,7 +245,7 @@ public partial class QuestionNodeView
             if (MessageBoxResult.Yes == result)
             {
                 var parent = AppState.Instance.SelectedExam
-                    .FindParentAsync(question).Result;
+                    .FindParentOf(question).Result;
                 if (parent is QuestionBlock block)
                 {
                     ExamFactory.RemoveQuestion(block, question);
