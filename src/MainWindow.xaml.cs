@@ -22,6 +22,7 @@ namespace ExamCreator
             // The window is registered in AppState before the license refresh, so anything that
             // refresh touches can reach the window.
             DataClass.AppState.Instance.MainWindow = this;
+            DataClass.AppState.Instance.ContentChanged += AppState_ContentChanged;
             DataClass.AppState.Instance.RefreshLicenseStatus();
 
             var trayNotifier = new ServiceClasses.TrayNotifier();
@@ -91,7 +92,7 @@ namespace ExamCreator
                 // means the next save writes a new file beside the working directory. For example,
                 // "quiz.x" becomes "<cwd>\quiz.vcex".
                 DataClass.AppState.Instance.isDirty = true;
-                DataClass.AppState.Instance.currentFileName = Path.Combine(Directory.GetCurrentDirectory(), Path.GetFileNameWithoutExtension(arguments[1]) + ".vcex");
+                DataClass.AppState.Instance.currentFileName = Path.Combine(Directory.GetCurrentDirectory(), Path.GetFileNameWithoutExtension(CurrentApp.StartupArguments) + ".vcex");
                 DataClass.AppState.Instance.SelectedExam = new DataClass.Exam2(true) { Id = Guid.NewGuid() };
                 CurrentApp.Importer.OpenFile(CurrentApp.StartupArguments);
             }
@@ -378,7 +379,7 @@ namespace ExamCreator
                 {
                     Windows.TextImportWindow textImportWindow = new Windows.TextImportWindow(null);
                     textImportWindow.Owner = this;
-                    textImportWindow.FilePath = openFileDialog.FileName;
+                    textImportWindow.PendingFilePath = openFileDialog.FileName;
                     textImportWindow.ShowDialog();
                 }
 
@@ -584,9 +585,51 @@ namespace ExamCreator
             ServiceClasses.UiHelper.ShowDemoNoticeWindow();
         }
 
-        public void SetCurrentItem(object item, object target = null)
+        /// <summary>
+        /// The tree follows SelectedItem through its binding, and AppState_ContentChanged puts the
+        /// item's editor in EditorGrid.
+        /// </summary>
+        public void NavigateTo(object item, object target = null)
         {
             DataClass.AppState.Instance.SelectedItem = item;
+        }
+
+        public void OpenQuestion(object item)
+        {
+            NavigateTo(item);
+        }
+
+        /// <summary>
+        /// Shows in EditorGrid the editor that serves the selected item; an editor already showing
+        /// that item stays, so a repeated selection keeps its state.
+        /// </summary>
+        private void AppState_ContentChanged(object sender, EventArgs e)
+        {
+            object item = DataClass.AppState.Instance.SelectedItem;
+            if (1 == EditorGrid.Children.Count && (EditorGrid.Children[0] as FrameworkElement).DataContext == item) return;
+            EditorGrid.Children.Clear();
+            UserControl editor = null;
+            if (item is DataClass.Exam2 || item is DataClass.Exam) editor = new Controls.ExamEditorControl();
+            else if (item is DataClass.Exam3) editor = new Controls.StudyTreeControl();
+            else if (item is DataClass.QuestionBlock) editor = new Controls.QuestionsPage();
+            else if (item is DataClass.Question2 question)
+            {
+                switch (question.Type)
+                {
+                    case DataClass.QuestionKind.Heading: editor = new Controls.QuestionEditor(); break;
+                    case DataClass.QuestionKind.Paragraph2: editor = new Controls.MultipleChoices(); break;
+                    case DataClass.QuestionKind.Table2: editor = new Controls.QuestionEditor2(); break;
+                    case DataClass.QuestionKind.Image2: editor = new Controls.HotspotQuestionControl(); break;
+                    case DataClass.QuestionKind.Note: editor = new Controls.ImageAnswerEditor(); break;
+                    case DataClass.QuestionKind.Footer: editor = new Controls.ImageLayoutEditor(); break;
+                    default: editor = new Controls.Question_Unknown(); break;
+                }
+            }
+            if (null != editor)
+            {
+                editor.DataContext = item;
+                EditorGrid.Children.Add(editor);
+            }
         }
 
         private void UpdateButton_Click(object sender, RoutedEventArgs e)
@@ -728,6 +771,19 @@ namespace ExamCreator
         public void RefreshTree()
         {
             documentTree.RefreshTree();
+        }
+
+        /// <summary>
+        /// Called by the file loaders once a file's exam is the selected one.
+        /// </summary>
+        public void Refresh()
+        {
+            RefreshTree();
+        }
+
+        public void RefreshLists()
+        {
+            RefreshTree();
         }
     }
 }
