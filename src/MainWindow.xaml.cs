@@ -772,18 +772,5 @@ namespace ExamCreator
         {
             documentTree.RefreshTree();
         }
-
-        /// <summary>
-        /// Called by the file loaders once a file's exam is the selected one.
-        /// </summary>
-        public void Refresh()
-        {
-            RefreshTree();
-        }
-
-        public void RefreshLists()
-        {
-            RefreshTree();
-        }
     }
 }
