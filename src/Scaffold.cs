@@ -1,21 +1,37 @@
 // Temporary stand-ins for classes whose files are not in the build yet: each goes when its real
 // file comes in (issue 7 deletes this file). Only the members that files in the build call.
-namespace ExamCreator
+namespace ExamCreator.Controls
 {
-    public partial class MainWindow : System.Windows.Window
-    {
-        public void NavigateTo(object item, object target = null) { }
-        public void OpenQuestion(object item) { }
-        public void RefreshTree() { }
-    }
-    public partial class App : System.Windows.Application
-    {
-        public ExamFileImporter Importer = null;
-    }
+    // stand-in until issue 4's file is in the build
+    public class ExamEditorControl : System.Windows.Controls.UserControl { }
+    public class StudyTreeControl : System.Windows.Controls.UserControl { }
+    public class QuestionsPage : System.Windows.Controls.UserControl { }
+    public class QuestionEditor : System.Windows.Controls.UserControl { }
+    public class MultipleChoices : System.Windows.Controls.UserControl { }
+    public class QuestionEditor2 : System.Windows.Controls.UserControl { }
+    public class HotspotQuestionControl : System.Windows.Controls.UserControl { }
+    public class ImageAnswerEditor : System.Windows.Controls.UserControl { }
+    public class ImageLayoutEditor : System.Windows.Controls.UserControl { }
+    public class Question_Unknown : System.Windows.Controls.UserControl { }
 }
 namespace ExamCreator.Windows
 {
-    public class DocumentListWindow : System.Windows.Window { }
-    public class SearchWindow : System.Windows.Window { }
+    // stand-in until issue 4's file is in the build
+    public class QuestionEditorWindow : System.Windows.Window
+    {
+        public QuestionEditorWindow(System.Windows.Window owner, DataClass.Question2 currentQuestion) { }
+        public DataClass.QuestionKind Question = DataClass.QuestionKind.None;
+    }
+
+    // stand-in until issue 5's file is in the build
+    public class ImportProgressWindow : System.Windows.Window
+    {
+        public ImportProgressWindow(DataClass.Exam2 Exam, string PdfPath) { }
+    }
+    public class TextImportWindow : System.Windows.Window
+    {
+        public TextImportWindow(string importFileName = null) { }
+        public string PendingFilePath = null;
+    }
 }
 namespace ExamCreator.ServiceClasses.PDF_Parsers { }

@@ -111,8 +111,5 @@ namespace ExamCreator.DataClass
 			}
 			catch { }
 		}
-
-		// Called when the main window's state changes; the file holds all settings at once.
-		public void Save() => SaveAll();
 	}
 }

@@ -58,12 +58,6 @@ namespace ExamCreator.Tests
             AppPaths.ConfigFilePath = Path.Combine(folder, "settings.json");
             try
             {
-                PrintSettings.WindowSettings.State = 2;
-                PrintSettings.WindowSettings.Save();
-                PrintSettings.WindowSettings.State = 0;
-                PrintSettings.WindowSettings.LoadAll();
-                Assert.Equal(2, PrintSettings.WindowSettings.State);
-
                 PrintSettings.WindowSettings.State = 1;
                 PrintSettings.WindowSettings.SaveAll();
                 PrintSettings.WindowSettings.State = 0;
