@@ -17,4 +17,33 @@ namespace ExamCreator.Windows
     public class DocumentListWindow : System.Windows.Window { }
     public class SearchWindow : System.Windows.Window { }
 }
-namespace ExamCreator.ServiceClasses.PDF_Parsers { }
+namespace ExamCreator.Controls
+{
+    public class DocumentRichTextBox : System.Windows.Controls.RichTextBox { }
+}
+namespace ExamCreator.Controls.Answers
+{
+    public class RichAnswerEditor : System.Windows.Controls.UserControl
+    {
+        public System.Windows.Controls.CheckBox CorrectCheckBox = new System.Windows.Controls.CheckBox();
+        public System.Windows.Controls.Button ActionButton = new System.Windows.Controls.Button();
+        public void unbind() { }
+    }
+    public class RadioAnswerEditor : System.Windows.Controls.UserControl
+    {
+        public System.Windows.Controls.RadioButton CorrectRadio = new System.Windows.Controls.RadioButton();
+        public System.Windows.Controls.Button ActionButton = new System.Windows.Controls.Button();
+        public void unbind() { }
+    }
+    public class AnswerItemControl : System.Windows.Controls.UserControl
+    {
+        public System.Windows.Controls.Button DeleteButton = new System.Windows.Controls.Button();
+    }
+}
+namespace ExamCreator.ServiceClasses
+{
+    public class ZipHelper
+    {
+        public static System.Collections.Generic.List<string> UnzipFile(string publicZipFile, string outFolder) { return null; }
+    }
+}

@@ -24,20 +24,20 @@ namespace ExamCreator.Controls
         /// </summary>
         private void FormatParametersControl_Loaded(object sender, RoutedEventArgs e)
         {
-            questionsTextBox.Text = String.Join("\r\n", FormatParameters.Instance.keywordsQuestions);
-            exhibitsTextBox.Text = String.Join("\r\n", FormatParameters.Instance.keywordsExhibits);
-            referencesTextBox.Text = String.Join("\r\n", FormatParameters.Instance.keywordsReferences);
-            testletsTextBox.Text = String.Join("\r\n", FormatParameters.Instance.keywordsTeslets);
-            answersTextBox.Text = String.Join("\r\n", FormatParameters.Instance.keywordsAnswers);
-            correctAnswersTextBox.Text = String.Join("\r\n", FormatParameters.Instance.keywordsCorrectAnswers);
-            sectionsTextBox.Text = String.Join("\r\n", FormatParameters.Instance.keywordsSections);
-            explanationsTextBox.Text = String.Join("\r\n", FormatParameters.Instance.keywordsExplanations);
-            nameTextBox.Text = String.Join("\r\n", FormatParameters.Instance.keywordsName);
-            numberTextBox.Text = String.Join("\r\n", FormatParameters.Instance.keywordsNumber);
-            dateTextBox.Text = String.Join("\r\n", FormatParameters.Instance.keywordsDate);
-            versionTextBox.Text = String.Join("\r\n", FormatParameters.Instance.keywordsVersion);
-            passingScoreTextBox.Text = String.Join("\r\n", FormatParameters.Instance.keywordsPassingScore);
-            timeLimitTextBox.Text = String.Join("\r\n", FormatParameters.Instance.keywordsTimeLimit);
+            questionsTextBox.Text = String.Join("\r\n", DocumentBuilder.PatternSettings.QuestionEntries);
+            exhibitsTextBox.Text = String.Join("\r\n", DocumentBuilder.PatternSettings.ExhibitEntries);
+            referencesTextBox.Text = String.Join("\r\n", DocumentBuilder.PatternSettings.ReferenceEntries);
+            testletsTextBox.Text = String.Join("\r\n", DocumentBuilder.PatternSettings.TestletEntries);
+            answersTextBox.Text = String.Join("\r\n", DocumentBuilder.PatternSettings.AnswerEntries);
+            correctAnswersTextBox.Text = String.Join("\r\n", DocumentBuilder.PatternSettings.CorrectAnswerEntries);
+            sectionsTextBox.Text = String.Join("\r\n", DocumentBuilder.PatternSettings.SectionEntries);
+            explanationsTextBox.Text = String.Join("\r\n", DocumentBuilder.PatternSettings.ExplanationEntries);
+            nameTextBox.Text = String.Join("\r\n", DocumentBuilder.PatternSettings.NameEntries);
+            numberTextBox.Text = String.Join("\r\n", DocumentBuilder.PatternSettings.NumberEntries);
+            dateTextBox.Text = String.Join("\r\n", DocumentBuilder.PatternSettings.DateEntries);
+            versionTextBox.Text = String.Join("\r\n", DocumentBuilder.PatternSettings.VersionEntries);
+            passingScoreTextBox.Text = String.Join("\r\n", DocumentBuilder.PatternSettings.ScoreEntries);
+            timeLimitTextBox.Text = String.Join("\r\n", DocumentBuilder.PatternSettings.TimeEntries);
         }
 
         /// <summary>
@@ -48,23 +48,23 @@ namespace ExamCreator.Controls
         /// </summary>
         internal void applyDatas()
         {
-            FormatParameters.Instance.keywordsQuestions = questionsTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            FormatParameters.Instance.keywordsExhibits = exhibitsTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            FormatParameters.Instance.keywordsReferences = referencesTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            FormatParameters.Instance.keywordsAnswers = answersTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            FormatParameters.Instance.keywordsCorrectAnswers = correctAnswersTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            FormatParameters.Instance.keywordsSections = sectionsTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            FormatParameters.Instance.keywordsExplanations = explanationsTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            FormatParameters.Instance.keywordsTeslets = testletsTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            FormatParameters.Instance.keywordsName = nameTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            FormatParameters.Instance.keywordsNumber = numberTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            FormatParameters.Instance.keywordsDate = dateTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            FormatParameters.Instance.keywordsVersion = versionTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            FormatParameters.Instance.keywordsPassingScore = passingScoreTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            FormatParameters.Instance.keywordsTimeLimit = timeLimitTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            DocumentBuilder.PatternSettings.QuestionEntries = questionsTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            DocumentBuilder.PatternSettings.ExhibitEntries = exhibitsTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            DocumentBuilder.PatternSettings.ReferenceEntries = referencesTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            DocumentBuilder.PatternSettings.AnswerEntries = answersTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            DocumentBuilder.PatternSettings.CorrectAnswerEntries = correctAnswersTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            DocumentBuilder.PatternSettings.SectionEntries = sectionsTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            DocumentBuilder.PatternSettings.ExplanationEntries = explanationsTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            DocumentBuilder.PatternSettings.TestletEntries = testletsTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            DocumentBuilder.PatternSettings.NameEntries = nameTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            DocumentBuilder.PatternSettings.NumberEntries = numberTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            DocumentBuilder.PatternSettings.DateEntries = dateTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            DocumentBuilder.PatternSettings.VersionEntries = versionTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            DocumentBuilder.PatternSettings.ScoreEntries = passingScoreTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            DocumentBuilder.PatternSettings.TimeEntries = timeLimitTextBox.Text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
             // Saves only after all fourteen lists are assigned, so the saved data never mixes old
             // and new lists.
-            FormatParameters.Instance.saveData();
+            DocumentBuilder.PatternSettings.SaveAll();
         }
     }
 }

@@ -25,37 +25,37 @@ namespace ExamCreator.Controls
         {
             // Need to NewLine strings
             ItemsTextBox01.Text =
-                string.Join("\r\n", PatternSettings.l367c92e53181d1e2f3a57a7b704b35b8);
+                string.Join("\r\n", PatternSettings.QuestionEntries);
             ItemsTextBox02.Text =
-                string.Join("\r\n", PatternSettings.led1adac38b08a3598960b74060fd9408);
+                string.Join("\r\n", PatternSettings.ExhibitEntries);
             // Box 04 is filled before box 03 on purpose; this pairing must stay identical to the
             // one in SaveLines.
             ItemsTextBox04.Text =
-                string.Join("\r\n", PatternSettings.l27e418949d86591901a92ef836180bb7);
+                string.Join("\r\n", PatternSettings.ReferenceEntries);
             ItemsTextBox03.Text =
-                string.Join("\r\n", PatternSettings.l77f1275e9876fca928533004c55bb969);
+                string.Join("\r\n", PatternSettings.TestletEntries);
 
             ItemsTextBox05.Text =
-                string.Join("\r\n", PatternSettings.l53d2e82d8b879692edf3dcef4cc2271e);
+                string.Join("\r\n", PatternSettings.AnswerEntries);
             ItemsTextBox06.Text =
-                string.Join("\r\n", PatternSettings.lb7f7af270ec8a9afe3bb2be2f8420209);
+                string.Join("\r\n", PatternSettings.CorrectAnswerEntries);
             ItemsTextBox07.Text =
-                string.Join("\r\n", PatternSettings.lf45f5cd8928d2f649f7afd28aa3de140);
+                string.Join("\r\n", PatternSettings.SectionEntries);
             ItemsTextBox08.Text =
-                string.Join("\r\n", PatternSettings.l49208919d4cf8caba4ebb01f44544ff8);
+                string.Join("\r\n", PatternSettings.ExplanationEntries);
             ItemsTextBox09.Text =
-                string.Join("\r\n", PatternSettings.lb9de2e6b88aa31391b78ecd75899be7f);
+                string.Join("\r\n", PatternSettings.NameEntries);
             ItemsTextBox10.Text =
-                string.Join("\r\n", PatternSettings.l20dc5dafd1e5cfcc14351d16e35982bb);
+                string.Join("\r\n", PatternSettings.NumberEntries);
             ItemsTextBox11.Text =
-                string.Join("\r\n", PatternSettings.l054aac08791a8794161ac36f5f974c21);
+                string.Join("\r\n", PatternSettings.DateEntries);
 
             ItemsTextBox12.Text =
-                string.Join("\r\n", PatternSettings.lc5772397c76e032e59449586fce0d424);
+                string.Join("\r\n", PatternSettings.VersionEntries);
             ItemsTextBox13.Text =
-                string.Join("\r\n", PatternSettings.l620dbd98350d05e3c60d0420e2b9c0d4);
+                string.Join("\r\n", PatternSettings.ScoreEntries);
             ItemsTextBox14.Text =
-                string.Join("\r\n", PatternSettings.l20fc7e5bc131de30330c8810a7552b2d);
+                string.Join("\r\n", PatternSettings.TimeEntries);
         }
         /// <summary>
         /// Replaces all fourteen lists from the boxes, then calls the final method once after every
@@ -64,56 +64,56 @@ namespace ExamCreator.Controls
         internal void SaveLines()
         {
             // Need to NewLine strings
-            PatternSettings.l367c92e53181d1e2f3a57a7b704b35b8 =
+            PatternSettings.QuestionEntries =
                 ItemsTextBox01.Text.Split
                 (new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            PatternSettings.led1adac38b08a3598960b74060fd9408 =
+            PatternSettings.ExhibitEntries =
                 ItemsTextBox02.Text.Split
                 (new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
             // Box 04 feeds this list and box 03 the next one, matching the crossed order used when
             // loading; swapping either side alone would move entries between the two lists on
             // save.
-            PatternSettings.l27e418949d86591901a92ef836180bb7 =
+            PatternSettings.ReferenceEntries =
                 ItemsTextBox04.Text.Split
                 (new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            PatternSettings.l77f1275e9876fca928533004c55bb969 =
+            PatternSettings.TestletEntries =
                 ItemsTextBox03.Text.Split
                 (new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
-            PatternSettings.l53d2e82d8b879692edf3dcef4cc2271e =
+            PatternSettings.AnswerEntries =
                 ItemsTextBox05.Text.Split
                 (new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            PatternSettings.lb7f7af270ec8a9afe3bb2be2f8420209 =
+            PatternSettings.CorrectAnswerEntries =
                 ItemsTextBox06.Text.Split
                 (new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            PatternSettings.lf45f5cd8928d2f649f7afd28aa3de140 =
+            PatternSettings.SectionEntries =
                 ItemsTextBox07.Text.Split
                 (new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            PatternSettings.l49208919d4cf8caba4ebb01f44544ff8 =
+            PatternSettings.ExplanationEntries =
                 ItemsTextBox08.Text.Split
                 (new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            PatternSettings.lb9de2e6b88aa31391b78ecd75899be7f =
+            PatternSettings.NameEntries =
                 ItemsTextBox09.Text.Split
                 (new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            PatternSettings.l20dc5dafd1e5cfcc14351d16e35982bb =
+            PatternSettings.NumberEntries =
                 ItemsTextBox10.Text.Split
                 (new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            PatternSettings.l054aac08791a8794161ac36f5f974c21 =
+            PatternSettings.DateEntries =
                 ItemsTextBox11.Text.Split
                 (new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
-            PatternSettings.lc5772397c76e032e59449586fce0d424 =
+            PatternSettings.VersionEntries =
                 ItemsTextBox12.Text.Split
                 (new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            PatternSettings.l620dbd98350d05e3c60d0420e2b9c0d4 =
+            PatternSettings.ScoreEntries =
                 ItemsTextBox13.Text.Split
                 (new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            PatternSettings.l20fc7e5bc131de30330c8810a7552b2d =
+            PatternSettings.TimeEntries =
                 ItemsTextBox14.Text.Split
                 (new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
             // Called after all fourteen assignments so it sees the complete set of new lists.
-            PatternSettings.lbd9109f10eadda9c0f316ede9a5e9f53();
+            PatternSettings.SaveAll();
         }
     }
 }

@@ -26,6 +26,8 @@ namespace ExamCreator.DataClass
         public List<string> DateEntries { get; set; }
         public List<string> ScoreEntries { get; set; }
         public List<string> TimeEntries { get; set; }
+        public List<string> ExhibitEntries { get; set; }
+        public List<string> ReferenceEntries { get; set; }
 
         public ImportData()
         {
@@ -44,6 +46,8 @@ namespace ExamCreator.DataClass
             DateEntries = LoadList("dates");
             ScoreEntries = LoadList("scores");
             TimeEntries = LoadList("times");
+            ExhibitEntries = LoadList("exhibits");
+            ReferenceEntries = LoadList("references");
         }
 
         /// <summary>
@@ -92,6 +96,8 @@ namespace ExamCreator.DataClass
             SaveList(DateEntries, "dates");
             SaveList(ScoreEntries, "scores");
             SaveList(TimeEntries, "times");
+            SaveList(ExhibitEntries, "exhibits");
+            SaveList(ReferenceEntries, "references");
         }
 
         /// <summary>

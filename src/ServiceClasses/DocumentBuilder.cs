@@ -73,7 +73,7 @@ namespace ExamCreator.ServiceClasses
                             content = content.Replace(styleJson, "");
                         // Removes the end marker and the "__%}" that closes each opening marker.
                         content = content.Replace("{%__endBlock__%}", "").Replace("__%}", "");
-                        var parsed = RichTextHelper.ParseRichText(content, DataFormats.Text).get();
+                        var parsed = RichTextHelper.ParseRichText(content, DataFormats.Text).GetDocument();
 
                         // Walks backwards so removing a block does not shift the indices still to
                         // be visited.
@@ -490,7 +490,7 @@ namespace ExamCreator.ServiceClasses
         public Question2 CreateNode(string name, ExamCreator.DataClass.Exam exam, QuestionKind type)
         {
             var question = ExamFactory.CreateQuestion(type, false);
-            question.ExamId = exam.ExamId;
+            question.ExamId = exam.Id;
             question.Name = name;
             if (type == QuestionKind.Paragraph2 || type == QuestionKind.Heading)
             {

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ExamCreator.ServiceClasses;
 using ExamCreator.ServiceClasses.PDF_Parsers;
-using ExamCreator.Support_Classes;
 using ExamCreator.Windows;
 using HtmlAgilityPack;
 using ICSharpCode.SharpZipLib.Zip;
@@ -136,7 +135,7 @@ namespace ExamCreator.Windows
             {
                 htmlParser = new HtmlParser();
                 htmlParser.OnProgressChanged += Parser_ProgressChanged;
-                var result = htmlParser.ConvertPdfToRtfAsync(ViewModel.SourceFile).Result;
+                var result = htmlParser.ConvertAsync(ViewModel.SourceFile).Result;
                 htmlParser.OnProgressChanged -= Parser_ProgressChanged;
 
                 e.Result = result;

@@ -349,7 +349,7 @@ namespace ExamCreator.Windows
                         number = Exam.Questions.Count + 1;
                         currentExam = ExamFactory.CreateExam(abt + number, false);
                         if (!string.IsNullOrEmpty(examName))
-                            currentExam.Name = examName;
+                            currentExam.Title = examName;
                         Exam.Questions.Add(currentExam);
                     }
                     else if (DocumentBuilder.MatchesQuestionPattern(lineText))
@@ -376,10 +376,10 @@ namespace ExamCreator.Windows
                             createdExam = true;
                         }
                         var group = new QuestionBlock(true);
-                        number = currentExam.Groups.Count + 1;
-                        group.Name = ACTION_IPA_2013_02 + number;
+                        number = currentExam.Items.Count + 1;
+                        group.Title = ACTION_IPA_2013_02 + number;
                         group.Id = Guid.NewGuid();
-                        currentExam.Groups.Add(group);
+                        currentExam.Items.Add(group);
                         currentParent = group;
                         // Should we attach the first question now
                         if (createdExam)
@@ -420,7 +420,7 @@ namespace ExamCreator.Windows
                         if ( Exam.Questions.Count > 0)
                         {
                             var lastExam = Exam.Questions.Last();
-                            if (0 == lastExam.Questions.Count && 0 == lastExam.Groups.Count)
+                            if (0 == lastExam.Questions.Count && 0 == lastExam.Items.Count)
                             {
                                 createExam = false;
                             }
@@ -447,12 +447,12 @@ namespace ExamCreator.Windows
                         if (( ParseBlock.CaseStudy == block) && !string.IsNullOrEmpty(text.Trim()))
                         {
                             var abt = ACTION_SHAREPOINT;
-                            number = currentExam.Groups.Count + 1;
+                            number = currentExam.Items.Count + 1;
                             var caseStudy = new Exam3(true);
-                            caseStudy.Name = abt + number;
+                            caseStudy.Title = abt + number;
                             caseStudy.Id = Guid.NewGuid();
                             caseStudy.Document = DocumentBuilder.ConvertToFlowDocument(Exam, text.Trim());
-                            currentExam.Groups.Add(caseStudy);
+                            currentExam.Items.Add(caseStudy);
                             currentParent = caseStudy;
                         }
                         if (( ParseBlock.AnswerBlock == block || ParseBlock.CorrectAnswer == block) && string.IsNullOrEmpty(currentQuestion.RightAnswers) && !string.IsNullOrEmpty(text.Trim()))
@@ -877,17 +877,17 @@ namespace ExamCreator.Windows
 
                 foreach (var exam in Exam.Questions)
                 {
-                    if (0 < exam.Groups.Count && 0 < exam.Questions.Count)
+                    if (0 < exam.Items.Count && 0 < exam.Questions.Count)
                     {
                         var group = new QuestionBlock(true);
-                        number = exam.Groups.Count + 1;
-                        group.Name = ACTION_IPA_2013_02 + number;
+                        number = exam.Items.Count + 1;
+                        group.Title = ACTION_IPA_2013_02 + number;
                         group.Id = Guid.NewGuid();
                         foreach (var question in exam.Questions)
                         {
                             group.Questions.Add(question);
                         }
-                        exam.Groups.Add(group);
+                        exam.Items.Add(group);
                         exam.Questions.Clear();
                     }
                 }
@@ -904,7 +904,7 @@ namespace ExamCreator.Windows
                 foreach (var exam in Exam.Questions)
                 {
                     var abc = ACTION_IPA_EXAM + numbering++;
-                    exam.Name = abc;
+                    exam.Title = abc;
                 }
                 createdQuestions.Clear();
 

@@ -1,11 +1,9 @@
 using System;
 using System.Windows;
 using ExamCreator.DataClass;
-using ExamCreator.Options;
 using ExamCreator.ServiceClasses;
 using System.Windows.Controls;
 using ExamCreator.Properties;
-using ExamCreator.ControlClasses;
 using ExamCreator.ServiceClasses.Import;
 using System.Windows.Documents;
 

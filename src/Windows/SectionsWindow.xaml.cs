@@ -35,10 +35,10 @@ namespace ExamCreator.Windows
         {
             // Each pattern list is joined with CRLF so one pattern shows per line in the
             // multi-line editor.
-            Sections.Add(new Section2{Title = "Exams", Body=string.Join("\r\n", DocumentBuilder.PatternSettings.ExamPatterns)});
-            Sections.Add(new Section2{Title = "Question Sets", Body=string.Join("\r\n", DocumentBuilder.PatternSettings.QuestionSetPatterns)});
-            Sections.Add(new Section2{Title = "Case Study", Body=string.Join("\r\n", DocumentBuilder.PatternSettings.CaseStudyPatterns)});
-            Sections.Add(new Section2{Title = "Questions", Body=string.Join("\r\n", DocumentBuilder.PatternSettings.QuestionPatterns)});
+            Sections.Add(new Section2{Title = "Exams", Body=string.Join("\r\n", DocumentBuilder.PatternSettings.ExamEntries)});
+            Sections.Add(new Section2{Title = "Question Sets", Body=string.Join("\r\n", DocumentBuilder.PatternSettings.SetEntries)});
+            Sections.Add(new Section2{Title = "Case Study", Body=string.Join("\r\n", DocumentBuilder.PatternSettings.CaseStudyEntries)});
+            Sections.Add(new Section2{Title = "Questions", Body=string.Join("\r\n", DocumentBuilder.PatternSettings.QuestionEntries)});
             // ItemsSource is assigned after all four sections are added; the plain List raises no
             // change notifications.
             SectionList.ItemsSource = Sections;
@@ -54,30 +54,30 @@ namespace ExamCreator.Windows
                 {
                     // Clear runs on the old list before it is replaced, so any other holder of
                     // that list reference also sees it emptied.
-                    DocumentBuilder.PatternSettings.ExamPatterns.Clear();
+                    DocumentBuilder.PatternSettings.ExamEntries.Clear();
                     // CRLF is reduced to LF before splitting so no pattern keeps a trailing CR. An
                     // empty body yields a list with one empty string, and blank lines are kept as
                     // empty patterns.
-                    DocumentBuilder.PatternSettings.ExamPatterns = item.Body.Replace("\r\n", "\n").Split('\n').ToList();
+                    DocumentBuilder.PatternSettings.ExamEntries = item.Body.Replace("\r\n", "\n").Split('\n').ToList();
                 }
                 else if ("Question Sets" == item.Title)
                 {
-                    DocumentBuilder.PatternSettings.QuestionSetPatterns.Clear();
-                    DocumentBuilder.PatternSettings.QuestionSetPatterns = item.Body.Replace("\r\n", "\n").Split('\n').ToList();
+                    DocumentBuilder.PatternSettings.SetEntries.Clear();
+                    DocumentBuilder.PatternSettings.SetEntries = item.Body.Replace("\r\n", "\n").Split('\n').ToList();
                 }
                 else if ("Case Study" == item.Title)
                 {
-                    DocumentBuilder.PatternSettings.CaseStudyPatterns.Clear();
-                    DocumentBuilder.PatternSettings.CaseStudyPatterns = item.Body.Replace("\r\n", "\n").Split('\n').ToList();
+                    DocumentBuilder.PatternSettings.CaseStudyEntries.Clear();
+                    DocumentBuilder.PatternSettings.CaseStudyEntries = item.Body.Replace("\r\n", "\n").Split('\n').ToList();
                 }
                 else if ("Questions" == item.Title)
                 {
-                    DocumentBuilder.PatternSettings.QuestionPatterns.Clear();
-                    DocumentBuilder.PatternSettings.QuestionPatterns = item.Body.Replace("\r\n", "\n").Split('\n').ToList();
+                    DocumentBuilder.PatternSettings.QuestionEntries.Clear();
+                    DocumentBuilder.PatternSettings.QuestionEntries = item.Body.Replace("\r\n", "\n").Split('\n').ToList();
                 }
             }
             // Saving happens once after all four lists are replaced, never per section.
-            DocumentBuilder.PatternSettings.Save();
+            DocumentBuilder.PatternSettings.SaveAll();
         }
     }
 }

@@ -30,6 +30,7 @@ namespace ExamCreator.Windows
         public TextImportWindow(string importFileName = null)
         {
             InitializeComponent();
+            PendingFilePath = importFileName;
         }
 
         #endregion
@@ -334,7 +335,7 @@ namespace ExamCreator.Windows
         {
             var pdfTextImporter = new DocumentImportWindow();
             pdfTextImporter.Owner = this;
-            pdfTextImporter.ViewModel.PdfFile = filePath;
+            pdfTextImporter.ViewModel.SourceFile = filePath;
             pdfTextImporter.ImportMethod = importMethod;
 
             if (pdfTextImporter.ShowDialog().Value)

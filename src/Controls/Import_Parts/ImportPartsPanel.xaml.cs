@@ -33,7 +33,7 @@ namespace ExamCreator.Controls.Import_Parts
 
             // Parts come first, in their stored order, followed by the exam's own questions. Items
             // in Parts that are neither Exam3 nor QuestionBlock are skipped.
-            foreach (object item in vm.Parts)
+            foreach (object item in vm.Items)
             {
                 if (item is Exam3)
                 {

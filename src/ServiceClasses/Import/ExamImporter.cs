@@ -185,8 +185,8 @@ namespace ExamCreator.ServiceClasses.Import
                                 qs_add_force = true;
                             }
 
-                            QuestionBlock questionSet = new QuestionBlock(true) { Title = "Question Set " + (currentExam.Groups.Count + 1), Id = Guid.NewGuid() };
-                            currentExam.Groups.Add(questionSet);
+                            QuestionBlock questionSet = new QuestionBlock(true) { Title = "Question Set " + (currentExam.Items.Count + 1), Id = Guid.NewGuid() };
+                            currentExam.Items.Add(questionSet);
 
                             currentTestletOrSet = questionSet;
 
@@ -254,9 +254,9 @@ namespace ExamCreator.ServiceClasses.Import
                                 {
                                     if (!string.IsNullOrEmpty(note.Trim()))
                                     {
-                                        Exam3 testlet = new Exam3(true) { Title = "Testlet " + (currentExam.Groups.Count + 1), Id = Guid.NewGuid() };
+                                        Exam3 testlet = new Exam3(true) { Title = "Testlet " + (currentExam.Items.Count + 1), Id = Guid.NewGuid() };
                                         testlet.Document = DocumentBuilder.ConvertToFlowDocument(Exam, note.Trim());
-                                        currentExam.Groups.Add(testlet);
+                                        currentExam.Items.Add(testlet);
                                         currentTestletOrSet = testlet;
                                     }
                                 }
@@ -574,14 +574,14 @@ namespace ExamCreator.ServiceClasses.Import
 
                     foreach (var examItem in Exam.Questions)
                     {
-                        if (0 < examItem.Groups.Count && 0 < examItem.Questions.Count)
+                        if (0 < examItem.Items.Count && 0 < examItem.Questions.Count)
                         {
-                            QuestionBlock questionSet = new QuestionBlock(true) { Title = "Question Set " + (examItem.Groups.Count + 1), Id = Guid.NewGuid() };
+                            QuestionBlock questionSet = new QuestionBlock(true) { Title = "Question Set " + (examItem.Items.Count + 1), Id = Guid.NewGuid() };
                             foreach (var q in examItem.Questions)
                             {
                                 questionSet.Questions.Add(q);
                             }
-                            examItem.Groups.Add(questionSet);
+                            examItem.Items.Add(questionSet);
                             examItem.Questions.Clear();
                         }
                     }
