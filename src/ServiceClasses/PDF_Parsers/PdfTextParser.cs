@@ -79,7 +79,7 @@ namespace ExamCreator.ServiceClasses.PDF_Parsers
             using (var zip = ZipFile.OpenRead(xpsPath))
             {
                 XElement rels = Load(zip, "_rels/.rels");
-                string sequencePath = rels.Elements().First(x => ((string)x.Attribute("Type")).EndsWith("/fixedrepresentation")).Attribute("Target").Value;
+                string sequencePath = Resolve("", rels.Elements().First(x => ((string)x.Attribute("Type")).EndsWith("/fixedrepresentation")).Attribute("Target").Value);
                 int imageNumber = 0;
                 foreach (XElement reference in Load(zip, sequencePath).Elements())
                 {
