@@ -24,8 +24,8 @@ namespace ExamCreator.ServiceClasses.Import
 
     /// <summary>
     /// The import patterns of the text import by key, kept in DocumentBuilder.PatternSettings
-    /// (ImportData, one file per list). Only enabled rules are saved, so a rule switched off
-    /// lasts until the program ends.
+    /// (ImportData, one file per list). Only enabled rules are stored: a rule switched off stays
+    /// in the editor showing it, and the import no longer reads it.
     /// </summary>
     public class ImportCache
     {
