@@ -22,17 +22,6 @@ namespace ExamCreator.Windows
         public QuestionEditorWindow(System.Windows.Window owner, DataClass.Question2 currentQuestion) { }
         public DataClass.QuestionKind Question = DataClass.QuestionKind.None;
     }
-
-    // stand-in until issue 5's file is in the build
-    public class ImportProgressWindow : System.Windows.Window
-    {
-        public ImportProgressWindow(DataClass.Exam2 Exam, string PdfPath) { }
-    }
-    public class TextImportWindow : System.Windows.Window
-    {
-        public TextImportWindow(string importFileName = null) { }
-        public string PendingFilePath = null;
-    }
 }
 namespace ExamCreator.Controls
 {
@@ -55,12 +44,5 @@ namespace ExamCreator.Controls.Answers
     public class AnswerItemControl : System.Windows.Controls.UserControl
     {
         public System.Windows.Controls.Button DeleteButton = new System.Windows.Controls.Button();
-    }
-}
-namespace ExamCreator.ServiceClasses
-{
-    public class ZipHelper
-    {
-        public static System.Collections.Generic.List<string> UnzipFile(string publicZipFile, string outFolder) { return null; }
     }
 }
