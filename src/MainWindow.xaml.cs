@@ -23,6 +23,7 @@ namespace ExamCreator
             // refresh touches can reach the window.
             DataClass.AppState.Instance.MainWindow = this;
             DataClass.AppState.Instance.ContentChanged += AppState_ContentChanged;
+            examToolbar.onAction += CreateItem;
             DataClass.AppState.Instance.RefreshLicenseStatus();
 
             var trayNotifier = new ServiceClasses.TrayNotifier();
