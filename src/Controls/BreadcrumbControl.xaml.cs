@@ -59,13 +59,13 @@ namespace ExamCreator.Controls
 
                 // The parent is a QuestionBlock or an Exam. A block's own parent is fetched so its
                 // exam link lands before it.
-                object ancestors = AppState.Instance.SelectedExam.GetParentAsync(itemData).Result;
+                object ancestors = AppState.Instance.SelectedExam.FindParentOf(itemData).Result;
                 if (ancestors is QuestionBlock)
                 {
                     PathPanel.Children.Insert(0, CreateLink(ancestors));
                     PathPanel.Children.Insert(0, CreateSeparator(" / "));
 
-                    ancestors = AppState.Instance.SelectedExam.GetParentAsync(ancestors).Result;
+                    ancestors = AppState.Instance.SelectedExam.FindParentOf(ancestors).Result;
                 }
                 // If neither type is found, only the root link and the question name show.
                 if (ancestors is Exam)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using ExamCreator.DataClass;
 using ExamCreator.ServiceClasses;
 using ExamCreator.Windows;
@@ -24,10 +25,10 @@ namespace ExamCreator.Controls
     {
       InputDialog dialog = new InputDialog();
       dialog.Owner = AppState.Instance.MainWindow;
-      dialog.Model.Name = "";
+      dialog.Model.Text = "";
       if (dialog.ShowDialog().Value)
       {
-        ExamFactory.AddSection(AppState.Instance.SelectedExam, dialog.Model.Name);
+        ExamFactory.AddSection(AppState.Instance.SelectedExam, dialog.Model.Text);
       }
     }
 
@@ -38,10 +39,10 @@ namespace ExamCreator.Controls
       {
         InputDialog dialog = new InputDialog();
         dialog.Owner = AppState.Instance.MainWindow;
-        dialog.Model.Name = section.Name;
+        dialog.Model.Text = section.Name;
         if (dialog.ShowDialog().Value)
         {
-          section.Name = dialog.Model.Name;
+          section.Name = dialog.Model.Text;
         }
       }
     }
@@ -70,7 +71,7 @@ namespace ExamCreator.Controls
             select.Sections.Remove(section);
             foreach (Exam question in select.Questions)
             {
-              foreach (Question2 answer in question.Answers)
+              foreach (Question2 answer in question.Questions)
               {
                 // Answers with no section, or whose section has the removed section's Id, are
                 // moved to the exam's default section. Matching is by Id, not by reference.
@@ -78,11 +79,11 @@ namespace ExamCreator.Controls
               }
               // Answers nested inside QuestionBlock sub-items need the same move. Sub-items of any
               // other type are skipped.
-              foreach (object obj in question.SubItems)
+              foreach (object obj in question.Items)
               {
                 if (obj is QuestionBlock)
                 {
-                  foreach (Question2 answer in (obj as QuestionBlock).Answers)
+                  foreach (Question2 answer in (obj as QuestionBlock).Questions)
                   {
                     if (null == answer.SectionLink || (null != answer.SectionLink && answer.SectionLink.Id == section.Id)) answer.SectionLink = select.GetOrCreateDefaultSection();
                   }

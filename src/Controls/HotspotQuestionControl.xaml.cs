@@ -37,7 +37,7 @@ namespace ExamCreator.Controls
             RowDefinition r = LayoutGrid.RowDefinitions[1];
 
             if (r != null)
-                r.Height = new GridLength(AppState.AppSession.SplitterHeight, GridUnitType.Pixel);
+                r.Height = new GridLength(AppState.Instance.PreviewWidth, GridUnitType.Pixel);
 
             //--------------------
             // 清除圖片
@@ -100,7 +100,7 @@ namespace ExamCreator.Controls
             {
                 // Tag is bound to the question's ImageId, so this copies the picture shown in the
                 // preview.
-                Guid guid = ImageUtility.ParseGuid(cm.Tag.ToString());
+                Guid guid = ImageUtility.ParseGuidOrEmpty(cm.Tag.ToString());
 
                 ImageItem pic = ImageRegistry.FindImage(guid);
 
@@ -294,7 +294,7 @@ namespace ExamCreator.Controls
             SaveFileDialog dialog = new SaveFileDialog
             {
                 DefaultExt = Properties.Resources.Extension_Jpg,
-                FileName = AppState.AppSession.DocumentStore.GetExportFileName(),
+                FileName = AppState.Instance.SelectedExam.BuildFileName(),
                 Filter = Properties.Resources.DialogFilter_JpgPng
             };
 
@@ -327,7 +327,7 @@ namespace ExamCreator.Controls
                 return;
 
             // The Tag strings come from the XAML: "0.5", "1", "1.5" and "2".
-            double scale = ImageUtility.ParseScale(mi.Tag as string);
+            double scale = ImageUtility.ParseLocalizedDouble(mi.Tag as string);
 
             ImageHelper.ScaleImageControl(cm.Tag as Image, scale, scale);
         }
@@ -418,7 +418,7 @@ namespace ExamCreator.Controls
             {
                 Image img = cm.Tag as Image;
 
-                q.Dependencies.FlipImage(img.Source as BitmapImage);
+                q.Dependencies.AddImage(img.Source as BitmapImage);
             }
         }
 
@@ -615,7 +615,7 @@ namespace ExamCreator.Controls
             RowDefinition r = LayoutGrid.RowDefinitions[1];
 
             if (r != null)
-                AppState.AppSession.SplitterHeight = r.Height.Value;
+                AppState.Instance.PreviewWidth = r.Height.Value;
         }
 
         private void ImageEnlarge_MenuItem_Click(object sender, RoutedEventArgs e)
@@ -635,7 +635,7 @@ namespace ExamCreator.Controls
                 return;
 
             ImageZoomWindow dw = new ImageZoomWindow();
-            dw.Owner = AppState.AppSession.Navigator;
+            dw.Owner = AppState.Instance.MainWindow;
 
             dw.SourceImage.Source = (cm.Tag as Image).Source;
             dw.ShowDialog();

@@ -32,7 +32,7 @@ namespace ExamCreator.Controls
             RowDefinition bottomRow = SplitGrid.RowDefinitions[1];
 
             if (bottomRow != null)
-                bottomRow.Height = new GridLength(DataClass.AppState.AppSession.SplitterHeight, GridUnitType.Pixel);
+                bottomRow.Height = new GridLength(DataClass.AppState.Instance.PreviewWidth, GridUnitType.Pixel);
 
             // The canvas is emptied before the type check, so a DataContext that is not a question
             // leaves no areas behind.
@@ -201,7 +201,7 @@ namespace ExamCreator.Controls
             {
                 // The menu's Tag carries the image id as text. The registry thumbnail for that id
                 // is copied to the clipboard.
-                Guid id = ExamCreator.ServiceClasses.ImageUtility.ParseGuid(cm.Tag.ToString());
+                Guid id = ExamCreator.ServiceClasses.ImageUtility.ParseGuidOrEmpty(cm.Tag.ToString());
 
                 var item = DataClass.ImageRegistry.FindImage(id);
                 if (item != null)
@@ -719,7 +719,7 @@ namespace ExamCreator.Controls
 
             Microsoft.Win32.SaveFileDialog saveDialog = new Microsoft.Win32.SaveFileDialog();
             saveDialog.DefaultExt = ExamCreator.Properties.Resources.Extension_Jpg;
-            saveDialog.FileName = DataClass.AppState.AppSession.DocumentStore.GetFileName();
+            saveDialog.FileName = DataClass.AppState.Instance.SelectedExam.BuildFileName();
             saveDialog.Filter = ExamCreator.Properties.Resources.DialogFilter_JpgPng;
 
             if (saveDialog.ShowDialog().Value)
@@ -744,7 +744,7 @@ namespace ExamCreator.Controls
             if (cm == null || cm.Tag as Image == null)
                 return;
 
-            var scale = ExamCreator.ServiceClasses.ImageUtility.ParseScale(mi.Tag as string);
+            var scale = ExamCreator.ServiceClasses.ImageUtility.ParseLocalizedDouble(mi.Tag as string);
             ExamCreator.ServiceClasses.ImageHelper.ScaleImageControl(cm.Tag as Image, scale, scale);
         }
 
@@ -818,7 +818,7 @@ namespace ExamCreator.Controls
             if (question != null)
             {
                 Image image = cm.Tag as Image;
-                question.Dependencies.ResetImage(image.Source as System.Windows.Media.Imaging.BitmapImage);
+                question.Dependencies.AddImage(image.Source as System.Windows.Media.Imaging.BitmapImage);
             }
         }
 
@@ -1038,7 +1038,7 @@ namespace ExamCreator.Controls
             // The height is stored in pixels, matching the pixel GridLength restored in
             // UserControl_DataContextChanged.
             if (bottomRow != null)
-                DataClass.AppState.AppSession.SplitterHeight = bottomRow.Height.Value;
+                DataClass.AppState.Instance.PreviewWidth = bottomRow.Height.Value;
         }
 
         private void btnContextMenuQuestionDscSize_Click(object sender, RoutedEventArgs e)
@@ -1051,7 +1051,7 @@ namespace ExamCreator.Controls
                 return;
 
             ExamCreator.Windows.ImageZoomWindow zoomWindow = new ExamCreator.Windows.ImageZoomWindow();
-            zoomWindow.Owner = (Window)ExamCreator.DataClass.AppState.AppSession.Navigator;
+            zoomWindow.Owner = (Window)ExamCreator.DataClass.AppState.Instance.MainWindow;
 
             zoomWindow.SourceImage.Source = (cm.Tag as Image).Source;
             zoomWindow.ShowDialog();

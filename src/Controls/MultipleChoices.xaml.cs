@@ -180,7 +180,7 @@ namespace ExamCreator.Controls
             SaveFileDialog savefile = new SaveFileDialog()
             {
                 DefaultExt = Properties.Resources.Extension_Jpg,
-                FileName = AppState.Instance.SelectedExam.GetExamImageFileNameFromGuid(),
+                FileName = AppState.Instance.SelectedExam.BuildFileName(),
                 Filter = Properties.Resources.DialogFilter_JpgPng
             };
 
@@ -267,7 +267,7 @@ namespace ExamCreator.Controls
                 var img = (menu.Tag as Image);
 
                 // The image source must be a BitmapImage, or the cast throws.
-                multipleChoice.Dependencies.ExamImageAdd((BitmapImage)(img.Source));
+                multipleChoice.Dependencies.AddImage((BitmapImage)(img.Source));
             }
         }
 

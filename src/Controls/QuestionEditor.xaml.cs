@@ -52,7 +52,7 @@ namespace ExamCreator.Controls
             // position.
             RowDefinition? left = LayoutGrid.RowDefinitions[1];
             if (left != null)
-                left.Height = new System.Windows.GridLength(DataClass.AppState.AppSession.SplitterHeight, GridUnitType.Pixel);
+                left.Height = new System.Windows.GridLength(DataClass.AppState.Instance.PreviewWidth, GridUnitType.Pixel);
 
             // Handlers are detached and DataContext is cleared before the rows are dropped, so old
             // editors stop writing into the previous question.
@@ -91,10 +91,10 @@ namespace ExamCreator.Controls
             if (this.DataContext as DataClass.Question2 is DataClass.Question2 dgeExam)
             {
                 // Nothing happens once the answer count reaches the length of MaxAnswers.
-                if (dgeExam.Answers.Count >= DataClass.AppState.AppSession.MaxAnswers.Length)
+                if (dgeExam.Answers.Count >= DataClass.AppState.Instance.ProtectedValue.Length)
                     return;
 
-                ServiceClasses.ExamFactory.SaveQuestion(dgeExam);
+                ServiceClasses.ExamFactory.AddAnswer(dgeExam);
 
                 DataClass.AppState.EnableTestMode();
                 RebuildAnswers();
@@ -139,7 +139,7 @@ namespace ExamCreator.Controls
                     {
                         // The context menu Tag is parsed as a Guid to look up the registered
                         // image.
-                        Guid ImageIdentifier = ServiceClasses.ImageUtility.ParseGuid(ctrContextMenu.Tag.ToString());
+                        Guid ImageIdentifier = ServiceClasses.ImageUtility.ParseGuidOrEmpty(ctrContextMenu.Tag.ToString());
                         DataClass.ImageItem? Image = DataClass.ImageRegistry.FindImage(ImageIdentifier);
                         if (Image != null)
                             Clipboard.SetImage((BitmapSource)Image.Thumbnail);
@@ -194,7 +194,7 @@ namespace ExamCreator.Controls
                         Microsoft.Win32.SaveFileDialog ctrDiarog = new Microsoft.Win32.SaveFileDialog()
                         {
                             DefaultExt = ExamCreator.Properties.Resources.Extension_Jpg,
-                            FileName = DataClass.AppState.AppSession.DocumentStore.GetFileName(),
+                            FileName = DataClass.AppState.Instance.SelectedExam.BuildFileName(),
                             Filter = ExamCreator.Properties.Resources.DialogFilter_JpgPng
                         };
 
@@ -220,16 +220,16 @@ namespace ExamCreator.Controls
             // grandparent. Its Tag holds the Image set in TextBox_ContextMenuOpening.
             if (sender is not MenuItem ctrMenuItemAlignment)
                 return;
-            else if ((sender as MenuItem)!.Parent is not MenuItem)
+            if ((sender as MenuItem)!.Parent is not MenuItem)
                 return;
-            else if (((sender as MenuItem)!.Parent as MenuItem)!.Parent is not ContextMenu ctrCntMenu)
+            if (((sender as MenuItem)!.Parent as MenuItem)!.Parent is not ContextMenu ctrCntMenu)
                 return;
-            else if (ctrCntMenu.Tag is not Image ctrImage)
+            if (ctrCntMenu.Tag is not Image ctrImage)
                 return;
 
             // A Tag of "0.5" gives factor 0.5 for both width and height, which keeps the aspect
             // ratio.
-            double width = ServiceClasses.ImageUtility.ParseScale(ctrMenuItemAlignment.Tag as string);
+            double width = ServiceClasses.ImageUtility.ParseLocalizedDouble(ctrMenuItemAlignment.Tag as string);
             ServiceClasses.ImageHelper.ScaleImageControl(ctrImage, width, width);
         }
 
@@ -332,22 +332,22 @@ namespace ExamCreator.Controls
             // The dragged height is saved to the session so later DataContext changes restore it.
             RowDefinition? left = LayoutGrid.RowDefinitions[1];
             if (left != null)
-                DataClass.AppState.AppSession.SplitterHeight = left.Height.Value;
+                DataClass.AppState.Instance.PreviewWidth = left.Height.Value;
         }
 
         private void ResizeImage_Click(object sender, RoutedEventArgs e)
         {
             if (sender is not MenuItem ctrMenuItemImgSize)
                 return;
-            else if ((sender as MenuItem)!.Parent is not MenuItem)
+            if ((sender as MenuItem)!.Parent is not MenuItem)
                 return;
-            else if (((sender as MenuItem)!.Parent as MenuItem)!.Parent is not ContextMenu ctrCntMenu)
+            if (((sender as MenuItem)!.Parent as MenuItem)!.Parent is not ContextMenu ctrCntMenu)
                 return;
-            else if (ctrCntMenu.Tag is not Image ctrImage)
+            if (ctrCntMenu.Tag is not Image ctrImage)
                 return;
 
             ExamCreator.Windows.ImageZoomWindow wsImageResize = new Windows.ImageZoomWindow();
-            wsImageResize.Owner = DataClass.AppState.AppSession.Navigator;
+            wsImageResize.Owner = DataClass.AppState.Instance.MainWindow;
             wsImageResize.SourceImage.Source = ctrImage.Source;
             wsImageResize.ShowDialog();
 

@@ -177,7 +177,7 @@ namespace ExamCreator.Controls
 
             var dialog = new SaveFileDialog();
             dialog.DefaultExt = Properties.Resources.Extension_Jpg;
-            dialog.FileName = AppState.Instance.SelectedExam.GetFileName();
+            dialog.FileName = AppState.Instance.SelectedExam.BuildFileName();
             dialog.Filter = Properties.Resources.DialogFilter_JpgPng;
             // ShowDialog returns bool?. Cancel gives false, so nothing is written.
             if ((bool)dialog.ShowDialog())

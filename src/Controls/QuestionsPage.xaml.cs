@@ -115,7 +115,7 @@ namespace ExamCreator.Controls
             foreach (ExamEntry item in items)
             {
                 Question2 question = item.Source;
-                object o = Instance.SelectedExam.FindParentAsync(question).Result;
+                object o = Instance.SelectedExam.FindParentOf(question).Result;
 
                 if (o is QuestionBlock list)
                 {
@@ -149,7 +149,7 @@ namespace ExamCreator.Controls
             foreach (ExamEntry item in items)
             {
                 Question2 question = item.Source;
-                object o = Instance.SelectedExam.FindParentAsync(question).Result;
+                object o = Instance.SelectedExam.FindParentOf(question).Result;
 
                 if (o is QuestionBlock list)
                 {
@@ -176,7 +176,7 @@ namespace ExamCreator.Controls
             foreach (ExamEntry item in items)
             {
                 Question2 question = item.Source;
-                object o = Instance.SelectedExam.FindParentAsync(question).Result;
+                object o = Instance.SelectedExam.FindParentOf(question).Result;
 
                 if (o is QuestionBlock list)
                 {
@@ -210,7 +210,7 @@ namespace ExamCreator.Controls
             foreach (ExamEntry item in items)
             {
                 Question2 question = item.Source;
-                object o = Instance.SelectedExam.FindParentAsync(question).Result;
+                object o = Instance.SelectedExam.FindParentOf(question).Result;
 
                 if (o is QuestionBlock list)
                 {
@@ -254,13 +254,13 @@ namespace ExamCreator.Controls
 
             if (0 < QuestionList.SelectedItems.Count)
             {
-                foreach (Exam contesto in Instance.SelectedExam.Exams)
+                foreach (Exam contesto in Instance.SelectedExam.Questions)
                 {
-                    if (0 < contesto.Blocks.Count)
+                    if (0 < contesto.Items.Count)
                     {
 
                         MenuItem menuContesto = new MenuItem() { Header = contesto.Title, Tag = contesto };
-                        foreach (QuestionBlock domanda in contesto.Blocks)
+                        foreach (QuestionBlock domanda in contesto.Items)
                         {
                             MenuItem menu = new MenuItem() { Header = domanda.Code, Tag = domanda };
                             menu.Click += MoveToBlock_Click;
@@ -282,7 +282,7 @@ namespace ExamCreator.Controls
                 List<object> content = new List<object>();
                 foreach (ExamEntry item in QuestionList.SelectedItems)
                 {
-                    object o = Instance.SelectedExam.FindParentAsync(item.Source).Result;
+                    object o = Instance.SelectedExam.FindParentOf(item.Source).Result;
 
                     // Each parent is renumbered once even when several selected questions share
                     // it.
@@ -329,7 +329,7 @@ namespace ExamCreator.Controls
                 foreach (ExamEntry item in items)
                 {
                     Question2 question = item.Source;
-                    object q = Instance.SelectedExam.FindParentAsync(question).Result;
+                    object q = Instance.SelectedExam.FindParentOf(question).Result;
 
                     // Only questions that currently sit in a block are moved; each is appended to
                     // the end of the target, including when the target is its own block.
@@ -454,9 +454,9 @@ namespace ExamCreator.Controls
                     // leaving the block columns empty.
                     if (context is Exam contesto)
                     {
-                        if (0 < contesto.Blocks.Count)
+                        if (0 < contesto.Items.Count)
                         {
-                            foreach (QuestionBlock item in contesto.Blocks)
+                            foreach (QuestionBlock item in contesto.Items)
                             {
                                 AddEntries(items, item.Questions, item);
                             }

@@ -555,7 +555,7 @@ namespace ExamCreator.Controls
             SaveFileDialog l_oSaveFileDialog = new SaveFileDialog()
             {
                 DefaultExt = Properties.Resources.Extension_Jpg,
-                FileName = DataClass.AppState.Instance.SelectedExam.CreateImageFileName(),
+                FileName = DataClass.AppState.Instance.SelectedExam.BuildFileName(),
                 Filter = Properties.Resources.DialogFilter_JpgPng,
             };
 
@@ -671,7 +671,7 @@ namespace ExamCreator.Controls
             if (l_oCurrentQuestion != null)
             {
                 Image l_oImage = l_oContextMenu.Tag as Image;
-                l_oCurrentQuestion.Dependencies.RemoveImage((BitmapImage)l_oImage.Source);
+                l_oCurrentQuestion.Dependencies.Images.Remove(DataClass.ImageRegistry.Register((BitmapImage)l_oImage.Source));
             }
         }
 

@@ -97,7 +97,7 @@ namespace ExamCreator.Controls
             // from being duplicated after an add or remove.
             ImagesPanel.Children.Clear();
 
-            if( 0 < vm.Dependencies.ImageCount )
+            if( 0 < vm.Dependencies.Count )
             {
                 foreach( Guid guid in vm.Dependencies.Images )
                 {
@@ -215,7 +215,7 @@ namespace ExamCreator.Controls
             SaveFileDialog dlg = new SaveFileDialog();
             dlg.DefaultExt = Properties.Resources.Extension_Jpg;
             // The default file name comes from the selected exam, not from the picture.
-            dlg.FileName = AppState.Instance.SelectedExam.GenerateSafeFileName();
+            dlg.FileName = AppState.Instance.SelectedExam.BuildFileName();
             dlg.Filter = Properties.Resources.DialogFilter_JpgPng;
 
             if( (bool)dlg.ShowDialog() )

@@ -472,7 +472,7 @@ namespace ExamCreator.Controls
             SaveFileDialog sfd = new SaveFileDialog()
             {
                 DefaultExt = Properties.Resources.Extension_Jpg,
-                FileName = AppState.Instance.SelectedExam.GetSuggestedFileName(),
+                FileName = AppState.Instance.SelectedExam.BuildFileName(),
                 Filter = Properties.Resources.DialogFilter_JpgPng
             };
 

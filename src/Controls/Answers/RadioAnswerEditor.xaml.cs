@@ -63,7 +63,7 @@ public partial class RadioAnswerEditor : UserControl {
 	if( contextMenu.Tag is Image ) {
                 var saveFileDialog = new SaveFileDialog {
                     DefaultExt  = Properties.Resources.Extension_Jpg,
-                    FileName    = AppState.Instance.SelectedExam.GetFileName(),
+                    FileName    = AppState.Instance.SelectedExam.BuildFileName(),
                     Filter      = Properties.Resources.DialogFilter_JpgPng
                 };
                 // show save file saveFileDialog box
@@ -114,9 +114,9 @@ public partial class RadioAnswerEditor : UserControl {
 	if( contextMenu.Tag is Image )
 	if( DataContext is AnswerOption answer ) {
             // The question lookup is waited on before its image is set.
-            var question = AppState.Instance.SelectedExam.FindQuestionAsync( answer ).Result;
+            var question = AppState.Instance.SelectedExam.FindAnswerByKey( answer ).Result;
             var image = contextMenu.Tag as Image;
-            question.Dependencies.SetImage( (BitmapImage)image.Source );
+            question.Dependencies.AddImage( (BitmapImage)image.Source );
             // Both the menu path and the drop path call this after the question image is set.
             OnImageChanged( question );
         }
@@ -127,8 +127,8 @@ public partial class RadioAnswerEditor : UserControl {
         if( e.Data.GetDataPresent( DataFormats.Bitmap ) ) {
             var image = e.Data.GetData( DataFormats.Bitmap ) as BitmapImage;
             if( DataContext is AnswerOption data ) {
-                var question = AppState.Instance.SelectedExam.FindQuestionAsync( data ).Result;
-                question.Dependencies.SetImage( image );
+                var question = AppState.Instance.SelectedExam.FindAnswerByKey( data ).Result;
+                question.Dependencies.AddImage( image );
                 OnImageChanged( question );
             }
         }

@@ -57,7 +57,7 @@ public partial class RichAnswerEditor : UserControl {
 	if( contextMenu.Tag is Image ) {
                 var saveFileDialog = new SaveFileDialog {
                     DefaultExt  = Properties.Resources.Extension_Jpg,
-                    FileName    = AppState.Instance.SelectedExam.GetFileName(),
+                    FileName    = AppState.Instance.SelectedExam.BuildFileName(),
                     Filter      = Properties.Resources.DialogFilter_JpgPng
                 };
                 // show save file dialog box
@@ -110,9 +110,9 @@ public partial class RichAnswerEditor : UserControl {
         if( contextMenu.Tag is Image )
         if( DataContext is AnswerOption answer ) {
             // The lookup is waited on, so the question is known before its image is set.
-            var question = AppState.Instance.SelectedExam.FindQuestionAsync( answer ).Result;
+            var question = AppState.Instance.SelectedExam.FindAnswerByKey( answer ).Result;
             var image = contextMenu.Tag as Image;
-            question.Dependencies.SetImage( (BitmapImage)image.Source );
+            question.Dependencies.AddImage( (BitmapImage)image.Source );
         }
     }
 
@@ -122,8 +122,8 @@ public partial class RichAnswerEditor : UserControl {
         if( e.Data.GetDataPresent( DataFormats.Bitmap ) ) {
             var image = e.Data.GetData( DataFormats.Bitmap ) as BitmapImage;
             if( DataContext is AnswerOption answer ) {
-                var question = AppState.Instance.SelectedExam.FindQuestionAsync( answer ).Result;
-                question.Dependencies.SetImage( image );
+                var question = AppState.Instance.SelectedExam.FindAnswerByKey( answer ).Result;
+                question.Dependencies.AddImage( image );
             }
         }
     }

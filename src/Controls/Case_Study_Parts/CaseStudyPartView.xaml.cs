@@ -43,7 +43,7 @@ namespace ExamCreator.Controls.Case_Study_Parts
             var saveDialog = new SaveFileDialog
             {
                 DefaultExt = Properties.Resources.Extension_Jpg,
-                FileName = AppState.Instance.SelectedExam.l679291b70ef4000416444952bea218a5(),
+                FileName = AppState.Instance.SelectedExam.BuildFileName(),
                 Filter = Properties.Resources.DialogFilter_JpgPng
             };
 

@@ -1,8 +1,7 @@
-using ExamCreator.Clouds.Models;
+using ExamCreator.DataClass;
 using ExamCreator.ServiceClasses;
 using ExamCreator.Windows;
 using Microsoft.Win32;
-using RenneVan;
 using System;
 using System.IO;
 using System.Windows;
@@ -17,23 +16,12 @@ namespace ExamCreator.Controls.Case_Study_Parts
     /// </summary>
     public partial class CaseStudy_Page : UserControl
     {
-        /// <summary>
-        /// Throws InvalidCastException if Application.Current is not an App.
-        /// </summary>
-        public static App CurrentApp
-        {
-            get
-            {
-                return (App)Application.Current;
-            }
-        }
-
         public CaseStudy_Page()
         {
             InitializeComponent();
             // Set after InitializeComponent, so these values take precedence over anything set in
             // markup.
-            contentRichTextBox.FontFamily = new FontFamily(StringProtector.__ds("IjKwyFxNCTX3fWjH20tlAw=="));
+            contentRichTextBox.FontFamily = new FontFamily(TextUtilities.DecryptText("IjKwyFxNCTX3fWjH20tlAw=="));
             contentRichTextBox.FontSize = 12;
         }
         /// <summary>
@@ -50,9 +38,9 @@ namespace ExamCreator.Controls.Case_Study_Parts
                 return;
             var windows = new SaveFileDialog()
             {
-                DefaultExt = StringProtector.__ds("yjW8Jv6QJa4="),
-                FileName = CurrentApp.Session.ActiveExam.GetFileName(),
-                Filter = StringProtector.__ds("kSXbhJiLwAmPU73z1HLuFPfINWZcqe61tH/JtgeZqVTQ5qx5z+8p6Q==")
+                DefaultExt = TextUtilities.DecryptText("yjW8Jv6QJa4="),
+                FileName = AppState.Instance.SelectedExam.BuildFileName(),
+                Filter = TextUtilities.DecryptText("kSXbhJiLwAmPU73z1HLuFPfINWZcqe61tH/JtgeZqVTQ5qx5z+8p6Q==")
             };
             if (windows.ShowDialog().Value)
             {
@@ -77,7 +65,7 @@ namespace ExamCreator.Controls.Case_Study_Parts
             var t = (menuItem.Parent as MenuItem).Parent as ContextMenu;
             if (t == null || !(t.Tag is Image))
                 return;
-            var scale = NumberHelper.ParseDouble(menuItem.Tag as string);
+            var scale = ImageUtility.ParseLocalizedDouble(menuItem.Tag as string);
             ImageHelper.ScaleImageControl(t.Tag as Image, scale, scale);
         }
 
@@ -132,14 +120,14 @@ namespace ExamCreator.Controls.Case_Study_Parts
             var t = (menuItem.Parent as MenuItem).Parent as ContextMenu;
             if (t == null || !(t.Tag is Image))
                 return;
-            var resizeWindow = new ImageResizeWindow();
-            resizeWindow.Owner = CurrentApp.AppMainWindow;
-            resizeWindow.imageCtrl.Source = (t.Tag as Image).Source;
+            var resizeWindow = new ImageZoomWindow();
+            resizeWindow.Owner = AppState.Instance.MainWindow;
+            resizeWindow.SourceImage.Source = (t.Tag as Image).Source;
             resizeWindow.ShowDialog();
             // A factor of exactly 1 leaves the image unchanged. Any other factor scales width and
             // height equally.
-            if (resizeWindow.ScaleFactor != 1)
-                ImageHelper.ScaleImageControl(t.Tag as Image, resizeWindow.ScaleFactor, resizeWindow.ScaleFactor);
+            if (resizeWindow.SelectedZoom != 1)
+                ImageHelper.ScaleImageControl(t.Tag as Image, resizeWindow.SelectedZoom, resizeWindow.SelectedZoom);
         }
     }
 }

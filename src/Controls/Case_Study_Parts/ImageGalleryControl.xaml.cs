@@ -29,7 +29,7 @@ namespace ExamCreator.Controls.Case_Study_Parts
             var image = UiHelper.PickImageFromFile();
             if (image != null)
             {
-                sqn_q.Service.lfd03cd4368b14fe1c409f94d10f8479e(image);
+                sqn_q.Service.AddImage(image);
                 stackImages();
             }
         }
@@ -45,16 +45,16 @@ namespace ExamCreator.Controls.Case_Study_Parts
                 return;
 
             ThumbnailPanel.Children.Clear();
-            if (0 < sqn_q.Service.l95d77a22a6651d02a0e4bcbb54fae96a)
+            if (0 < sqn_q.Service.Count)
             {
-                for (int i = 0; i < sqn_q.Service.l95d77a22a6651d02a0e4bcbb54fae96a; i++)
+                for (int i = 0; i < sqn_q.Service.Count; i++)
                 {
                     Image im = new Image();
                     // Thumbnails are capped at 150x100; the Image default Stretch of Uniform keeps
                     // their aspect ratio inside that box.
                     im.MaxHeight = 100;
                     im.MaxWidth = 150;
-                    im.Source = sqn_q.Service.ld991bfe9cdc621a527713cedc771cba8(i);
+                    im.Source = sqn_q.Service.GetImage(i);
 
                     im.Margin = new Thickness(3);
                     im.ContextMenu = new ContextMenu();
@@ -92,7 +92,7 @@ namespace ExamCreator.Controls.Case_Study_Parts
             if (sqn_q == null)
                 return;
 
-            sqn_q.Service.l62a972ec4b779259e0b6cc03789f415b((int)contextMenu.Tag);
+            sqn_q.Service.RemoveImageAt((int)contextMenu.Tag);
             stackImages();
         }
 

@@ -30,7 +30,7 @@ using System.Windows.Controls;
                 BitmapImage img = ServiceClasses.UiHelper.PickImageFromFile();
                 if (img != null)
                 {
-                    question.Dependencies.Add(img);
+                    question.Dependencies.AddImage(img);
                     DataClass.AppState.EnableTestMode();
                 }
             }
@@ -70,7 +70,7 @@ using System.Windows.Controls;
                                 }
                                 // Each accepted file is added on its own, so dropping three images
                                 // adds three dependencies and calls EnableTestMode three times.
-                                question.Dependencies.Add(image);
+                                question.Dependencies.AddImage(image);
                                 DataClass.AppState.EnableTestMode();
                             }
                         }
@@ -81,7 +81,7 @@ using System.Windows.Controls;
                     if (e.Data.GetDataPresent(DataFormats.Bitmap))
                     {
                         BitmapImage image = e.Data.GetData(DataFormats.Bitmap) as BitmapImage;
-                        question.Dependencies.Add(image);
+                        question.Dependencies.AddImage(image);
                         DataClass.AppState.EnableTestMode();
                     }
                 }
@@ -97,7 +97,7 @@ using System.Windows.Controls;
             DataClass.Question2 question = DataContext as DataClass.Question2;
             if (question != null)
             {
-                question.Dependencies.images.Remove(e);
+                question.Dependencies.Images.Remove(e);
                 DataClass.AppState.EnableTestMode();
             }
         }
