@@ -714,7 +714,7 @@ namespace ExamCreator
                     // or closing it adds nothing.
                     if (questionEditor.ShowDialog().Value)
                     {
-                        ServiceClasses.ExamFactory.AddQuestion(DataClass.AppState.Instance.SelectedItem as DataClass.QuestionBlock, questionEditor.Question);
+                        ServiceClasses.ExamFactory.AddQuestion(DataClass.AppState.Instance.SelectedItem as DataClass.QuestionBlock, questionEditor.SelectedType);
                     }
                     break;
             }

@@ -652,7 +652,7 @@ namespace ExamCreator.Controls
                 // throw.
                 Guid l_iDataImageID = DataClass.ImageRegistry.Register((BitmapImage)l_oImage.Source);
                 l_oCurrentQuestion.ImageId = l_iDataImageID;
-                // This makes QuestionImage re-read ImageId through its binding after the value is
+                // This makes QuestionImage re-read Image through its binding after the value is
                 // set in code.
                 QuestionImage.GetBindingExpression(Image.SourceProperty).UpdateTarget();
             }
