@@ -29,6 +29,7 @@ namespace ExamCreator.Controls
         /// </summary>
         private void OnDataContextChanged( object sender, DependencyPropertyChangedEventArgs e )
         {
+            RefreshImages();
         }
 
         /// <summary>

@@ -15,8 +15,8 @@ namespace ExamCreator.Models
         public string Summary { get; set; }
         public bool IsSelected { get; set; }
 
-        public Question2 Source = null;
-        public QuestionBlock Parent = null;
+        public Question2 Source { get; set; } = null;
+        public QuestionBlock Parent { get; set; } = null;
         public ExamEntry(Question2 source, QuestionBlock parent = null)
         {
             // Code falls back to "-" when no parent block is given; Text does the same when the
