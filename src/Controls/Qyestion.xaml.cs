@@ -555,7 +555,7 @@ namespace ExamCreator.Controls
             SaveFileDialog l_oSaveFileDialog = new SaveFileDialog()
             {
                 DefaultExt = Properties.Resources.Extension_Jpg,
-                FileName = DataClass.AppState.Instance.SelectedExam.CreateImageFileName(),
+                FileName = DataClass.AppState.Instance.SelectedExam.BuildFileName(),
                 Filter = Properties.Resources.DialogFilter_JpgPng,
             };
 
@@ -652,7 +652,7 @@ namespace ExamCreator.Controls
                 // throw.
                 Guid l_iDataImageID = DataClass.ImageRegistry.Register((BitmapImage)l_oImage.Source);
                 l_oCurrentQuestion.ImageId = l_iDataImageID;
-                // This makes QuestionImage re-read ImageId through its binding after the value is
+                // This makes QuestionImage re-read Image through its binding after the value is
                 // set in code.
                 QuestionImage.GetBindingExpression(Image.SourceProperty).UpdateTarget();
             }
@@ -671,7 +671,7 @@ namespace ExamCreator.Controls
             if (l_oCurrentQuestion != null)
             {
                 Image l_oImage = l_oContextMenu.Tag as Image;
-                l_oCurrentQuestion.Dependencies.RemoveImage((BitmapImage)l_oImage.Source);
+                l_oCurrentQuestion.Dependencies.Images.Remove(DataClass.ImageRegistry.Register((BitmapImage)l_oImage.Source));
             }
         }
 
