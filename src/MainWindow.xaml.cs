@@ -608,6 +608,8 @@ namespace ExamCreator
         {
             object item = DataClass.AppState.Instance.SelectedItem;
             if (1 == EditorGrid.Children.Count && (EditorGrid.Children[0] as FrameworkElement).DataContext == item) return;
+            // The old editor lets go of the item's documents, which a new editor may take next.
+            foreach (FrameworkElement oldEditor in EditorGrid.Children) oldEditor.DataContext = null;
             EditorGrid.Children.Clear();
             UserControl editor = null;
             if (item is DataClass.Exam2 || item is DataClass.Exam) editor = new Controls.ExamEditorControl();
