@@ -280,11 +280,13 @@ namespace ExamCreator
         }
 
         /// <summary>
-        /// Saves the exam just opened from the command line under the new file name it was given.
+        /// Saves the exam just opened from the command line under the new file name it was given;
+        /// as with the Save button, nothing is written without a licence.
         /// </summary>
         public void PassLicenseRefreshTarget(string fileName)
         {
-            SaveFile(fileName);
+            if (DataClass.AppState.Instance.RefreshLicenseStatus())
+                SaveFile(fileName);
         }
     }
 }
