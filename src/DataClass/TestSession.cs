@@ -133,7 +133,7 @@ namespace ExamCreator.DataClass
         }
 
         /// <summary>
-        /// Items are released or cleared but stay in the list; only the direct Questions are
+        /// Items are released or cleared but stay in the list; only the direct questions are
         /// removed.
         /// </summary>
         public void ClearContent()
@@ -192,7 +192,7 @@ namespace ExamCreator.DataClass
         }
 
         /// <summary>
-        /// Copies identity and text fields only; the copy starts with empty Items and Questions.
+        /// Copies identity and text fields only; the copy starts with empty items and questions.
         /// </summary>
         public Exam(Exam exam)
         {
@@ -215,13 +215,13 @@ namespace ExamCreator.DataClass
         public int getQuestionsCount()
         {
             int cnt = 0;
-            // Counts marks, not Questions: two Questions with 3 marks each give 6.
+            // Counts marks, not questions: two questions with 3 marks each give 6.
             foreach (Question2 q in Questions) cnt += q.Dependencies.Count;
             return cnt;
         }
 
         /// <summary>
-        /// True only when the exam has no direct Questions and no block in Items has any children.
+        /// True only when the exam has no direct questions and no block in items has any children.
         /// </summary>
         public bool IsEmpty()
         {
