@@ -93,7 +93,7 @@ namespace ExamCreator
                 // means the next save writes a new file beside the working directory. For example,
                 // "quiz.x" becomes "<cwd>\quiz.vcex".
                 DataClass.AppState.Instance.isDirty = true;
-                DataClass.AppState.Instance.currentFileName = Path.Combine(Directory.GetCurrentDirectory(), Path.GetFileNameWithoutExtension(CurrentApp.StartupArguments) + ".vcex");
+                DataClass.AppState.Instance.currentFileName = Path.Combine(Directory.GetCurrentDirectory(), Path.GetFileNameWithoutExtension(arguments[1]) + ".vcex");
                 DataClass.AppState.Instance.SelectedExam = new DataClass.Exam2(true) { Id = Guid.NewGuid() };
                 CurrentApp.Importer.OpenFile(CurrentApp.StartupArguments);
             }
@@ -593,11 +593,6 @@ namespace ExamCreator
         public void NavigateTo(object item, object target = null)
         {
             DataClass.AppState.Instance.SelectedItem = item;
-        }
-
-        public void OpenQuestion(object item)
-        {
-            NavigateTo(item);
         }
 
         /// <summary>

@@ -90,7 +90,7 @@ namespace ExamCreator.Controls
         {
             if (this.DataContext as DataClass.Question2 is DataClass.Question2 dgeExam)
             {
-                // Nothing happens once the answer count reaches the length of MaxAnswers.
+                // Nothing happens once the answer count reaches the length of ProtectedValue.
                 if (dgeExam.Answers.Count >= DataClass.AppState.Instance.ProtectedValue.Length)
                     return;
 

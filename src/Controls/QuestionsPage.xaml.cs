@@ -69,7 +69,7 @@ namespace ExamCreator.Controls
         {
             if (QuestionList.SelectedItem is ExamEntry item)
             {
-                Instance.MainWindow.OpenQuestion(item.Source);
+                Instance.MainWindow.NavigateTo(item.Source);
             }
 
         }

@@ -94,7 +94,7 @@ namespace ExamCreator.Controls
             // showed before.
             if( null == vm ) return;
 
-            // The panel is rebuilt from ImageIds on every call. Clearing first keeps thumbnails
+            // The panel is rebuilt from Dependencies.Images on every call. Clearing first keeps thumbnails
             // from being duplicated after an add or remove.
             ImagesPanel.Children.Clear();
 

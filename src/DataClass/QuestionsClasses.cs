@@ -60,15 +60,6 @@ namespace ExamCreator.DataClass {
             foreach (var q in Questions) q.ClearContent();
             Questions.Clear();
         }
-
-        /// <summary>
-        /// Releases the content of a block taken out of the document.
-        /// </summary>
-        public void RemoveBindings()
-        {
-            if (this is Exam3 testlet) testlet.Release();
-            else ClearContent();
-        }
     }
 
     public class QuestionLink

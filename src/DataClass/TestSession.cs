@@ -174,14 +174,6 @@ namespace ExamCreator.DataClass
             OnPropertyChanged(string.Empty);
         }
 
-        /// <summary>
-        /// Releases the content of an exam taken out of the document.
-        /// </summary>
-        public void RemoveBindings()
-        {
-            ClearContent();
-        }
-
         public Exam(bool _lockItemChange = true)
         {
             TrackChanges = _lockItemChange;

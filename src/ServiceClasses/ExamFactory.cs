@@ -143,15 +143,6 @@ namespace ExamCreator.ServiceClasses
             return question;
         }
 
-        /// <summary>
-        /// Adds a question built elsewhere (the question editor window) to the question set.
-        /// </summary>
-        public static void AddQuestion(QuestionBlock testQuestionSet, Question2 question)
-        {
-            question.Parent = testQuestionSet;
-            testQuestionSet.Questions.Add(question);
-        }
-
         public static AnswerOption CreateAnswer(string answerLetter = "A")
         {
             return new AnswerOption()
@@ -204,7 +195,7 @@ namespace ExamCreator.ServiceClasses
         public static void RemoveExam(Exam2 test, Exam testExam)
         {
             test.Questions.Remove(testExam);
-            testExam.RemoveBindings();
+            testExam.ClearContent();
             // Clearing the parameter affects only this local copy, not the caller's reference.
             testExam = null;
         }
@@ -214,7 +205,7 @@ namespace ExamCreator.ServiceClasses
             if (testExam != null)
             {
                 testExam.Items.Remove(textBlock);
-                textBlock.RemoveBindings();
+                textBlock.Release();
                 textBlock = null;
             }
         }
@@ -224,7 +215,7 @@ namespace ExamCreator.ServiceClasses
             if (testExam != null)
             {
                 testExam.Items.Remove(testQuestionSet);
-                testQuestionSet.RemoveBindings();
+                testQuestionSet.ClearContent();
                 testQuestionSet = null;
             }
         }

@@ -169,8 +169,7 @@ namespace ExamCreator.Windows
                     }
                     else
                     {
-                        // None (no reply) and Unknown (an error the dialog has no text for).
-                        MessageBox.Show(Properties.Resources.TextUnableToConnectToServer, Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
+                        Console.WriteLine("ERROR");
                     }
                 }
             }

@@ -30,7 +30,6 @@ namespace ExamCreator.Windows
         public TextImportWindow(string importFileName = null)
         {
             InitializeComponent();
-            PendingFilePath = importFileName;
         }
 
         #endregion

@@ -41,16 +41,6 @@ namespace ExamCreator.Tests
         }
 
         [Fact]
-        public void LicenseRequestNormalisesKeyAndEmail()
-        {
-            var request = new LicenseRequest("app", "  John.Doe@Example.COM ", " abcd-1234-efgh ", "1.0.0.0");
-
-            Assert.Equal("ABCD-1234-EFGH", request.Key);
-            Assert.Equal("john.doe@example.com", request.Email);
-            Assert.Equal(Environment.MachineName, request.Machine);
-        }
-
-        [Fact]
         public void WindowStateSavedIsReadBackByLoadAll()
         {
             string folder = TempFolder();

@@ -16,6 +16,17 @@ namespace ExamCreator.Controls.Case_Study_Parts
     /// </summary>
     public partial class CaseStudy_Page : UserControl
     {
+        /// <summary>
+        /// Throws InvalidCastException if Application.Current is not an App.
+        /// </summary>
+        public static App CurrentApp
+        {
+            get
+            {
+                return (App)Application.Current;
+            }
+        }
+
         public CaseStudy_Page()
         {
             InitializeComponent();

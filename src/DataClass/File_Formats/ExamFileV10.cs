@@ -14,7 +14,7 @@ namespace ExamCreator.DataClass.File_Formats
         }
 
         /// <summary>
-        /// Each Category gets a fresh Guid written back into its Key, so calling this twice gives
+        /// Each Category gets a fresh Guid written back into its UniqueId, so calling this twice gives
         /// different ids; code linking to these sections must use the ids from the same call.
         /// </summary>
         internal ObservableCollection<Section2> BuildEntries()
