@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using System.Windows;
 using System.Windows.Documents;
 
 namespace ExamCreator.DataClass
@@ -24,7 +25,10 @@ namespace ExamCreator.DataClass
         [JsonIgnore]
         public FlowDocument Document { get; set; }
 
-        public AnswerOption() { }
+        public AnswerOption()
+        {
+            Application.Current.Dispatcher.Invoke(() => { Document = new FlowDocument(); });
+        }
 
         /// <summary>
         /// Copies the values; the document is not shared with the source.

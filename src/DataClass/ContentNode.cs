@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Windows;
 using System.Windows.Documents;
 
 namespace ExamCreator.DataClass
@@ -29,6 +30,11 @@ namespace ExamCreator.DataClass
         public ContentNode Parent { get; set; }
 
         public FlowDocument Document { get; set; }
+
+        public ContentNode()
+        {
+            Application.Current.Dispatcher.Invoke(() => { Document = new FlowDocument(); });
+        }
 
         /// <summary>
         /// Releases the document of this node and of every child, then empties the children.
