@@ -262,7 +262,7 @@ namespace ExamCreator.Controls
                         MenuItem menuContesto = new MenuItem() { Header = contesto.Title, Tag = contesto };
                         foreach (QuestionBlock domanda in contesto.Items)
                         {
-                            MenuItem menu = new MenuItem() { Header = domanda.Code, Tag = domanda };
+                            MenuItem menu = new MenuItem() { Header = domanda.Title, Tag = domanda };
                             menu.Click += MoveToBlock_Click;
 
                             menuContesto.Items.Add(menu);
@@ -373,7 +373,7 @@ namespace ExamCreator.Controls
                     ListViewItem item = QuestionList.ItemContainerGenerator.ContainerFromIndex(0) as ListViewItem;
                     // The header Tag must equal the x:Name of the TextBlock in that column's cell
                     // template; the binding path found there, such as "Source.Name" or
-                    // "Parent.Code", becomes the sort property.
+                    // "Parent.Title", becomes the sort property.
                     TextBlock tb = GetvisualChildByName(item, column.Tag.ToString()) as TextBlock;
                     if (tb != null)
                     {

@@ -42,10 +42,6 @@ namespace ExamCreator.DataClass {
 
         public int Capacity { get; set; } = 20;
 
-        public string Description { get; set; } = "";
-
-        public string Code { get; set; } = "";
-
         /// <summary>
         /// Pass false when building blocks in code, such as while loading, so setting Title does
         /// not count as a user edit.

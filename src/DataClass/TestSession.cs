@@ -160,12 +160,6 @@ namespace ExamCreator.DataClass
         [JsonProperty(PropertyName = "caseStudy")]
         public string caseStudy { get; set; } = "";
 
-        [JsonProperty(PropertyName = "description")]
-        public string Description { get; set; } = "";
-
-        [JsonProperty(PropertyName = "code")]
-        public string Code { get; set; } = "";
-
         /// <summary>
         /// Raises change notifications for every property, so views show values set in code.
         /// </summary>

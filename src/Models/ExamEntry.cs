@@ -21,7 +21,7 @@ namespace ExamCreator.Models
         {
             // Code falls back to "-" when no parent block is given; Text does the same when the
             // section link is null.
-            this.Code = parent?.Code ?? "-";
+            this.Code = parent?.Title ?? "-";
             this.Name = source.Name;
             this.Summary = source.QuestionText;
             this.Category = source.Type;

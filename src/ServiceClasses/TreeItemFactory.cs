@@ -14,7 +14,7 @@ namespace ExamCreator.ServiceClasses
         {
             Controls.ExamControl items =new Controls.ExamControl
             {
-                NameItem = category.Description,
+                NameItem = category.Title,
                 Tag = category,
                 IsExpanded = true,
                 Icon = RichTextHelper.GetIconKind(category),
@@ -27,7 +27,7 @@ namespace ExamCreator.ServiceClasses
         {
             Controls.ExamControl items = new Controls.ExamControl
             {
-                NameItem = qset.Description,
+                NameItem = qset.Title,
                 Tag = qset,
                 IsExpanded = true,
                 Icon = RichTextHelper.GetIconKind(qset),

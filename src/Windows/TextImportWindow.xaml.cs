@@ -92,7 +92,7 @@ namespace ExamCreator.Windows
         private void MenuItem_Click_13(object sender, RoutedEventArgs e) => MenuItem_Click_5(sender, null);
 
         /// <summary>
-        /// Moves the imported questions into the selected exam. Each gets a code made of the
+        /// Moves the imported questions into the selected exam. Each gets a name made of the
         /// DecryptText prefix and a number that FindQuestionByName does not already report. For
         /// example, with 3 existing questions the first candidate suffix is 4, then 5 if 4 is
         /// taken, and so on.
@@ -110,7 +110,7 @@ namespace ExamCreator.Windows
                     code = ExamCreator.ServiceClasses.TextUtilities.DecryptText("OkgQBd63NyO4/Ga+5f9VPA==") + (++num_unit).ToString();
                 }
 
-                unit.Code = code;
+                unit.Title = code;
                 unit.Refresh();
 
                 DataClass.AppState.Instance.SelectedExam.Questions.Add(unit);

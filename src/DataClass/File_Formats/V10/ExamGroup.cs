@@ -46,7 +46,7 @@ namespace ExamCreator.DataClass.File_Formats.V10
 		public ExamGroup(QuestionBlock block)
 		{
 			// Id is left at zero and the block's answers are not copied.
-			Description = block.Description;
+			Description = block.Title;
 			CorrectAnswers = new ObservableCollection<int>();
 		}
 		/// <summary>
@@ -57,7 +57,7 @@ namespace ExamCreator.DataClass.File_Formats.V10
 		{
 			// A new GUID on every conversion, as with the other records.
 			UniqueId = Guid.NewGuid();
-			return new QuestionBlock(true) { Id = UniqueId, Description = Description };
+			return new QuestionBlock(true) { Id = UniqueId, Title = Description };
 		}
 		/// <summary>
 		/// Ez egy kapcsolódó objektum.

@@ -71,7 +71,7 @@ namespace ExamCreator.DataClass.File_Formats.V10
 		{
 			// A new GUID for each conversion. selectedExam is not used here.
 			UniqueId = Guid.NewGuid();
-			Exam3 page = new Exam3(true) { Id = UniqueId, Title3 = Title, Description = Description, Sections = new ObservableCollection<ContentNode>() };
+			Exam3 page = new Exam3(true) { Id = UniqueId, Title3 = Title, Title = Description, Sections = new ObservableCollection<ContentNode>() };
 			foreach (var node in Sections)
 				page.Sections.Add(node.ToContentNode());
 			// Resolves saved image IDs through the loaded references. The images must already have

@@ -59,7 +59,7 @@ namespace ExamCreator.DataClass.File_Formats.V10
 			// Each call gives a new GUID, so the same record loaded twice yields two distinct
 			// exams. Links to this record should use UniqueId only after this call.
 			UniqueId = Guid.NewGuid();
-			return new Exam(true) { Id = UniqueId, Description = Description };
+			return new Exam(true) { Id = UniqueId, Title = Description };
 		}
 	}
 }
