@@ -77,7 +77,9 @@ namespace ExamCreator.DataClass.File_Formats.V10
 			foreach(QuestionNode node in Children)
 			{
 				// Rebuilds the subtree depth-first, in the same order it was saved.
-				contentNode.Children.Add(node.ToContentNode());
+				ContentNode child = node.ToContentNode();
+				child.Parent = contentNode;
+				contentNode.Children.Add(child);
 			}
 			return contentNode;
 		}

@@ -50,7 +50,9 @@ namespace ExamCreator.DataClass.File_Formats.V11
             var model = new DataClass.ContentNode() { Title = Title, Text = Body, Order = Order, Kind = (DataClass.ContentNode.NodeKind)Depth, Children = new ObservableCollection<DataClass.ContentNode>() };
             foreach (var child in Children)
             {
-                model.Children.Add(child.ToModel());
+                var converted = child.ToModel();
+                converted.Parent = model;
+                model.Children.Add(converted);
             }
             return model;
         }
