@@ -152,6 +152,7 @@ namespace ExamCreator.DataClass.File_Formats.V10
 			{
 				// ToAnswerOption copies only the text; the symbol is assigned by position below.
 				AnswerOption option = panel.ToAnswerOption();
+				option.QuestionId = question.Id;
 				// Válaszmező jelének elmentése
 				option.Symbol = AppState.Instance.ProtectedValue[question.Answers.Count].ToString();
 				// Hozzáadjuk a gyűjteményhez.

@@ -108,6 +108,7 @@ namespace ExamCreator.DataClass.File_Formats.V11
             foreach (Answer2 option in Answers)
             {
                 AnswerOption newNew = option.ToModel();
+                newNew.QuestionId = question.Id;
                 // For Heading and Paragraph2 the symbol comes from ProtectedValue indexed by the
                 // answers already added, so the first answer takes index 0, the second index 1.
                 if (question.Type == QuestionKind.Heading || question.Type == QuestionKind.Paragraph2)

@@ -72,6 +72,7 @@ namespace ExamCreator.DataClass.File_Formats.V6
                     {
                         option.Document = FlowDocumentHelper.HtmlToFlowDocument(option.Answer);
                     });
+                    option.QuestionId = model.Id;
                     model.Answers.Add(option);
                 }
             }
@@ -79,7 +80,7 @@ namespace ExamCreator.DataClass.File_Formats.V6
             {
                 // For Table2 the single answer carries the right-answer text, so RightAnswers is
                 // kept both on the question and in its one option.
-                var clozeAnswer = new AnswerOption() { Id = System.Guid.NewGuid(), Answer = model.RightAnswers };
+                var clozeAnswer = new AnswerOption() { Id = System.Guid.NewGuid(), QuestionId = model.Id, Answer = model.RightAnswers };
                 model.Answers.Add(clozeAnswer);
             }
             return model;

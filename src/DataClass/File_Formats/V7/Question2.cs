@@ -90,6 +90,7 @@ namespace ExamCreator.DataClass.File_Formats.V7
                     // The document is built on the UI thread through the dispatcher because this
                     // method can run on a worker thread, where the text would show as nothing.
                     System.Windows.Application.Current.Dispatcher.Invoke(() => { tmpAn.Document = FlowDocumentHelper.HtmlToFlowDocument(tmpAn.Answer); }); // need to do this as it is called from a thread or the text will show as nothing
+                    tmpAn.QuestionId = tmpQ.Id;
                     tmpQ.Answers.Add(tmpAn);
                 }
             }
@@ -100,6 +101,7 @@ namespace ExamCreator.DataClass.File_Formats.V7
                 AnswerOption tmpAn = new AnswerOption()
                 {
                     Id = Guid.NewGuid(),
+                    QuestionId = tmpQ.Id,
                     Answer = tmpQ.RightAnswers
                 };
                 tmpQ.Answers.Add(tmpAn);

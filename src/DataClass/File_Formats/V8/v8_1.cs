@@ -131,6 +131,7 @@ namespace ExamCreator.DataClass.File_Formats.V8
                     {
                         option.Document = ServiceClasses.FlowDocumentHelper.HtmlToFlowDocument(option.Answer);
                     });
+                    option.QuestionId = thisQuestion.Id;
                     thisQuestion.Answers.Add(option);
                 }
             else if (thisQuestion.Type == QuestionKind.Table2)
@@ -140,6 +141,7 @@ namespace ExamCreator.DataClass.File_Formats.V8
                 var blank = new AnswerOption
                 {
                     Id = Guid.NewGuid(),
+                    QuestionId = thisQuestion.Id,
                     Answer = thisQuestion.RightAnswers
                 };
 
