@@ -152,7 +152,7 @@ namespace ExamCreator.DataClass.File_Formats.V7
                     {
                         try
                         {
-                            string restoredQuestion = ExamCreator.ServiceClasses.TextUtilities.SubtractCharCodes(keyPair.PrivateKey, encodedQuestion);
+                            string restoredQuestion = ExamCreator.ServiceClasses.TextUtilities.SubtractCharCodes(importedExam.ApiKey.PrivateKey, encodedQuestion);
 
                             questionJson = ExamCreator.ServiceClasses.ImageUtility.DecodeUtf8Base64(restoredQuestion);
                         }

@@ -103,10 +103,9 @@ namespace ExamCreator.DataClass.File_Formats.V8
                     {
                         try
                         {
-                            // If no key entry was loaded, cacheEntry is null here and the
-                            // resulting exception skips the variation. The record has already been
-                            // read, so the stream stays aligned.
-                            string decrypted = TextUtilities.SubtractCharCodes(cacheEntry.PrivateKey, variationText);
+                            // A variation that still cannot be read is skipped. The record has
+                            // already been read, so the stream stays aligned.
+                            string decrypted = TextUtilities.SubtractCharCodes(importedExam.ApiKey.PrivateKey, variationText);
                             unwrapped = ImageUtility.DecodeUtf8Base64(decrypted);
                         }
                         catch (Exception) { continue; }
