@@ -287,6 +287,8 @@ namespace ExamCreator
         {
             if (DataClass.AppState.Instance.RefreshLicenseStatus())
                 SaveFile(fileName);
+            else
+                DataClass.AppState.Instance.AutoSave = DataClass.AppState.Instance.isDirty = false;
         }
     }
 }
