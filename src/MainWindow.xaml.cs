@@ -509,7 +509,7 @@ namespace ExamCreator
             }
         }
 
-        private void TextColorButton_Click(object sender, RoutedEventArgs e)
+        private void TextColorPicker_DropDownClosed(object sender, EventArgs e)
         {
             var richTextBox = FocusManager.GetFocusedElement(this) as RichTextBox;
             if (null != richTextBox)
