@@ -612,9 +612,9 @@ namespace ExamCreator
             foreach (FrameworkElement oldEditor in EditorGrid.Children) oldEditor.DataContext = null;
             EditorGrid.Children.Clear();
             UserControl editor = null;
-            if (item is DataClass.Exam2 || item is DataClass.Exam) editor = new Controls.ExamEditorControl();
+            if (item is DataClass.Exam2) editor = new Controls.ExamEditorControl();
             else if (item is DataClass.Exam3) editor = new Controls.StudyTreeControl();
-            else if (item is DataClass.QuestionBlock) editor = new Controls.QuestionsPage();
+            else if (item is DataClass.QuestionBlock || item is DataClass.Exam) editor = new Controls.QuestionsPage();
             else if (item is DataClass.Question2 question)
             {
                 switch (question.Type)
