@@ -760,7 +760,10 @@ namespace ExamCreator
                     // or closing it adds nothing.
                     if (questionEditor.ShowDialog().Value)
                     {
-                        ServiceClasses.ExamFactory.AddQuestion(DataClass.AppState.Instance.SelectedItem as DataClass.QuestionBlock, questionEditor.SelectedType);
+                        // A selected question stands for the testlet or question set that holds it.
+                        object container = DataClass.AppState.Instance.SelectedItem;
+                        if (container is DataClass.Question2 question) container = DataClass.AppState.Instance.SelectedExam.FindParentOfItem(question).Result;
+                        if (container is DataClass.QuestionBlock block) ServiceClasses.ExamFactory.AddQuestion(block, questionEditor.SelectedType);
                     }
                     break;
             }
