@@ -509,7 +509,7 @@ namespace ExamCreator
             }
         }
 
-        private void TextColorButton_Click(object sender, RoutedEventArgs e)
+        private void TextColorPicker_DropDownClosed(object sender, EventArgs e)
         {
             var richTextBox = FocusManager.GetFocusedElement(this) as RichTextBox;
             if (null != richTextBox)
@@ -607,9 +607,9 @@ namespace ExamCreator
             foreach (FrameworkElement oldEditor in EditorGrid.Children) oldEditor.DataContext = null;
             EditorGrid.Children.Clear();
             UserControl editor = null;
-            if (item is DataClass.Exam2 || item is DataClass.Exam) editor = new Controls.ExamEditorControl();
+            if (item is DataClass.Exam2) editor = new Controls.ExamEditorControl();
             else if (item is DataClass.Exam3) editor = new Controls.StudyTreeControl();
-            else if (item is DataClass.QuestionBlock) editor = new Controls.QuestionsPage();
+            else if (item is DataClass.QuestionBlock || item is DataClass.Exam) editor = new Controls.QuestionsPage();
             else if (item is DataClass.Question2 question)
             {
                 switch (question.Type)
@@ -755,7 +755,10 @@ namespace ExamCreator
                     // or closing it adds nothing.
                     if (questionEditor.ShowDialog().Value)
                     {
-                        ServiceClasses.ExamFactory.AddQuestion(DataClass.AppState.Instance.SelectedItem as DataClass.QuestionBlock, questionEditor.SelectedType);
+                        // A selected question stands for the testlet or question set that holds it.
+                        object container = DataClass.AppState.Instance.SelectedItem;
+                        if (container is DataClass.Question2 question) container = DataClass.AppState.Instance.SelectedExam.FindParentOfItem(question).Result;
+                        if (container is DataClass.QuestionBlock block) ServiceClasses.ExamFactory.AddQuestion(block, questionEditor.SelectedType);
                     }
                     break;
             }
