@@ -65,11 +65,14 @@ namespace ExamCreator.Tests
         [Fact]
         public void HtmlSurvivesXamlAndBack()
         {
-            string html = "<p>Plain <b>bold</b> and <i>italic</i> [@_img_" + Guid.NewGuid() + "_@]</p>";
+            string html = "<p>Plain <b>bold</b> and <i>italic</i> [@_img_" + Guid.NewGuid() + "_@]</p>"
+                + "<p style=\"text-align:center;margin-left:20px;text-indent:10px\"><span style=\"font-family:Courier New\">x</span>"
+                + "<span style=\"vertical-align:sub\">1</span><span style=\"vertical-align:super\">2</span></p>";
 
             string xaml = HtmlToXamlConverter.ConvertHtmlToXaml(html, true);
 
             Assert.StartsWith("<FlowDocument", xaml);
+            Assert.Contains("<Paragraph TextAlignment=\"Center\" Margin=\"20,Auto,Auto,Auto\" TextIndent=\"10\"><Span FontFamily=\"Courier New\">", xaml);
             Assert.Equal(html, XamlToHtmlConverter.ConvertXamlToHtml(xaml));
         }
     }

@@ -227,8 +227,10 @@ namespace ExamCreator.ServiceClasses.XAML2HTML
                 if (colon < 0)
                     continue;
                 string property = declaration.Substring(0, colon).Trim().ToLowerInvariant();
-                string value = HtmlEntity.DeEntitize(declaration.Substring(colon + 1)).Replace("!important", "").Trim().ToLowerInvariant();
+                string original = HtmlEntity.DeEntitize(declaration.Substring(colon + 1)).Replace("!important", "").Trim();
+                string value = original.ToLowerInvariant();
                 bool isInline = element.Name.LocalName != "Section" && element.Name.LocalName != "TableCell";
+                bool isParagraph = element.Name.LocalName == "Paragraph";
 
                 if (property == "font-size")
                 {
@@ -260,10 +262,36 @@ namespace ExamCreator.ServiceClasses.XAML2HTML
                 {
                     element.SetAttributeValue("TextDecorations", "Underline");
                 }
+                else if (property == "font-family" && value.Length > 0)
+                {
+                    // Font names keep their case; XAML writes them without CSS quotes.
+                    element.SetAttributeValue("FontFamily", original.Replace("\"", "").Replace("'", ""));
+                }
+                else if (property == "vertical-align" && isInline && !isParagraph && (value == "sub" || value == "super"))
+                {
+                    element.SetAttributeValue("BaselineAlignment", value == "sub" ? "Subscript" : "Superscript");
+                }
+                else if (property == "text-align" && (isParagraph || !isInline) && (value == "left" || value == "center" || value == "right" || value == "justify"))
+                {
+                    element.SetAttributeValue("TextAlignment", char.ToUpperInvariant(value[0]) + value.Substring(1));
+                }
+                else if (property == "margin-left" && isParagraph)
+                {
+                    // The other sides stay Auto, so the paragraph keeps its usual spacing.
+                    double margin = ParseFontSize(value);
+                    if (margin > 0)
+                        element.SetAttributeValue("Margin", FormatNumber(margin) + ",Auto,Auto,Auto");
+                }
+                else if (property == "text-indent" && isParagraph)
+                {
+                    double indent = ParseFontSize(value);
+                    if (indent > 0)
+                        element.SetAttributeValue("TextIndent", FormatNumber(indent));
+                }
             }
         }
 
-        // XAML sizes are device-independent pixels (1/96 inch); pt is 1/72 inch.
+        // XAML sizes and lengths are device-independent pixels (1/96 inch); pt is 1/72 inch.
         private static double ParseFontSize(string value)
         {
             Match match = Regex.Match(value, @"^([0-9]*\.?[0-9]+)\s*(px|pt)?$");

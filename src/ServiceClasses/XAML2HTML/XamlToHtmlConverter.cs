@@ -156,10 +156,11 @@ namespace ExamCreator.ServiceClasses.XAML2HTML
         {
             var style = new List<string>();
 
-            string size = (string)element.Attribute("FontSize");
-            double pixels;
-            if (size != null && double.TryParse(size, NumberStyles.Float, CultureInfo.InvariantCulture, out pixels))
-                style.Add("font-size:" + pixels.ToString(CultureInfo.InvariantCulture) + "px");
+            AddPixels(style, "font-size", (string)element.Attribute("FontSize"));
+
+            string family = (string)element.Attribute("FontFamily");
+            if (family != null)
+                style.Add("font-family:" + family);
 
             string color = (string)element.Attribute("Foreground");
             if (color != null && color.StartsWith("#") && color.Length == 9)
@@ -182,7 +183,26 @@ namespace ExamCreator.ServiceClasses.XAML2HTML
             if (underline)
                 style.Add("text-decoration:underline");
 
+            string baseline = (string)element.Attribute("BaselineAlignment");
+            if (baseline == "Subscript" || baseline == "Superscript")
+                style.Add("vertical-align:" + (baseline == "Subscript" ? "sub" : "super"));
+
+            string alignment = (string)element.Attribute("TextAlignment");
+            if (alignment != null)
+                style.Add("text-align:" + alignment.ToLowerInvariant());
+
+            // Only the left side of a margin is carried; the toolbar's indent buttons move only it.
+            AddPixels(style, "margin-left", ((string)element.Attribute("Margin"))?.Split(',')[0]);
+            AddPixels(style, "text-indent", (string)element.Attribute("TextIndent"));
+
             return style.Count == 0 ? "" : " style=\"" + Encode(string.Join(";", style)) + "\"";
+        }
+
+        private static void AddPixels(List<string> style, string property, string value)
+        {
+            double pixels;
+            if (value != null && double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out pixels))
+                style.Add(property + ":" + pixels.ToString(CultureInfo.InvariantCulture) + "px");
         }
 
         private static string Encode(string text)
