@@ -350,7 +350,7 @@ namespace ExamCreator.Windows
                         currentExam = ExamFactory.CreateExam(abt + number, false);
                         if (!string.IsNullOrEmpty(examName))
                             currentExam.Title = examName;
-                        Exam.Questions.Add(currentExam);
+                        Application.Current.Dispatcher.Invoke(() => Exam.Questions.Add(currentExam));
                     }
                     else if (DocumentBuilder.MatchesQuestionPattern(lineText))
                     {
@@ -364,7 +364,7 @@ namespace ExamCreator.Windows
                             var abu = "Exam ";
                             number = Exam.Questions.Count + 1;
                             currentExam = ExamFactory.CreateExam(abu + number, false);
-                            Exam.Questions.Add(currentExam);
+                            Application.Current.Dispatcher.Invoke(() => Exam.Questions.Add(currentExam));
                             number = currentExam.Questions.Count + 1;
                             currentQuestion = builder.CreateNode(ACTION_IPA_114 + number, currentExam, QuestionKind.None);
                             Application.Current.Dispatcher.Invoke(() =>
@@ -379,11 +379,15 @@ namespace ExamCreator.Windows
                         number = currentExam.Items.Count + 1;
                         group.Title = ACTION_IPA_2013_02 + number;
                         group.Id = Guid.NewGuid();
-                        currentExam.Items.Add(group);
-                        currentParent = group;
-                        // Should we attach the first question now
-                        if (createdExam)
-                            group.Questions.Add(currentQuestion);
+                        Application.Current.Dispatcher.Invoke(() =>
+                        {
+                            currentExam.Items.Add(group);
+                            currentParent = group;
+                            // Should we attach the first question now
+                            if (createdExam)
+                                group.Questions.Add(currentQuestion);
+                        }
+                        );
 
                         text = "";
                         block = ParseBlock.QuestionBlock;
@@ -431,7 +435,7 @@ namespace ExamCreator.Windows
                             number = Exam.Questions.Count + 1;
                             currentExam = ExamFactory.CreateExam(abt + number, false);
                             currentParent = null;
-                            Exam.Questions.Add(currentExam);
+                            Application.Current.Dispatcher.Invoke(() => Exam.Questions.Add(currentExam));
                         }
                     }
                     else if (DocumentBuilder.MatchesAnswerPattern(lineText))
@@ -441,7 +445,7 @@ namespace ExamCreator.Windows
                             var abt = ACTION_IPA_EXAM;
                             number = Exam.Questions.Count + 1;
                             currentExam = ExamFactory.CreateExam(abt + number, false);
-                            Exam.Questions.Add(currentExam);
+                            Application.Current.Dispatcher.Invoke(() => Exam.Questions.Add(currentExam));
                             currentParent = currentExam;
                         }
                         if (( ParseBlock.CaseStudy == block) && !string.IsNullOrEmpty(text.Trim()))
@@ -452,7 +456,7 @@ namespace ExamCreator.Windows
                             caseStudy.Title = abt + number;
                             caseStudy.Id = Guid.NewGuid();
                             caseStudy.Document = DocumentBuilder.ConvertToFlowDocument(Exam, text.Trim());
-                            currentExam.Items.Add(caseStudy);
+                            Application.Current.Dispatcher.Invoke(() => currentExam.Items.Add(caseStudy));
                             currentParent = caseStudy;
                         }
                         if (( ParseBlock.AnswerBlock == block || ParseBlock.CorrectAnswer == block) && string.IsNullOrEmpty(currentQuestion.RightAnswers) && !string.IsNullOrEmpty(text.Trim()))
@@ -497,37 +501,37 @@ namespace ExamCreator.Windows
                         {
                             currentQuestion.QuestionDocument = new FlowDocument();
                             currentQuestion.ExplanationDocument = new FlowDocument();
+                            createdQuestions.Add(currentQuestion);
+                            // Need remember parent to be used for group if required
+                            if (null == currentParent)
+                            {
+                                number = currentExam.Questions.Count + 1;
+                                currentQuestion.Name = ACTION_IPA_114 + number;
+                                currentExam.Questions.Add(currentQuestion);
+                            }
+                            else if (currentParent is Exam3)
+                            {
+                                var caseStudy = currentParent as Exam3;
+                                number = caseStudy.Questions.Count + 1;
+                                currentQuestion.Name = ACTION_IPA_114 + number;
+                                caseStudy.Questions.Add(currentQuestion);
+                            }
+                            else if (currentParent is QuestionBlock)
+                            {
+                                var group = currentParent as QuestionBlock;
+                                number = group.Questions.Count + 1;
+                                currentQuestion.Name = ACTION_IPA_114 + number;
+                                group.Questions.Add(currentQuestion);
+                            }
+                            else if (currentParent is DataClass.Exam)
+                            {
+                                var parentExam = currentParent as DataClass.Exam;
+                                number = parentExam.Questions.Count + 1;
+                                currentQuestion.Name = ACTION_IPA_114 + number;
+                                parentExam.Questions.Add(currentQuestion);
+                            }
                         }
                         );
-                        createdQuestions.Add(currentQuestion);
-                        // Need remember parent to be used for group if required
-                        if (null == currentParent)
-                        {
-                            number = currentExam.Questions.Count + 1;
-                            currentQuestion.Name = ACTION_IPA_114 + number;
-                            currentExam.Questions.Add(currentQuestion);
-                        }
-                        else if (currentParent is Exam3)
-                        {
-                            var caseStudy = currentParent as Exam3;
-                            number = caseStudy.Questions.Count + 1;
-                            currentQuestion.Name = ACTION_IPA_114 + number;
-                            caseStudy.Questions.Add(currentQuestion);
-                        }
-                        else if (currentParent is QuestionBlock)
-                        {
-                            var group = currentParent as QuestionBlock;
-                            number = group.Questions.Count + 1;
-                            currentQuestion.Name = ACTION_IPA_114 + number;
-                            group.Questions.Add(currentQuestion);
-                        }
-                        else if (currentParent is DataClass.Exam)
-                        {
-                            var parentExam = currentParent as DataClass.Exam;
-                            number = parentExam.Questions.Count + 1;
-                            currentQuestion.Name = ACTION_IPA_114 + number;
-                            parentExam.Questions.Add(currentQuestion);
-                        }
                         currentAnswer = null;
                     }
                     else
@@ -682,7 +686,7 @@ namespace ExamCreator.Windows
                                         if (null == section)
                                         {
                                             section = ExamFactory.CreateSection(sectionName);
-                                            Exam.Sections.Add(section);
+                                            Application.Current.Dispatcher.Invoke(() => Exam.Sections.Add(section));
                                         }
                                         currentQuestion.SectionLink = section;
                                         block = ParseBlock.None;
@@ -864,42 +868,46 @@ namespace ExamCreator.Windows
                 {
                     currentQuestion.ExplanationDocument = DocumentBuilder.ConvertToFlowDocument(Exam, text.Trim());
                 }
-                if (0 == Exam.Sections.Count)
+                Application.Current.Dispatcher.Invoke(() =>
                 {
-                    Exam.Sections.Add(new Section2 { Id = Guid.NewGuid(), Name = Properties.Resources.Text_DefaultSection });
-                }
-                var defaultSection = Exam.Sections.LastOrDefault();
-                foreach ( var question in createdQuestions)
-                {
-                    if (null == question.SectionLink)
-                        question.SectionLink = defaultSection;
-                }
-
-                foreach (var exam in Exam.Questions)
-                {
-                    if (0 < exam.Items.Count && 0 < exam.Questions.Count)
+                    if (0 == Exam.Sections.Count)
                     {
-                        var group = new QuestionBlock(true);
-                        number = exam.Items.Count + 1;
-                        group.Title = ACTION_IPA_2013_02 + number;
-                        group.Id = Guid.NewGuid();
-                        foreach (var question in exam.Questions)
+                        Exam.Sections.Add(new Section2 { Id = Guid.NewGuid(), Name = Properties.Resources.Text_DefaultSection });
+                    }
+                    var defaultSection = Exam.Sections.LastOrDefault();
+                    foreach ( var question in createdQuestions)
+                    {
+                        if (null == question.SectionLink)
+                            question.SectionLink = defaultSection;
+                    }
+
+                    foreach (var exam in Exam.Questions)
+                    {
+                        if (0 < exam.Items.Count && 0 < exam.Questions.Count)
                         {
-                            group.Questions.Add(question);
+                            var group = new QuestionBlock(true);
+                            number = exam.Items.Count + 1;
+                            group.Title = ACTION_IPA_2013_02 + number;
+                            group.Id = Guid.NewGuid();
+                            foreach (var question in exam.Questions)
+                            {
+                                group.Questions.Add(question);
+                            }
+                            exam.Items.Add(group);
+                            exam.Questions.Clear();
                         }
-                        exam.Items.Add(group);
-                        exam.Questions.Clear();
                     }
-                }
 
-                for (var i = Exam.Questions.Count - 1; 0 <= i; i--)
-                {
-                    var exam = Exam.Questions[i];
-                    if (exam.IsEmpty())
+                    for (var i = Exam.Questions.Count - 1; 0 <= i; i--)
                     {
-                        Exam.Questions.RemoveAt(i);
+                        var exam = Exam.Questions[i];
+                        if (exam.IsEmpty())
+                        {
+                            Exam.Questions.RemoveAt(i);
+                        }
                     }
                 }
+                );
                 var numbering = 1;
                 foreach (var exam in Exam.Questions)
                 {
