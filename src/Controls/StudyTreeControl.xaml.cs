@@ -63,6 +63,8 @@ namespace ExamCreator.Controls
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             ItemsPanel.Children.Clear();
+            empty_CaseStudy.DataContext = null;
+            empty_File.DataContext = null;
             empty_CaseStudy.Visibility = Visibility.Collapsed;
             empty_File.Visibility = Visibility.Collapsed;
 
