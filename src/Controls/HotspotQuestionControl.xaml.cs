@@ -386,7 +386,7 @@ namespace ExamCreator.Controls
             if (null != result &&
                 null != result.VisualHit as System.Windows.Controls.Image)
             {
-                ContextMenu cm = this.FindResource("rtbContextMenuQuestion") as ContextMenu;
+                ContextMenu cm = this.FindResource(rtb == ExplanationEditor ? "rtbContextMenuExplanation" : "rtbContextMenuQuestion") as ContextMenu;
 
                 // The hit image travels in Tag. The save, scale, flip, set-as-picture and zoom
                 // handlers all read it from there and return if it is not an Image.

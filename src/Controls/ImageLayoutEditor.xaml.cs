@@ -791,11 +791,11 @@ namespace ExamCreator.Controls
         {
             DocumentRichTextBox rtb = sender as DocumentRichTextBox;
             var result = System.Windows.Media.VisualTreeHelper.HitTest(rtb, Mouse.GetPosition(rtb));
-            // Opens the question menu itself only when the right-click hits an Image. Any other
+            // Opens the box's own menu itself only when the right-click hits an Image. Any other
             // right-click is left unhandled.
             if (result != null && result.VisualHit is Image)
             {
-                ContextMenu contextMenu = this.FindResource("rtbContextMenuQuestion") as ContextMenu;
+                ContextMenu contextMenu = this.FindResource(rtb == ExplanationEditor ? "rtbContextMenuExplanation" : "rtbContextMenuQuestion") as ContextMenu;
 
                 contextMenu.Tag = result.VisualHit as Image;
 

@@ -247,7 +247,7 @@ namespace ExamCreator.Controls
             // handlers. Handled stops the default menu from opening as well.
             if (r != null && (r.VisualHit is Image))
             {
-                var contextMenu = this.FindResource("rtbContextMenuQuestion") as ContextMenu;
+                var contextMenu = this.FindResource(richtext == ExplanationEditor ? "rtbContextMenuExplanation" : "rtbContextMenuQuestion") as ContextMenu;
                 contextMenu.Tag = r.VisualHit;
                 contextMenu.IsOpen = true;
                 e.Handled = true;

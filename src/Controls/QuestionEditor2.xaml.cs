@@ -157,7 +157,7 @@ namespace ExamCreator.Controls
 
             if (hitResult != null && hitResult.VisualHit is Image)
             {
-                ContextMenu contextMenu = FindResource("rtbContextMenuQuestion") as ContextMenu;
+                ContextMenu contextMenu = FindResource(textBox == ExplanationText ? "rtbContextMenuExplanation" : "rtbContextMenuQuestion") as ContextMenu;
                 // The hit Image is kept in Tag so the image handlers can reach it through the
                 // menu's Parent chain.
                 contextMenu.Tag = hitResult.VisualHit;

@@ -626,7 +626,7 @@ namespace ExamCreator.Controls
             // event is left unhandled.
             if (l_oResult != null && l_oResult.VisualHit as Image != null)
             {
-                ContextMenu l_oMenu = (ContextMenu)(this.FindResource("rtbContextMenuQuestion"));
+                ContextMenu l_oMenu = (ContextMenu)(this.FindResource(l_oRtb == ExplanationEditor ? "rtbContextMenuExplanation" : "rtbContextMenuQuestion"));
                 // The clicked Image is kept in the menu's Tag. The menu items read it back and
                 // return early when the Tag is not an Image.
                 l_oMenu.Tag = l_oResult.VisualHit;
