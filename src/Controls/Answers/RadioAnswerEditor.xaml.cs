@@ -86,7 +86,7 @@ public partial class RadioAnswerEditor : UserControl {
 	if( contextMenu.Tag is Image ) {
                 var image = contextMenu.Tag as Image;
                 var size = ImageUtility.ParseLocalizedDouble( menuItem.Tag as string );
-                ImageHelper.ScaleImageControl( image, size, size );
+                ImageHelper.ScaleImageControl( image, size / image.Source.Width, size / image.Source.Height );
             }
     }
 

@@ -81,7 +81,7 @@ public partial class RichAnswerEditor : UserControl {
                 // The Tag text, such as "200", is parsed as a double and used for both width and
                 // height.
                 var size = ImageUtility.ParseLocalizedDouble( menuItem.Tag as string );
-                ImageHelper.ScaleImageControl( contextMenu.Tag as Image, size, size );
+                ImageHelper.ScaleImageControl( contextMenu.Tag as Image, size / ( contextMenu.Tag as Image ).Source.Width, size / ( contextMenu.Tag as Image ).Source.Height );
             }
     }
 
