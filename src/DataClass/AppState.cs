@@ -167,7 +167,7 @@ namespace ExamCreator.DataClass
             var parent = AppState.Instance.SelectedExam.FindParentOfItem(item).Result;
             if (parent is Exam exam)
             {
-                exam.Items.Remove(item);
+                exam.Questions.Remove(item);
             }
             else if (parent is QuestionBlock block)
             {

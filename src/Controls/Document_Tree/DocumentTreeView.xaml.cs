@@ -61,11 +61,11 @@ namespace ExamCreator.Controls.Document_Tree
                             /* Вопрос перетаскивается на набор вопросов: */
                             object sourceParent = AppState.Instance.SelectedExam.FindParentOfItem(dragedNode).Result;
                             // Dropping on the set that already holds the question does nothing.
-                            // Removing before adding keeps the question in one set at a time.
-                            if (sourceParent != nodeDropTarget && sourceParent is QuestionBlock set)
+                            // MoveItem keeps the question in one container at a time, whether a
+                            // set or the exam that holds it directly.
+                            if (sourceParent != nodeDropTarget && sourceParent != null)
                             {
-                                set.Questions.Remove(dragedNode);
-                                nodeDropTarget.Questions.Add(dragedNode);
+                                AppState.Instance.SelectedExam.MoveItem(dragedNode, sourceParent, nodeDropTarget);
                                 AppState.EnableTestMode();
                             }
                         }
@@ -82,10 +82,9 @@ namespace ExamCreator.Controls.Document_Tree
                                 // A question dropped on another question moves to the end of that
                                 // question's set, not beside it. Within the same set nothing
                                 // changes, so this cannot reorder.
-                                if (sourceParent != targetParent && sourceParent is QuestionBlock sourceSet && targetParent is QuestionBlock targetSet)
+                                if (sourceParent != targetParent && sourceParent != null && targetParent != null)
                                 {
-                                    sourceSet.Questions.Remove(dragedNode);
-                                    targetSet.Questions.Add(dragedNode);
+                                    AppState.Instance.SelectedExam.MoveItem(dragedNode, sourceParent, targetParent);
                                     AppState.EnableTestMode();
                                 }
                             }
@@ -373,15 +372,21 @@ namespace ExamCreator.Controls.Document_Tree
                                 {
                                     if (MessageBoxResult.Yes == MessageBox.Show(Properties.Resources.Text_QuestionDeleteQuestion, Properties.Resources.AppName, MessageBoxButton.YesNo, MessageBoxImage.Question))
                                     {
-                                        // A question's parent comes from FindParentOfItem and must
-                                        // be a QuestionBlock. Testlets and sets use FindParentOf
-                                        // instead and must sit in an Exam.
+                                        // A question's parent comes from FindParentOfItem and is
+                                        // a QuestionBlock, or the Exam that holds it directly.
+                                        // Testlets and sets use FindParentOf instead and must sit
+                                        // in an Exam.
                                         object parent = AppState.Instance.SelectedExam.FindParentOfItem(question).Result;
                                         QuestionBlock parentSet = parent as QuestionBlock;
 
                                         if (parentSet != null)
                                         {
                                             ExamFactory.RemoveQuestion(parentSet, question);
+                                            AppState.EnableTestMode();
+                                        }
+                                        else if (parent is Exam parentExam)
+                                        {
+                                            parentExam.Questions.Remove(question);
                                             AppState.EnableTestMode();
                                         }
                                     }

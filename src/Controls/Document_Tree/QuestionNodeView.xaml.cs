@@ -251,6 +251,11 @@ public partial class QuestionNodeView
                     ExamFactory.RemoveQuestion(block, question);
                     AppState.EnableTestMode();
                 }
+                else if (parent is Exam exam)
+                {
+                    exam.Questions.Remove(question);
+                    AppState.EnableTestMode();
+                }
             }
         }
     }
