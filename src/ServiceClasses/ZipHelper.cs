@@ -62,6 +62,9 @@ namespace ExamCreator.ServiceClasses
                             {
                                 Directory.CreateDirectory(directory);
                             }
+                            // A directory entry only needs its folder.
+                            if (entry.IsDirectory)
+                                continue;
                             using (FileStream streamWriter = File.Create(filePath))
                             {
                                 var buffer = new byte[4096];
