@@ -591,6 +591,7 @@ namespace ExamCreator.ServiceClasses.Import
                 catch (Exception)
                 {
                     worker.ReportProgress((int)ImportStage.Finish, progressUserState);
+                    throw;
                 }
 
                 e.Result = "";
@@ -603,6 +604,13 @@ namespace ExamCreator.ServiceClasses.Import
             };
             backgroundWorker.RunWorkerCompleted += (sender, e) =>
             {
+                // A failed parse is reported and its half-built questions are not handed on.
+                if (e.Error != null)
+                {
+                    RichTextHelper.LogException(e.Error);
+                    MessageBox.Show(e.Error.Message, Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
+                    Exam.Questions.Clear();
+                }
                 this.OnImportProgressCompleted?.Invoke(this, null);
             };
 
