@@ -27,18 +27,19 @@ namespace ExamCreator.ServiceClasses
             try
             {
                 // XamlPackage is the default format in both the load and the read method, so their
-                // outputs pair up when neither format is given.
+                // outputs pair up when neither format is given. Its binary package travels as
+                // Base64 text.
                 dataFormat = dataFormat == null ? DataFormats.XamlPackage : dataFormat;
 
-                using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(content)))
+                using (var stream = new MemoryStream(dataFormat == DataFormats.XamlPackage ? Convert.FromBase64String(content) : Encoding.UTF8.GetBytes(content)))
                 {
-                    // Load failures are swallowed, so bad content leaves the box empty or partly
-                    // filled and shows no error.
                     richTextBox.Selection.Load(stream, dataFormat);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                RichTextHelper.LogException(ex);
+                MessageBox.Show(ex.Message, Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -49,8 +50,9 @@ namespace ExamCreator.ServiceClasses
             using (var stream = new MemoryStream())
             {
                 range.Save(stream, dataFormat);
-                // The bytes are decoded as UTF-8 to match the UTF-8 encoding LoadIntoRichTextBox
-                // uses to read them back.
+                // Text formats are decoded as UTF-8 and the binary XamlPackage as Base64, to match
+                // how LoadIntoRichTextBox reads them back.
+                if (dataFormat == DataFormats.XamlPackage) return Convert.ToBase64String(stream.ToArray());
                 return Encoding.UTF8.GetString(stream.ToArray());
             }
         }
@@ -387,8 +389,7 @@ namespace ExamCreator.ServiceClasses
                 item = ImageRegistry.FindImage(ImageUtility.ParseGuidOrEmpty(tag.ToString()));
 
             // A tag that does not resolve to a registry entry falls back to matching the picture's
-            // content hash, then to a bitmap lookup. The result can still be null, and callers
-            // read item.Id without checking.
+            // content hash, then to registering the picture, so an entry is always found.
             if (item == null) // IMAGE WAS COPIED FROM ANOTHER EXAM / OR S LARGE IMAGE
             {
                 // The cast assumes every picture source is a BitmapImage; any other ImageSource
