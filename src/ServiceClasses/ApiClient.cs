@@ -33,10 +33,10 @@ namespace ExamCreator.ServiceClasses
                         StringBuilder builder = new StringBuilder(url);
                         foreach (var key in parameters.AllKeys)
                         {
-                            // Each pair is appended raw, with no URL encoding, so url must already
-                            // end with "?" or "&". Example: url "a?" with x=1,y=2 gives
-                            // "a?x=1&y=2&", and the trailing "&" is cut.
-                            builder.Append($"{key}={parameters[key]}&");
+                            // Each pair is appended URL-encoded, and url must already end with
+                            // "?" or "&". Example: url "a?" with x=1,y=2 gives "a?x=1&y=2&", and
+                            // the trailing "&" is cut.
+                            builder.Append($"{WebUtility.UrlEncode(key)}={WebUtility.UrlEncode(parameters[key])}&");
                         }
                         // An empty collection makes Length - 1 cut the last character of url
                         // itself.
@@ -74,9 +74,8 @@ namespace ExamCreator.ServiceClasses
             string param = "";
             foreach (var key in parameters.AllKeys)
             {
-                // Values are joined without URL encoding, so "&" or "=" inside a value splits into
-                // extra fields.
-                param += "&" + key + "=" + parameters[key];
+                // Keys and values are URL-encoded, so "&" or "=" inside a value stays in its field.
+                param += "&" + WebUtility.UrlEncode(key) + "=" + WebUtility.UrlEncode(parameters[key]);
             }
             // The leading "&" from the first pair is dropped; an empty collection leaves an empty
             // body.
@@ -133,7 +132,7 @@ namespace ExamCreator.ServiceClasses
             string param = "";
             foreach (var key in parameters.AllKeys)
             {
-                param += "&" + key + "=" + parameters[key];
+                param += "&" + WebUtility.UrlEncode(key) + "=" + WebUtility.UrlEncode(parameters[key]);
             }
             if (!string.IsNullOrEmpty(param) && 0 < param.Length) param = param.Substring(1);
 
