@@ -45,6 +45,8 @@ namespace ExamCreator.DataClass
             using (System.IO.MemoryStream stream = new System.IO.MemoryStream(buffer))
             {
                 bmi.BeginInit();
+                // OnLoad reads the whole stream during EndInit, as the stream is disposed below.
+                bmi.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
                 bmi.StreamSource = stream;
                 bmi.EndInit();
 

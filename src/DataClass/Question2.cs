@@ -236,6 +236,8 @@ namespace ExamCreator.DataClass
         }
         ~Question2()
         {
+            // A discarded question must not mark the document changed.
+            TrackChanges = false;
             ClearContent();
         }
 
@@ -265,8 +267,6 @@ namespace ExamCreator.DataClass
             {
                 this.Dependencies.Images.Add(g);
             }
-            foreach (var g in sourceQuestion.Dependencies.Images)
-                this.Dependencies.Images.Add(g);
             #endregion
 
             #region answers

@@ -32,6 +32,14 @@ namespace ExamCreator.ServiceClasses
                     return new List<Image>();
                 return new List<Image>(new[] { image });
             }
+            if (block is List)
+            {
+                return ((List)block).ListItems.SelectMany(x => x.Blocks).SelectMany(GetImages);
+            }
+            if (block is Section)
+            {
+                return ((Section)block).Blocks.SelectMany(GetImages);
+            }
             throw new InvalidOperationException("Unknown block type: " + block.GetType());
         }
     }

@@ -39,6 +39,9 @@ namespace ExamCreator.ServiceClasses
                                         var client = new WebClient();
                                         client.DownloadFileCompleted += (sender, e) =>
                                         {
+                                            client.Dispose();
+                                            // A failed or cancelled download leaves no whole archive to unzip.
+                                            if (e.Error != null || e.Cancelled) return;
                                             var extractedFiles = ZipHelper.UnzipFile(zipPath, AppPaths.TempDirectory);
                                             var firstFile = extractedFiles.FirstOrDefault();
                                             if (!string.IsNullOrEmpty(firstFile))
