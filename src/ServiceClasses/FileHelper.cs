@@ -143,6 +143,7 @@ namespace ExamCreator.ServiceClasses
             }
             catch
             {
+                throw;
             }
         }
     }

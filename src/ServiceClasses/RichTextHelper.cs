@@ -363,6 +363,7 @@ namespace ExamCreator.ServiceClasses
 				// cursor showing.
 				Mouse.SetCursor(Cursors.Arrow);
 				LogException(ex);
+				MessageBox.Show(ex.Message, Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
 			}
 			return null;
 		}

@@ -21,7 +21,7 @@ namespace ExamCreator.ServiceClasses.PDF_Parsers
 
         private void ReportProgress(int total, int current)
         {
-            int percent = RichTextHelper.ComputePercent(total, ++current);
+            int percent = RichTextHelper.ComputePercent(total, current);
             OnProgressChanged?.Invoke(this, percent);
         }
         public event EventHandler<int> OnProgressChanged;
@@ -39,6 +39,7 @@ namespace ExamCreator.ServiceClasses.PDF_Parsers
                 // A new Guid per call keeps concurrent imports from sharing or overwriting one
                 // folder.
                 string tempFolder = FileSystemHelper.TryGetDirectory("tmp." + Guid.NewGuid().ToString());
+                currentStep = 0;
                 if (!copyPdfHtmlToTempFolder(tempFolder, pdfPath)) return null;
                 if (IsCancelled) { FileSystemHelper.DeleteDirectory(tempFolder); return null; }
 
@@ -52,6 +53,7 @@ namespace ExamCreator.ServiceClasses.PDF_Parsers
                     if (string.IsNullOrEmpty(content)) { FileSystemHelper.DeleteDirectory(tempFolder); return null; }
                     // Each jpg is one progress step while the images are registered.
                     totalSteps = Directory.GetFiles(tempFolder, "*.jpg").Count();
+                    currentStep = 0;
                     // Must run before ConvertContent, which only sees the final image id markers.
                     content = ReplaceImagePlaceholders(tempFolder, content);
 
