@@ -42,12 +42,21 @@ namespace ExamCreator.Windows
         private void OnClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // Cancellation is only requested; DoWork never checks it, so the worker runs to its
-            // end and Cancelled stays false.
-            if (worker.IsBusy) worker.CancelAsync();
+            // end and Cancelled stays false. Its completion is unhooked, so it cannot set
+            // DialogResult on the closed window.
+            if (worker.IsBusy) { worker.CancelAsync(); worker.RunWorkerCompleted -= Worker_RunWorkerCompleted; }
         }
 
         private void Worker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
+            // A failed run ends the dialog with false, so the caller parses nothing.
+            if (null != e.Error)
+            {
+                ServiceClasses.RichTextHelper.LogException(e.Error);
+                MessageBox.Show(e.Error.Message, Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
+                DialogResult = false;
+                return;
+            }
             if (null != e.Result) ImportedText = e.Result.ToString();
             // Setting DialogResult closes the window, which is why completion ends the dialog with
             // no button press.
@@ -83,13 +92,13 @@ namespace ExamCreator.Windows
                 ReplaceTags(editor, "testlets", "\r\n[=tl>>>=]\r\n");
                 ReplaceTags(editor, "qset", "\r\n[=qs>>>=]\r\n");
 
-                // If any step throws, the catch leaves e.Result null and the caller keeps its
-                // original text.
+                // If any step throws, the exception reaches RunWorkerCompleted as e.Error.
                 Application.Current.Dispatcher.Invoke(new Action(() => { e.Result = editor.Rtf; }));
                 Application.Current.Dispatcher.Invoke(new Action(() => Console.WriteLine(editor.Text)));
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
