@@ -30,6 +30,7 @@ namespace ExamCreator.Windows
         public TextImportWindow(string importFileName = null)
         {
             InitializeComponent();
+            PendingFilePath = importFileName;
         }
 
         #endregion
@@ -397,6 +398,9 @@ namespace ExamCreator.Windows
             }
             catch (Exception ex)
             {
+                RichTextHelper.LogException(ex);
+                MessageBox.Show(ex.Message, Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Warning);
+                ImportButton.IsEnabled = true;
             }
         }
 
