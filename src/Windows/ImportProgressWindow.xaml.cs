@@ -65,6 +65,11 @@ namespace ExamCreator.Windows
 
         private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (null != e.Error)
+            {
+                RichTextHelper.LogException(e.Error);
+                MessageBox.Show(Properties.Resources.Message_UnableImportPDF.Replace("{{MESSAGE}}", e.Error.Message), Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
+            }
             Close();
         }
 
@@ -142,7 +147,7 @@ namespace ExamCreator.Windows
                 foreach (XmlNode pageNode in xmlDocument.GetElementsByTagName(TextUtilities.DecryptText(_L("pSqc0+5BPsA+OYoYGDzHSg==")))) {
                     foreach (XmlAttribute att in pageNode.Attributes)
                         if (att.Name == TextUtilities.DecryptText(_L("P9Iiiiwh7ZnYU3hp5+zI6Q==")))
-                            height = ImageUtility.ParseLocalizedDouble(att.Value);
+                            double.TryParse(att.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out height);
                 }
                 foreach (XmlNode textNode in xmlDocument.GetElementsByTagName(TextUtilities.DecryptText(_L("IoJ6H4eF5dz/z/sp8zkSkw==")))) {
                     var textRun = new ValueStore();
@@ -169,7 +174,7 @@ namespace ExamCreator.Windows
                         {
                             var parts = att.Value.Split(',');
                             double top;
-                            double.TryParse(parts[5], out top);
+                            double.TryParse(parts[5], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out top);
                             top += (page - 1) * height;
                             var imageSource = imageRun.FindItem(TextUtilities.DecryptText(_L("4RUPA32jge6klhAK+yZP9w==")));
                             double imageWidth = 0;
@@ -215,12 +220,12 @@ namespace ExamCreator.Windows
                     double top = 0;
                     if (TextUtilities.DecryptText(_L("uNdVMiG+DbRpdKSwuYLcuA==")) == position.Key)
                     {
-                        double.TryParse(position.Value, out top);
+                        double.TryParse(position.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out top);
                     }
                     else
                     {
                         var parts = position.Value.Split(',');
-                        double.TryParse(parts[5], out top);
+                        double.TryParse(parts[5], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out top);
                     }
                     top = Math.Round(top) + height * (textRun.Rank - 1);
                     if (top != lastTop)
@@ -918,8 +923,11 @@ namespace ExamCreator.Windows
 
                 worker.ReportProgress((int)ProgressState.Finish, summary);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                RichTextHelper.LogException(ex);
+                var message = Properties.Resources.Message_UnableImportPDF.Replace("{{MESSAGE}}", ex.Message);
+                MessageBox.Show(message, Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
                 worker.ReportProgress((int)ProgressState.Finish, summary);
                 return;
             }
