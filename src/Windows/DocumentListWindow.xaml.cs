@@ -104,6 +104,23 @@ namespace ExamCreator.Windows
                             query.ImageId = Guid.Empty;
                     }
                 }
+                // The exam's extra questions are cleaned the same way.
+                foreach (Question2 query in exam.Questions)
+                {
+                    FlowDocumentHelper.RemoveImage(query.QuestionDocument, image);
+                    FlowDocumentHelper.RemoveImage(query.ExplanationDocument, image);
+                    query.Dependencies.Images.Remove(image.Id);
+                    if (query.Type == QuestionKind.Heading ||
+                    query.Type == QuestionKind.Paragraph2)
+                    {
+                        foreach (AnswerOption ans in query.Answers)
+                        {
+                            FlowDocumentHelper.RemoveImage(ans.Document, image);
+                        }
+                    }
+                    else if (query.ImageId == image.Id)
+                        query.ImageId = Guid.Empty;
+                }
             }
             // The image leaves the registry only after every reference is stripped, and the list
             // is then rebuilt so the removed entry disappears from view.
