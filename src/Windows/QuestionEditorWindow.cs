@@ -85,6 +85,16 @@ namespace ExamCreator.Windows {
                     type2.IsChecked = false;
                     type3.IsChecked = true;
                 }
+                // The radio buttons share one panel, so checking one unchecks the others.
+                else if (CurrentQuestion.Type==global::ExamCreator.DataClass.QuestionKind.Image2) {
+                    type4.IsChecked = true;
+                }
+                else if (CurrentQuestion.Type==global::ExamCreator.DataClass.QuestionKind.Note) {
+                    type5.IsChecked = true;
+                }
+                else if (CurrentQuestion.Type==global::ExamCreator.DataClass.QuestionKind.Footer) {
+                    type6.IsChecked = true;
+                }
             }
         }
         
