@@ -126,10 +126,8 @@ namespace ExamCreator.ServiceClasses
             // from a real zero.
             double result = 0;
             string decimalSeparator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
-            string numberGroupSeparator = CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator;
-            // Group separators are stripped before the decimal separator is swapped, so with ","
-            // as decimal and "." as group, "1.234,5" becomes "1234.5".
-            numberString = numberString.Replace(numberGroupSeparator, ""); // remove number group separator
+            // Only the decimal separator is swapped, so the dot-decimal values of the menus' Tags
+            // ("0.5") read the same in a culture whose group separator is a dot.
             numberString = numberString.Replace(decimalSeparator, "."); // set dot as decimal separator
             double.TryParse(numberString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result);
             return result;

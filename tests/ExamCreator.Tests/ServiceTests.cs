@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Text;
 using ExamCreator.ServiceClasses;
@@ -35,6 +36,22 @@ namespace ExamCreator.Tests
             finally
             {
                 Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void MenuScaleTagsReadTheSameInACommaDecimalCulture()
+        {
+            CultureInfo previous = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(0.5, ImageUtility.ParseLocalizedDouble("0.5"));
+                Assert.Equal(1.25, ImageUtility.ParseLocalizedDouble("1,25"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = previous;
             }
         }
     }
