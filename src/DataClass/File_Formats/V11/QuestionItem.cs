@@ -66,9 +66,8 @@ namespace ExamCreator.DataClass.File_Formats.V11
             {
                 question.SectionLink = AppState.Instance.SelectedExam.GetOrCreateDefaultSection();
             }
-            // Each save gives the question a fresh Id; ToSource copies this Id back, so a save
-            // then load changes the question's Id.
-            Id = Guid.NewGuid();
+            // The question keeps its Id; ToSource copies it back, so a save then load keeps it.
+            Id = question.Id;
             Kind = (int)question.Type;
             SourceId = CorrectAnswers;
             GroupId = WrongAnswers;
