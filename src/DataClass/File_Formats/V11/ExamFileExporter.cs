@@ -261,6 +261,11 @@ namespace ExamCreator.DataClass.File_Formats.V11
             {
                 AppState.Instance.ShowHints = false;
                 worker.ReportProgress((int)ProgressSignal.Finish);
+                fs1.Close();
+                fs2.Close();
+                System.IO.File.Delete(AppPaths.GetTempFilePath(questionsTempName));
+                System.IO.File.Delete(AppPaths.GetTempFilePath(imagesTempName));
+                throw;
             }
         }
 
@@ -274,6 +279,13 @@ namespace ExamCreator.DataClass.File_Formats.V11
         private void ExportWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if (e.Cancelled) { }
+            else if (e.Error != null)
+            {
+                RichTextHelper.LogException(e.Error);
+                AppState.Instance.ShowHints = false;
+                AppState.Instance.SetSource(null, 0);
+                MessageBox.Show(e.Error.Message, Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
+            }
             else
             {
                 if (!(AppState.Instance.SelectedExam.MaxPoints > 100)) AppState.Instance.SelectedExam.MaxPoints = AppState.Instance.SelectedExam.MaxPoints * 10;
