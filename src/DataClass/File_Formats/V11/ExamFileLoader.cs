@@ -398,6 +398,14 @@ namespace ExamCreator.DataClass.File_Formats.V11
         /// </summary>
         void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                // A failed load keeps the user's current exam; only the progress display is cleared.
+                RichTextHelper.LogException(e.Error);
+                AppState.Instance.SetSource(null, 0);
+                MessageBox.Show(Properties.Resources.Text_ErrorFileIsCorrupt, Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             if (e.Cancelled)
             {
                 // Restart from scratch
