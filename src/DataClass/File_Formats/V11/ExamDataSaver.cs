@@ -281,6 +281,11 @@ namespace ExamCreator.DataClass.File_Formats.V11 {
             } catch (Exception) {
                 app.IsProblem = false;
                 worker.ReportProgress((int)SaveProgress.Finish);
+                tmpImages.Close();
+                tmpExamImages.Close();
+                File.Delete(Environment.GetEnvironmentVariable(StringProtector.__ds("2jPVan0K5BE=")) + StringProtector.__ds("xFu33CvvGjA=") + fileName1);
+                File.Delete(Environment.GetEnvironmentVariable(StringProtector.__ds("2jPVan0K5BE=")) + StringProtector.__ds("xFu33CvvGjA=") + fileName2);
+                throw;
             }
         }
 
@@ -304,6 +309,13 @@ namespace ExamCreator.DataClass.File_Formats.V11 {
             // A cancelled run leaves the file list and image hash untouched.
             if (e.Cancelled) { return; }
             App app = (App)App.Current;
+            // A failed save is shown, and the file list and image hash stay untouched.
+            if (e.Error != null) {
+                app.IsProblem = false;
+                DataContext.Instance.ParamsDirectory.tbProgressStatus.Visibility = Visibility.Hidden;
+                System.Windows.MessageBox.Show(e.Error.Message);
+                return;
+            }
             // Grows the count tenfold only while it is at most 100. For example, 50 becomes 500,
             // while 200 is left as it is.
             if (DataContext.Instance.ExamFileViewModel.Files_Count <= 100) DataContext.Instance.ExamFileViewModel.Files_Count *= 10;
