@@ -39,8 +39,8 @@ namespace ExamCreator.DataClass.File_Formats.V11
             Description = mCE.Title3;
             Name = mCE.Title;
             Capacity = mCE.Capacity;
-            // Questions starts empty here; only the loaded list in a file fills it, and ToSource
-            // turns each node back into a model.
+            // Questions starts empty here; the exporter adds the model's content nodes, and
+            // ToSource turns each node back into a model.
             Questions = new ObservableCollection<ContentNode>();
             // The model's image ids are stored under QuestionIds, and ToSource puts them back into
             // Service.Images, so the two must stay paired.
