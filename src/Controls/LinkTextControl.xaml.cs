@@ -21,7 +21,7 @@ namespace ExamCreator.Controls
         /// </summary>
         private void textString_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            onClicked.Invoke(this, null);
+            onClicked?.Invoke(this, null);
         }
     }
 }
