@@ -92,7 +92,7 @@ namespace ExamCreator.Controls
             var multipleChoice = DataContext as Question2;
             if (multipleChoice != null)
             {
-                var guid = ImageUtility.ParseGuidOrEmpty(rtb.Tag.ToString());
+                var guid = ImageUtility.ParseGuidOrEmpty((rtb.Tag as Image)?.Tag?.ToString());
                 var imageFile = ImageRegistry.FindImage(guid);
                 if (imageFile != null)
                     Clipboard.SetImage((BitmapSource)imageFile.Thumbnail);

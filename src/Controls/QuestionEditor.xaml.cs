@@ -137,9 +137,9 @@ namespace ExamCreator.Controls
                 if (ctrMenuItem.Parent is ContextMenu ctrContextMenu)
                     if (this.DataContext as DataClass.Question2 is DataClass.Question2 dgeExam)
                     {
-                        // The context menu Tag is parsed as a Guid to look up the registered
-                        // image.
-                        Guid ImageIdentifier = ServiceClasses.ImageUtility.ParseGuidOrEmpty(ctrContextMenu.Tag.ToString());
+                        // The context menu Tag holds the hit Image, whose own Tag is the id of the
+                        // registered image.
+                        Guid ImageIdentifier = ServiceClasses.ImageUtility.ParseGuidOrEmpty((ctrContextMenu.Tag as Image)?.Tag?.ToString());
                         DataClass.ImageItem? Image = DataClass.ImageRegistry.FindImage(ImageIdentifier);
                         if (Image != null)
                             Clipboard.SetImage((BitmapSource)Image.Thumbnail);

@@ -76,7 +76,7 @@ namespace ExamCreator.Controls
             var question = DataContext as Question2;
             if (question == null) return;
 
-            Guid imageId = ImageUtility.ParseGuidOrEmpty(contextMenu.Tag.ToString());
+            Guid imageId = ImageUtility.ParseGuidOrEmpty((contextMenu.Tag as Image)?.Tag?.ToString());
 
             var image = ImageRegistry.FindImage(imageId);
             if (image != null)
