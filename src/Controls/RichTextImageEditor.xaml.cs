@@ -132,9 +132,18 @@ namespace ExamCreator.Controls
         {
             if( e.Data.GetDataPresent( DataFormats.Bitmap ) )
             {
-                // A drop whose bitmap data is not a BitmapImage is ignored.
-                BitmapImage image = e.Data.GetData( DataFormats.Bitmap ) as BitmapImage;
-                if( null == image ) return;
+                // A drop whose bitmap data is not a BitmapSource is ignored; a BitmapSource is
+                // taken over as PNG.
+                BitmapSource source = e.Data.GetData( DataFormats.Bitmap ) as BitmapSource;
+                if( null == source ) return;
+                var encoder = new PngBitmapEncoder();
+                encoder.Frames.Add( BitmapFrame.Create( source ) );
+                BitmapImage image;
+                using( var stream = new MemoryStream() )
+                {
+                    encoder.Save( stream );
+                    image = ImageUtility.FromBase64Image( Convert.ToBase64String( stream.ToArray() ) );
+                }
 
                 Question2 vm = this.DataContext as Question2;
                 if( null == vm ) return;

@@ -125,7 +125,14 @@ public partial class RadioAnswerEditor : UserControl {
     private void EditorBox_Drop( object sender, DragEventArgs e ) {
         // Only dropped bitmap data is used, and only while bound to an AnswerOption.
         if( e.Data.GetDataPresent( DataFormats.Bitmap ) ) {
-            var image = e.Data.GetData( DataFormats.Bitmap ) as BitmapImage;
+            // Dropped bitmap data is a BitmapSource, not a BitmapImage: it is taken over as PNG.
+            var encoder = new PngBitmapEncoder();
+            encoder.Frames.Add( BitmapFrame.Create( (BitmapSource)e.Data.GetData( DataFormats.Bitmap ) ) );
+            BitmapImage image;
+            using( var stream = new MemoryStream() ) {
+                encoder.Save( stream );
+                image = ImageUtility.FromBase64Image( Convert.ToBase64String( stream.ToArray() ) );
+            }
             if( DataContext is AnswerOption data ) {
                 var question = AppState.Instance.SelectedExam.FindAnswerByKey( data ).Result;
                 question.Dependencies.AddImage( image );

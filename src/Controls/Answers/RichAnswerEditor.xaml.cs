@@ -120,7 +120,14 @@ public partial class RichAnswerEditor : UserControl {
         // Only bitmap data is taken as the question image, and only when this control is bound to
         // an AnswerOption.
         if( e.Data.GetDataPresent( DataFormats.Bitmap ) ) {
-            var image = e.Data.GetData( DataFormats.Bitmap ) as BitmapImage;
+            // Dropped bitmap data is a BitmapSource, not a BitmapImage: it is taken over as PNG.
+            var encoder = new PngBitmapEncoder();
+            encoder.Frames.Add( BitmapFrame.Create( (BitmapSource)e.Data.GetData( DataFormats.Bitmap ) ) );
+            BitmapImage image;
+            using( var stream = new MemoryStream() ) {
+                encoder.Save( stream );
+                image = ImageUtility.FromBase64Image( Convert.ToBase64String( stream.ToArray() ) );
+            }
             if( DataContext is AnswerOption answer ) {
                 var question = AppState.Instance.SelectedExam.FindAnswerByKey( answer ).Result;
                 question.Dependencies.AddImage( image );

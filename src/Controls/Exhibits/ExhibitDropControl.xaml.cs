@@ -56,12 +56,22 @@ using System.Windows.Controls;
                             if (imgPath.Contains(Path.GetExtension(path).ToLowerInvariant()))
                             {
                                 var image = new BitmapImage();
-                                image.BeginInit();
-                                image.UriSource = new Uri(path, UriKind.Absolute);
-                                // OnLoad reads the whole file during EndInit, so the file is not
-                                // held open afterwards.
-                                image.CacheOption = BitmapCacheOption.OnLoad;
-                                image.EndInit();
+                                try
+                                {
+                                    image.BeginInit();
+                                    image.UriSource = new Uri(path, UriKind.Absolute);
+                                    // OnLoad reads the whole file during EndInit, so the file is
+                                    // not held open afterwards.
+                                    image.CacheOption = BitmapCacheOption.OnLoad;
+                                    image.EndInit();
+                                }
+                                catch (Exception ex)
+                                {
+                                    // A file that is not a readable image is reported and skipped.
+                                    ServiceClasses.RichTextHelper.LogException(ex);
+                                    MessageBox.Show(Properties.Resources.Text_ErrorFileIsCorrupt, Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
+                                    continue;
+                                }
                                 if (image.CanFreeze)
                                 {
                                     // A frozen bitmap can no longer be changed and can be used
@@ -80,7 +90,16 @@ using System.Windows.Controls;
                 {
                     if (e.Data.GetDataPresent(DataFormats.Bitmap))
                     {
-                        BitmapImage image = e.Data.GetData(DataFormats.Bitmap) as BitmapImage;
+                        // Dropped bitmap data is a BitmapSource, not a BitmapImage: it is taken
+                        // over as PNG.
+                        PngBitmapEncoder encoder = new PngBitmapEncoder();
+                        encoder.Frames.Add(BitmapFrame.Create((BitmapSource)e.Data.GetData(DataFormats.Bitmap)));
+                        BitmapImage image;
+                        using (MemoryStream stream = new MemoryStream())
+                        {
+                            encoder.Save(stream);
+                            image = ServiceClasses.ImageUtility.FromBase64Image(Convert.ToBase64String(stream.ToArray()));
+                        }
                         question.Dependencies.AddImage(image);
                         DataClass.AppState.EnableTestMode();
                     }
