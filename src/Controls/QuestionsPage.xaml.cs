@@ -109,9 +109,9 @@ namespace ExamCreator.Controls
             {
                 items.Add(item);
             }
-            // Processing from the end of the copied selection lets an item move before its
-            // selected neighbour is processed, so adjacent selected items keep their order.
-            items.Reverse();
+            // Processing from the bottom of each block lets an item move before its selected
+            // neighbour is processed, so adjacent selected items keep their order.
+            items = items.OrderByDescending(x => x.Parent?.Questions.IndexOf(x.Source)).ToList();
             foreach (ExamEntry item in items)
             {
                 Question2 question = item.Source;
@@ -120,9 +120,9 @@ namespace ExamCreator.Controls
                 if (o is QuestionBlock list)
                 {
                     int index = list.Questions.IndexOf(question);
-                    // The last question in a block and one not found in it (index -1) stay where
-                    // they are.
-                    if (0 <= index && index < list.Questions.Count - 1)
+                    // The last question in a block, one not found in it (index -1) and one whose
+                    // lower neighbour is selected and stayed stay where they are.
+                    if (0 <= index && index < list.Questions.Count - 1 && !items.Exists(x => x.Source == list.Questions[index + 1]))
                     {
                         list.Questions.Remove(question);
                         list.Questions.Insert(index + 1, question);
@@ -145,7 +145,8 @@ namespace ExamCreator.Controls
             {
                 items.Add(item);
             }
-            items.Reverse();
+            // Each item is appended, so processing from the top of each block keeps their order.
+            items = items.OrderBy(x => x.Parent?.Questions.IndexOf(x.Source)).ToList();
             foreach (ExamEntry item in items)
             {
                 Question2 question = item.Source;
@@ -172,7 +173,9 @@ namespace ExamCreator.Controls
             {
                 items.Add(item);
             }
-            items.Reverse();
+            // Processing from the top of each block lets an item move before its selected
+            // neighbour is processed, so adjacent selected items keep their order.
+            items = items.OrderBy(x => x.Parent?.Questions.IndexOf(x.Source)).ToList();
             foreach (ExamEntry item in items)
             {
                 Question2 question = item.Source;
@@ -181,8 +184,9 @@ namespace ExamCreator.Controls
                 if (o is QuestionBlock list)
                 {
                     int index = list.Questions.IndexOf(question);
-                    // The first question in a block stays where it is.
-                    if (0 < index && index < list.Questions.Count)
+                    // The first question in a block, and one whose upper neighbour is selected and
+                    // stayed, stay where they are.
+                    if (0 < index && index < list.Questions.Count && !items.Exists(x => x.Source == list.Questions[index - 1]))
                     {
                         list.Questions.Remove(question);
                         list.Questions.Insert(index - 1, question);
@@ -204,9 +208,9 @@ namespace ExamCreator.Controls
             {
                 items.Add(item);
             }
-            // Each item goes to index 0, so the one processed last, the first in the selection,
-            // ends on top.
-            items.Reverse();
+            // Each item goes to index 0, so processing from the bottom of each block leaves the
+            // first of the selection on top.
+            items = items.OrderByDescending(x => x.Parent?.Questions.IndexOf(x.Source)).ToList();
             foreach (ExamEntry item in items)
             {
                 Question2 question = item.Source;
