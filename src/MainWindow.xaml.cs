@@ -489,9 +489,9 @@ namespace ExamCreator
             if (null != richTextBox)
             {
                 var currentAlignment = richTextBox.Selection.GetPropertyValue(Inline.BaselineAlignmentProperty);
-                // If the whole selection is already subscript, it goes back to baseline. Otherwise
-                // the whole selection becomes subscript.
-                var newAlignment = BaselineAlignment.Subscript == (BaselineAlignment)currentAlignment ? BaselineAlignment.Baseline : BaselineAlignment.Subscript;
+                // If the whole selection is already subscript, it goes back to baseline. Otherwise,
+                // mixed selections included, the whole selection becomes subscript.
+                var newAlignment = BaselineAlignment.Subscript.Equals(currentAlignment) ? BaselineAlignment.Baseline : BaselineAlignment.Subscript;
                 richTextBox.Selection.ApplyPropertyValue(Inline.BaselineAlignmentProperty, newAlignment);
             }
         }
@@ -504,7 +504,7 @@ namespace ExamCreator
                 var currentAlignment = richTextBox.Selection.GetPropertyValue(Inline.BaselineAlignmentProperty);
                 // This works the same way for superscript. Applying superscript replaces
                 // subscript, because both values share one property.
-                var newAlignment = BaselineAlignment.Superscript == (BaselineAlignment)currentAlignment ? BaselineAlignment.Baseline : BaselineAlignment.Superscript;
+                var newAlignment = BaselineAlignment.Superscript.Equals(currentAlignment) ? BaselineAlignment.Baseline : BaselineAlignment.Superscript;
                 richTextBox.Selection.ApplyPropertyValue(Inline.BaselineAlignmentProperty, newAlignment);
             }
         }
@@ -544,11 +544,12 @@ namespace ExamCreator
             {
                 var currentWeight = richTextBox.Selection.GetPropertyValue(FontWeightProperty);
                 // The selection's value is of FontWeight type only when the whole selection shares
-                // one weight. A mixed selection is set to Normal.
+                // one weight: bold text becomes Normal, any other weight Bold. A mixed selection is
+                // set to Normal.
                 if (currentWeight.GetType() == this.FontWeight.GetType())
                 {
                     FontWeight weight = (FontWeight)currentWeight;
-                    richTextBox.Selection.ApplyPropertyValue(Inline.FontWeightProperty, FontWeights.Bold);
+                    richTextBox.Selection.ApplyPropertyValue(Inline.FontWeightProperty, FontWeights.Bold == weight ? FontWeights.Normal : FontWeights.Bold);
                 }
                 else
                     richTextBox.Selection.ApplyPropertyValue(Inline.FontWeightProperty, FontWeights.Normal);
