@@ -306,7 +306,9 @@ namespace ExamCreator.Controls
 
                     // Layout shape: Items holds the loose target areas, and Children holds one
                     // section per group, with the source in Item and its targets in Items.
-                    // ClearList reads the same shape back.
+                    // ClearList reads the same shape back. A layout pass runs first, so a Width or
+                    // Height set just before this call is in ActualWidth and ActualHeight.
+                    this.DrawingCanvas.UpdateLayout();
                     ExamCreator.DataClass.SectionNode layout = new DataClass.SectionNode();
                     foreach (Object child in this.DrawingCanvas.Children)
                     {
@@ -315,8 +317,7 @@ namespace ExamCreator.Controls
                             ExamCreator.DataClass.SectionNode section = new DataClass.SectionNode();
                             MappingCanvas group = child as MappingCanvas;
                             // Positions come from the Canvas attached properties and sizes from
-                            // ActualWidth and ActualHeight. A Width or Height set just before this
-                            // call only shows up here after a layout pass has run.
+                            // ActualWidth and ActualHeight.
                             section.Item = new DataClass.Bounds(Canvas.GetLeft(group.SourceArea), Canvas.GetTop(group.SourceArea), group.SourceArea.ActualWidth, group.SourceArea.ActualHeight);
 
                             foreach (Controls.ResizableArea target in group.TargetAreas)
@@ -545,10 +546,11 @@ namespace ExamCreator.Controls
                 var deltaY = pos.Y - _startPoint.Y;
 
                 // Width and height stay positive. Dragging left or up moves the rectangle's corner
-                // to the pointer and uses the absolute delta. A delta of zero leaves the previous
-                // value in place.
+                // to the pointer and uses the absolute delta; dragging right or down puts it back at
+                // the start point. A delta of zero leaves the previous value in place.
                 if (0 < deltaX)
                 {
+                    Canvas.SetLeft(SelectionRectangle, _startPoint.X);
                     SelectionRectangle.Width = deltaX;
                 }
                 else if (0 > deltaX)
@@ -559,6 +561,7 @@ namespace ExamCreator.Controls
 
                 if (0 < deltaY)
                 {
+                    Canvas.SetTop(SelectionRectangle, _startPoint.Y);
                     SelectionRectangle.Height = deltaY;
                 }
                 else if (0 > deltaY)
@@ -599,7 +602,7 @@ namespace ExamCreator.Controls
 
                     foreach (ContentControl item in _selectedAreas)
                     {
-                        double itemBottom = Canvas.GetTop(item) + first.ActualHeight;
+                        double itemBottom = Canvas.GetTop(item) + item.ActualHeight;
                         if (itemBottom > bottom)
                             bottom = itemBottom;
                     }
@@ -726,7 +729,7 @@ namespace ExamCreator.Controls
             {
                 // Saves as PNG when the chosen extension matches, and as JPEG for any other
                 // extension.
-                if (System.IO.Path.GetExtension(saveDialog.FileName) == ExamCreator.Properties.Resources.Extension_DotPng)
+                if (string.Equals(System.IO.Path.GetExtension(saveDialog.FileName), ExamCreator.Properties.Resources.Extension_DotPng, StringComparison.OrdinalIgnoreCase))
                     ExamCreator.ServiceClasses.ImageHelper.SaveAsPng(cm.Tag as Image, saveDialog.FileName);
                 else
                     ExamCreator.ServiceClasses.ImageHelper.SaveAsJpeg(cm.Tag as Image, saveDialog.FileName);

@@ -290,7 +290,8 @@ namespace ExamCreator.Controls
             if (l_bStartCapture)
             {
                 // The band covers the whole drag. An area is selected only when it lies entirely
-                // inside the band, so partly covered areas are ignored.
+                // inside the band, so partly covered areas are ignored; one already selected (a
+                // Shift drag) is not added again.
                 Rect l_oRectangle = new Rect(Canvas.GetLeft(SelectionRectangle),
                                                         Canvas.GetTop(SelectionRectangle),
                                                         SelectionRectangle.ActualWidth,
@@ -305,7 +306,7 @@ namespace ExamCreator.Controls
                                                                         Canvas.GetTop(l_oTextAnswer),
                                                                         l_oTextAnswer.ActualWidth,
                                                                         l_oTextAnswer.ActualHeight);
-                        if (l_oRectangle.Contains(l_oTextAnswerArea))
+                        if (l_oRectangle.Contains(l_oTextAnswerArea) && !l_collSelectedTextAnswer.Contains(l_oTextAnswer))
                             l_collSelectedTextAnswer.Add(l_oTextAnswer);
                     }
                 }
@@ -326,7 +327,7 @@ namespace ExamCreator.Controls
                                                                             Canvas.GetTop(l_oTextAnswer),
                                                                             l_oTextAnswer.ActualWidth,
                                                                             l_oTextAnswer.ActualHeight);
-                            if (l_oTextAnswerArea.Contains(p_oEventArg.GetPosition(AnswerCanvas)))
+                            if (l_oTextAnswerArea.Contains(p_oEventArg.GetPosition(AnswerCanvas)) && !l_collSelectedTextAnswer.Contains(l_oTextAnswer))
                                 l_collSelectedTextAnswer.Add(l_oTextAnswer);
 
                         }
@@ -380,10 +381,14 @@ namespace ExamCreator.Controls
 
                 // Dragging left or up moves the band's origin to the pointer and uses the absolute
                 // distance, so Width and Height stay positive. Example: a start of (100, 80) with
-                // the pointer at (60, 120) gives Left 60, Width 40, Top 80 and Height 40. A zero
-                // distance leaves that axis unchanged.
+                // the pointer at (60, 120) gives Left 60, Width 40, Top 80 and Height 40. Dragging
+                // right or down puts the origin back at the start point. A zero distance leaves
+                // that axis unchanged.
                 if (l_dWidthDistance > 0)
+                {
+                    Canvas.SetLeft(SelectionRectangle, l_pStartPointForRectangle.X);
                     SelectionRectangle.Width = l_dWidthDistance;
+                }
                 else if (l_dWidthDistance < 0)
                 {
                     Canvas.SetLeft(SelectionRectangle, pointCurrentPoint.X);
@@ -391,7 +396,10 @@ namespace ExamCreator.Controls
                 }
 
                 if (l_dHeightDistance > 0)
+                {
+                    Canvas.SetTop(SelectionRectangle, l_pStartPointForRectangle.Y);
                     SelectionRectangle.Height = l_dHeightDistance;
+                }
                 else if (l_dHeightDistance < 0)
                 {
                     Canvas.SetTop(SelectionRectangle, pointCurrentPoint.Y);
@@ -561,9 +569,9 @@ namespace ExamCreator.Controls
 
             if ((bool)l_oSaveFileDialog.ShowDialog())
             {
-                // The extension is compared case-sensitively with the PNG resource. Any other
-                // result, including a differently cased extension, is saved as JPEG.
-                if (System.IO.Path.GetExtension(l_oSaveFileDialog.FileName) == Properties.Resources.Extension_DotPng)
+                // The extension is compared with the PNG resource, ignoring case. Any other result
+                // is saved as JPEG.
+                if (string.Equals(System.IO.Path.GetExtension(l_oSaveFileDialog.FileName), Properties.Resources.Extension_DotPng, StringComparison.OrdinalIgnoreCase))
                     ServiceClasses.ImageHelper.SaveAsPng(l_oContextMenu.Tag as Image, l_oSaveFileDialog.FileName);
                 else
                     ServiceClasses.ImageHelper.SaveAsJpeg(l_oContextMenu.Tag as Image, l_oSaveFileDialog.FileName);
