@@ -153,7 +153,7 @@ namespace ExamCreator.Controls
       if (dialog.ShowDialog().Value)
       {
         // Any extension other than PNG is saved as JPEG.
-        if (System.IO.Path.GetExtension(dialog.FileName) == Properties.Resources.Extension_DotPng) ImageHelper.SaveAsPng(cm.Tag as Image, dialog.FileName);
+        if (string.Equals(System.IO.Path.GetExtension(dialog.FileName), Properties.Resources.Extension_DotPng, StringComparison.OrdinalIgnoreCase)) ImageHelper.SaveAsPng(cm.Tag as Image, dialog.FileName);
         else ImageHelper.SaveAsJpeg(cm.Tag as Image, dialog.FileName);
       }
     }

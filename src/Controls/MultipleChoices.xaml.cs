@@ -186,9 +186,9 @@ namespace ExamCreator.Controls
 
             if (savefile.ShowDialog().Value)
             {
-                // Only an exact match with the PNG extension is saved as PNG. Anything else is
-                // saved as JPEG.
-                if (System.IO.Path.GetExtension(savefile.FileName) == Properties.Resources.Extension_DotPng)
+                // Only the PNG extension, in any case, is saved as PNG. Anything else is saved as
+                // JPEG.
+                if (string.Equals(System.IO.Path.GetExtension(savefile.FileName), Properties.Resources.Extension_DotPng, StringComparison.OrdinalIgnoreCase))
                     ImageHelper.SaveAsPng(imageSize, savefile.FileName);
                 else
                     ImageHelper.SaveAsJpeg(imageSize, savefile.FileName);

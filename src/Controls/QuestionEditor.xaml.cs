@@ -201,9 +201,9 @@ namespace ExamCreator.Controls
                         // ShowDialog returns false when the dialog is cancelled.
                         if (ctrDiarog.ShowDialog().Value)
                         {
-                            // Only an extension equal to the PNG resource, compared
-                            // case-sensitively, is saved as PNG; anything else is written as JPG.
-                            if (System.IO.Path.GetExtension(ctrDiarog.FileName) == ExamCreator.Properties.Resources.Extension_DotPng)
+                            // Only an extension equal to the PNG resource, in any case, is saved
+                            // as PNG; anything else is written as JPG.
+                            if (string.Equals(System.IO.Path.GetExtension(ctrDiarog.FileName), ExamCreator.Properties.Resources.Extension_DotPng, StringComparison.OrdinalIgnoreCase))
                                 ServiceClasses.ImageHelper.SaveAsPng(ctrImage, ctrDiarog.FileName);
                             else
                                 ServiceClasses.ImageHelper.SaveAsJpeg(ctrImage, ctrDiarog.FileName);

@@ -182,9 +182,9 @@ namespace ExamCreator.Controls
             // ShowDialog returns bool?. Cancel gives false, so nothing is written.
             if ((bool)dialog.ShowDialog())
             {
-                // Compared with ordinal, case-sensitive ==. Any extension that is not equal is
-                // saved as JPEG.
-                if (Path.GetExtension(dialog.FileName) == Properties.Resources.Extension_DotPng)
+                // Compared ordinally, ignoring case. Any extension that is not equal is saved as
+                // JPEG.
+                if (string.Equals(Path.GetExtension(dialog.FileName), Properties.Resources.Extension_DotPng, StringComparison.OrdinalIgnoreCase))
                     ImageHelper.SaveAsPng(contextMenu.Tag as Image, dialog.FileName);
                 else
                     ImageHelper.SaveAsJpeg(contextMenu.Tag as Image, dialog.FileName);

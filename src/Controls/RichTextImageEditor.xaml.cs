@@ -231,7 +231,7 @@ namespace ExamCreator.Controls
             if( (bool)dlg.ShowDialog() )
             {
                 // Any extension other than the PNG one is saved as JPEG.
-                if( Path.GetExtension( dlg.FileName ) == Properties.Resources.Extension_DotPng )
+                if( string.Equals( Path.GetExtension( dlg.FileName ), Properties.Resources.Extension_DotPng, StringComparison.OrdinalIgnoreCase ) )
                     ImageHelper.SaveAsPng( parentContextMenu.Tag as Image, dlg.FileName );
                 else ImageHelper.SaveAsJpeg( parentContextMenu.Tag as Image, dlg.FileName );
             }

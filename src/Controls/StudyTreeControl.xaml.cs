@@ -481,8 +481,9 @@ namespace ExamCreator.Controls
             // ShowDialog returns a nullable bool. Value is false when the user cancels.
             if (sfd.ShowDialog().Value)
             {
-                // Exact, case-sensitive comparison. Any other extension is written as JPEG.
-                if(System.IO.Path.GetExtension(sfd.FileName) == Properties.Resources.Extension_DotPng)   
+                // The PNG extension, in any case, is written as PNG. Any other extension is written
+                // as JPEG.
+                if(string.Equals(System.IO.Path.GetExtension(sfd.FileName), Properties.Resources.Extension_DotPng, StringComparison.OrdinalIgnoreCase))   
                 ImageHelper.SaveAsPng(contextMenu.Tag as Image, sfd.FileName);
                 else
                 ImageHelper.SaveAsJpeg(contextMenu.Tag as Image, sfd.FileName);

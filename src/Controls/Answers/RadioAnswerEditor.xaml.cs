@@ -69,7 +69,7 @@ public partial class RadioAnswerEditor : UserControl {
                 // show save file saveFileDialog box
                 if( saveFileDialog.ShowDialog().Value ) {
                     // Save file
-                    if( Path.GetExtension( saveFileDialog.FileName ) == Properties.Resources.Extension_DotPng ) ImageHelper.SaveAsPng( contextMenu.Tag as Image, saveFileDialog.FileName );
+                    if( string.Equals( Path.GetExtension( saveFileDialog.FileName ), Properties.Resources.Extension_DotPng, StringComparison.OrdinalIgnoreCase ) ) ImageHelper.SaveAsPng( contextMenu.Tag as Image, saveFileDialog.FileName );
                     else ImageHelper.SaveAsJpeg( contextMenu.Tag as Image, saveFileDialog.FileName );
                 }
             }

@@ -49,9 +49,9 @@ namespace ExamCreator.Controls.Case_Study_Parts
 
             if (saveDialog.ShowDialog().Value)
             {
-                // Only an extension that equals the PNG extension resource, compared
-                // case-sensitively, writes PNG; any other extension, or none, writes JPEG.
-                if (System.IO.Path.GetExtension(saveDialog.FileName) == Properties.Resources.Extension_DotPng)
+                // Only an extension that equals the PNG extension resource, in any case, writes
+                // PNG; any other extension, or none, writes JPEG.
+                if (string.Equals(System.IO.Path.GetExtension(saveDialog.FileName), Properties.Resources.Extension_DotPng, StringComparison.OrdinalIgnoreCase))
                     ImageHelper.SaveAsPng(image, saveDialog.FileName);
                 else
                     ImageHelper.SaveAsJpeg(image, saveDialog.FileName);
