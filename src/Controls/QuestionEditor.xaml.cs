@@ -137,9 +137,9 @@ namespace ExamCreator.Controls
                 if (ctrMenuItem.Parent is ContextMenu ctrContextMenu)
                     if (this.DataContext as DataClass.Question2 is DataClass.Question2 dgeExam)
                     {
-                        // The context menu Tag is parsed as a Guid to look up the registered
-                        // image.
-                        Guid ImageIdentifier = ServiceClasses.ImageUtility.ParseGuidOrEmpty(ctrContextMenu.Tag.ToString());
+                        // The context menu Tag holds the hit Image, whose own Tag is the id of the
+                        // registered image.
+                        Guid ImageIdentifier = ServiceClasses.ImageUtility.ParseGuidOrEmpty((ctrContextMenu.Tag as Image)?.Tag?.ToString());
                         DataClass.ImageItem? Image = DataClass.ImageRegistry.FindImage(ImageIdentifier);
                         if (Image != null)
                             Clipboard.SetImage((BitmapSource)Image.Thumbnail);
@@ -201,9 +201,9 @@ namespace ExamCreator.Controls
                         // ShowDialog returns false when the dialog is cancelled.
                         if (ctrDiarog.ShowDialog().Value)
                         {
-                            // Only an extension equal to the PNG resource, compared
-                            // case-sensitively, is saved as PNG; anything else is written as JPG.
-                            if (System.IO.Path.GetExtension(ctrDiarog.FileName) == ExamCreator.Properties.Resources.Extension_DotPng)
+                            // Only an extension equal to the PNG resource, in any case, is saved
+                            // as PNG; anything else is written as JPG.
+                            if (string.Equals(System.IO.Path.GetExtension(ctrDiarog.FileName), ExamCreator.Properties.Resources.Extension_DotPng, StringComparison.OrdinalIgnoreCase))
                                 ServiceClasses.ImageHelper.SaveAsPng(ctrImage, ctrDiarog.FileName);
                             else
                                 ServiceClasses.ImageHelper.SaveAsJpeg(ctrImage, ctrDiarog.FileName);

@@ -132,9 +132,18 @@ namespace ExamCreator.Controls
         {
             if( e.Data.GetDataPresent( DataFormats.Bitmap ) )
             {
-                // A drop whose bitmap data is not a BitmapImage is ignored.
-                BitmapImage image = e.Data.GetData( DataFormats.Bitmap ) as BitmapImage;
-                if( null == image ) return;
+                // A drop whose bitmap data is not a BitmapSource is ignored; a BitmapSource is
+                // taken over as PNG.
+                BitmapSource source = e.Data.GetData( DataFormats.Bitmap ) as BitmapSource;
+                if( null == source ) return;
+                var encoder = new PngBitmapEncoder();
+                encoder.Frames.Add( BitmapFrame.Create( source ) );
+                BitmapImage image;
+                using( var stream = new MemoryStream() )
+                {
+                    encoder.Save( stream );
+                    image = ImageUtility.FromBase64Image( Convert.ToBase64String( stream.ToArray() ) );
+                }
 
                 Question2 vm = this.DataContext as Question2;
                 if( null == vm ) return;
@@ -222,7 +231,7 @@ namespace ExamCreator.Controls
             if( (bool)dlg.ShowDialog() )
             {
                 // Any extension other than the PNG one is saved as JPEG.
-                if( Path.GetExtension( dlg.FileName ) == Properties.Resources.Extension_DotPng )
+                if( string.Equals( Path.GetExtension( dlg.FileName ), Properties.Resources.Extension_DotPng, StringComparison.OrdinalIgnoreCase ) )
                     ImageHelper.SaveAsPng( parentContextMenu.Tag as Image, dlg.FileName );
                 else ImageHelper.SaveAsJpeg( parentContextMenu.Tag as Image, dlg.FileName );
             }

@@ -63,7 +63,7 @@ public partial class RichAnswerEditor : UserControl {
                 // show save file dialog box
                 if( saveFileDialog.ShowDialog().Value ) {
                     // Save file
-                    if( Path.GetExtension( saveFileDialog.FileName ) == Properties.Resources.Extension_DotPng ) ImageHelper.SaveAsPng( contextMenu.Tag as Image, saveFileDialog.FileName );
+                    if( string.Equals( Path.GetExtension( saveFileDialog.FileName ), Properties.Resources.Extension_DotPng, StringComparison.OrdinalIgnoreCase ) ) ImageHelper.SaveAsPng( contextMenu.Tag as Image, saveFileDialog.FileName );
                     else ImageHelper.SaveAsJpeg( contextMenu.Tag as Image, saveFileDialog.FileName );
                 }
             }
@@ -120,7 +120,14 @@ public partial class RichAnswerEditor : UserControl {
         // Only bitmap data is taken as the question image, and only when this control is bound to
         // an AnswerOption.
         if( e.Data.GetDataPresent( DataFormats.Bitmap ) ) {
-            var image = e.Data.GetData( DataFormats.Bitmap ) as BitmapImage;
+            // Dropped bitmap data is a BitmapSource, not a BitmapImage: it is taken over as PNG.
+            var encoder = new PngBitmapEncoder();
+            encoder.Frames.Add( BitmapFrame.Create( (BitmapSource)e.Data.GetData( DataFormats.Bitmap ) ) );
+            BitmapImage image;
+            using( var stream = new MemoryStream() ) {
+                encoder.Save( stream );
+                image = ImageUtility.FromBase64Image( Convert.ToBase64String( stream.ToArray() ) );
+            }
             if( DataContext is AnswerOption answer ) {
                 var question = AppState.Instance.SelectedExam.FindAnswerByKey( answer ).Result;
                 question.Dependencies.AddImage( image );
