@@ -136,14 +136,7 @@ namespace ExamCreator.Controls
                 // taken over as PNG.
                 BitmapSource source = e.Data.GetData( DataFormats.Bitmap ) as BitmapSource;
                 if( null == source ) return;
-                var encoder = new PngBitmapEncoder();
-                encoder.Frames.Add( BitmapFrame.Create( source ) );
-                BitmapImage image;
-                using( var stream = new MemoryStream() )
-                {
-                    encoder.Save( stream );
-                    image = ImageUtility.FromBase64Image( Convert.ToBase64String( stream.ToArray() ) );
-                }
+                BitmapImage image = ImageUtility.FromBase64Image( ImageUtility.ToBase64Png( source ) );
 
                 Question2 vm = this.DataContext as Question2;
                 if( null == vm ) return;

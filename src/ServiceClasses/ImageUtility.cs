@@ -52,7 +52,7 @@ namespace ExamCreator.ServiceClasses
         /// A null image yields an empty string rather than an exception, and FromBase64Image maps
         /// that empty string back to null.
         /// </summary>
-        public static string ToBase64Png(BitmapImage imageSource)
+        public static string ToBase64Png(BitmapSource imageSource)
         {
             if (imageSource == null) return "";
             byte[] imageBytes;

@@ -126,13 +126,7 @@ public partial class RadioAnswerEditor : UserControl {
         // Only dropped bitmap data is used, and only while bound to an AnswerOption.
         if( e.Data.GetDataPresent( DataFormats.Bitmap ) ) {
             // Dropped bitmap data is a BitmapSource, not a BitmapImage: it is taken over as PNG.
-            var encoder = new PngBitmapEncoder();
-            encoder.Frames.Add( BitmapFrame.Create( (BitmapSource)e.Data.GetData( DataFormats.Bitmap ) ) );
-            BitmapImage image;
-            using( var stream = new MemoryStream() ) {
-                encoder.Save( stream );
-                image = ImageUtility.FromBase64Image( Convert.ToBase64String( stream.ToArray() ) );
-            }
+            var image = ImageUtility.FromBase64Image( ImageUtility.ToBase64Png( (BitmapSource)e.Data.GetData( DataFormats.Bitmap ) ) );
             if( DataContext is AnswerOption data ) {
                 var question = AppState.Instance.SelectedExam.FindAnswerByKey( data ).Result;
                 question.Dependencies.AddImage( image );

@@ -121,13 +121,7 @@ public partial class RichAnswerEditor : UserControl {
         // an AnswerOption.
         if( e.Data.GetDataPresent( DataFormats.Bitmap ) ) {
             // Dropped bitmap data is a BitmapSource, not a BitmapImage: it is taken over as PNG.
-            var encoder = new PngBitmapEncoder();
-            encoder.Frames.Add( BitmapFrame.Create( (BitmapSource)e.Data.GetData( DataFormats.Bitmap ) ) );
-            BitmapImage image;
-            using( var stream = new MemoryStream() ) {
-                encoder.Save( stream );
-                image = ImageUtility.FromBase64Image( Convert.ToBase64String( stream.ToArray() ) );
-            }
+            var image = ImageUtility.FromBase64Image( ImageUtility.ToBase64Png( (BitmapSource)e.Data.GetData( DataFormats.Bitmap ) ) );
             if( DataContext is AnswerOption answer ) {
                 var question = AppState.Instance.SelectedExam.FindAnswerByKey( answer ).Result;
                 question.Dependencies.AddImage( image );

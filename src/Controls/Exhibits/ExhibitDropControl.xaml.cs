@@ -92,14 +92,7 @@ using System.Windows.Controls;
                     {
                         // Dropped bitmap data is a BitmapSource, not a BitmapImage: it is taken
                         // over as PNG.
-                        PngBitmapEncoder encoder = new PngBitmapEncoder();
-                        encoder.Frames.Add(BitmapFrame.Create((BitmapSource)e.Data.GetData(DataFormats.Bitmap)));
-                        BitmapImage image;
-                        using (MemoryStream stream = new MemoryStream())
-                        {
-                            encoder.Save(stream);
-                            image = ServiceClasses.ImageUtility.FromBase64Image(Convert.ToBase64String(stream.ToArray()));
-                        }
+                        BitmapImage image = ServiceClasses.ImageUtility.FromBase64Image(ServiceClasses.ImageUtility.ToBase64Png((BitmapSource)e.Data.GetData(DataFormats.Bitmap)));
                         question.Dependencies.AddImage(image);
                         DataClass.AppState.EnableTestMode();
                     }
