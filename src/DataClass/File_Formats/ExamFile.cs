@@ -54,9 +54,7 @@ namespace ExamCreator.DataClass.File_Formats {
 
         /// <summary>
         /// An image counts as used if its marker appears in the instructions or any section or
-        /// question references it. Info and Info.Instructions must be non-null. Options and
-        /// Questions are checked once per ExamInfos entry, so with no ExamInfos only the
-        /// instructions are searched.
+        /// question references it. Info and Info.Instructions must be non-null.
         /// </summary>
         internal bool ContainsImage(ImageItem image) {
             // Example marker for an image id: "[@_img_" + id + "_@]".
@@ -64,15 +62,13 @@ namespace ExamCreator.DataClass.File_Formats {
             if (Info.Instructions.IndexOf(ID) != -1)
                 return true;
 
-            foreach (var exam in ExamInfos) {
-                foreach (var section in Options) {
-                    if (section.ReferencesImage(image))
-                        return true;
-                }
-                foreach (var question in Questions) {
-                    if (question.ReferencesImage(image))
-                        return true;
-                }
+            foreach (var section in Options) {
+                if (section.ReferencesImage(image))
+                    return true;
+            }
+            foreach (var question in Questions) {
+                if (question.ReferencesImage(image))
+                    return true;
             }
             return false;
         }
