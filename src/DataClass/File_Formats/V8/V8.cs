@@ -93,9 +93,10 @@ namespace ExamCreator.DataClass.File_Formats.V8
             if (theBitmap != null) return theBitmap;
 
             // ImageDump may hold either a file path or base64 text; a path that exists on disk is
-            // loaded as a file, anything else is decoded as base64.
+            // loaded as a file (a relative one from the current directory), anything else is
+            // decoded as base64.
             if (File.Exists(ImageDump))
-                return new BitmapImage(new Uri(ImageDump));
+                return new BitmapImage(new Uri(Path.GetFullPath(ImageDump)));
 
 
             return ServiceClasses.ImageUtility.FromBase64Image(ImageDump);
