@@ -5,14 +5,15 @@ using System.Windows.Media.Imaging;
 namespace ExamCreator.DataClass.File_Formats.V10
 {
 	/// <summary>
-	/// Links an integer image ID from the file to a GUID used at runtime. Image is not marked
-	/// ignored, so the serializer also sees it.
+	/// Links an integer image ID from the file to a GUID used at runtime. Only the ID and path
+	/// are saved; the image exists only at runtime.
 	/// </summary>
 	public class ImageReference
 	{
 		/// <summary>
 		/// Ez a hivatkozott kép.
 		/// </summary>
+		[JsonIgnore]
 		public BitmapImage Image { get; set; }
 			= null;
 		/// <summary>
