@@ -42,9 +42,16 @@ namespace ExamCreator
 
         private void OnRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // A cancelled import falls back to a new default exam with no file name and switches
-            // test mode off.
-            if (e.Cancelled)
+            // A failed import keeps the current exam: the error is shown (an out-of-memory error
+            // was shown by OnDoWork) and the progress status cleared. A cancelled import falls
+            // back to a new default exam with no file name and switches test mode off.
+            if (e.Error != null)
+            {
+                if (!(e.Error is OutOfMemoryException))
+                    System.Windows.MessageBox.Show(e.Error.Message, ExamCreator.Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
+                DataClass.AppState.Instance.SetSource(null, 0);
+            }
+            else if (e.Cancelled)
             {
                 DataClass.AppState.Instance.SelectedExam = ServiceClasses.ExamFactory.CreateDefaultExam();
                 DataClass.AppState.Instance.SelectedExam.FileName = "";
@@ -61,8 +68,8 @@ namespace ExamCreator
             }
             else
             {
-                // A null result means no known version marker was found, or the worker stopped
-                // early, so the old-version warning is shown.
+                // A null result means no known version marker was found, or the header check
+                // stopped the worker early, so the old-version warning is shown.
                 if (e.Result != null)
                 {
                     (e.Result as DataClass.File_Formats.ExamContext).Window = DataClass.AppState.Instance.MainWindow;
@@ -114,8 +121,8 @@ namespace ExamCreator
         }
 
         /// <summary>
-        /// Runs on the worker thread. Any exception is logged and swallowed, which leaves Result
-        /// null. An out-of-memory error also gets a message and the Finish marker.
+        /// Runs on the worker thread. Any exception is logged and passed on to the completed
+        /// handler. An out-of-memory error also gets a message and the Finish marker here.
         /// </summary>
         private void OnDoWork(object sender, DoWorkEventArgs e)
         {
@@ -220,7 +227,7 @@ namespace ExamCreator
 
                 // The first 12 characters of the extracted file are read under a lock and used to
                 // pick the format version.
-                using (FileStream fs = new FileStream(lStrExerciseFileName, FileMode.Open, FileAccess.ReadWrite))
+                using (FileStream fs = new FileStream(lStrExerciseFileName, FileMode.Open, FileAccess.Read))
                 {
                     fs.Lock(0, fs.Length);
                     String linesFeed = ServiceClasses.FileHelper.ReadText(fs, 12);
@@ -265,6 +272,7 @@ namespace ExamCreator
                     var bw = sender as BackgroundWorker;
                     bw.ReportProgress((int)ProgressMarker.Finish);
                 }
+                throw;
             }
         }
 

@@ -53,7 +53,7 @@ namespace ExamCreator.DataClass.File_Formats.V10
 
             int progressTotal = 0;
             int progressCount = 0;
-            using (FileStream fs = new FileStream(FileTitle, FileMode.Open, FileAccess.ReadWrite))
+            using (FileStream fs = new FileStream(FileTitle, FileMode.Open, FileAccess.Read))
             {
                 // The whole file stays locked while it is read, so no other process can write to
                 // it during the import. The lock is released when the stream is disposed at the
@@ -259,9 +259,12 @@ namespace ExamCreator.DataClass.File_Formats.V10
                     if (mainReference != null) question.ImageGuid = mainReference.UniqueId;
                 }
 
-                // The summary is built from the parsed file and replaces loadedExam. The image
-                // rewriting below therefore acts on the new object's description.
+                // The summary is built from the parsed file and replaces loadedExam, keeping the
+                // keys chosen above. The image rewriting below therefore acts on the new object's
+                // description.
+                KeyPair apiKey = loadedExam.ApiKey;
                 loadedExam = examFile.ToSummary();
+                loadedExam.ApiKey = apiKey;
                 loadedExam.State = ExamState.Loaded;
                 loadedExam.Sections = examFile.BuildEntries();
                 pages = new List<Exam3>();
@@ -469,9 +472,16 @@ namespace ExamCreator.DataClass.File_Formats.V10
 
         private void WorkerOnRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // On cancel, a default exam with no file name replaces the selection, and loadedExam
-            // is discarded.
-            if (e.Cancelled)
+            // A failed import keeps the current exam: the error is shown and the progress status
+            // cleared. On cancel, a default exam with no file name replaces the selection, and
+            // loadedExam is discarded.
+            if (e.Error != null)
+            {
+                RichTextHelper.LogException(e.Error);
+                MessageBox.Show(e.Error.Message, Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
+                AppState.Instance.SetSource(null, 0);
+            }
+            else if (e.Cancelled)
             {
                 AppState.Instance.SelectedExam = ExamFactory.CreateDefaultExam();
                 AppState.Instance.SelectedExam.FileName = "";

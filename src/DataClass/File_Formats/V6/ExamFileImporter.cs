@@ -144,8 +144,8 @@ public class ExamFileImporter : ExamContext
         foreach (var section in file.Sections)
             importedExam.Sections.Add(section.ToModel());
         
-        // Any exception from here on is swallowed, so a failure leaves importedExam partly filled
-        // and the worker still finishes normally with the Finish report.
+        // Any exception from here on is passed on to the completed handler as e.Error, which
+        // keeps the current exam instead of the partly filled importedExam.
         try
         {
             // Placeholders of the form [@_name_@] are rewritten to [@_img_key_@] using each
@@ -269,9 +269,9 @@ public class ExamFileImporter : ExamContext
 
                         if (container is Exam3)
                             model.TestletId = (container as Exam3)!.Id;
-                        // question.Section is dereferenced here, so a question left with no
-                        // section after reading would throw into the swallowed catch.
-                        var section = file.Sections.FirstOrDefault(x => x.Id == question.Section.Id);
+                        // A question left with no section after reading (the file has none)
+                        // gets no section link.
+                        var section = file.Sections.FirstOrDefault(x => x.Id == question.Section?.Id);
                         if (section is not null)
                             model.SectionLink = importedExam.GetSectionById(section.Key);
                         app.Dispatcher.Invoke(() =>
@@ -306,6 +306,7 @@ public class ExamFileImporter : ExamContext
         }
         catch (Exception)
         {
+            throw;
         }
 
         worker.ReportProgress((int)ProgressCode.Finish);
@@ -325,8 +326,16 @@ public class ExamFileImporter : ExamContext
 
     private void ImportWorker_RunWorkerCompleted(object? sender, RunWorkerCompletedEventArgs e)
     {
-        // Cancellation replaces the selection with a default exam that has an empty file name.
-        if (e.Cancelled)
+        // A failed import keeps the current exam: the error is shown and the progress status
+        // cleared. Cancellation replaces the selection with a default exam that has an empty file
+        // name.
+        if (e.Error != null)
+        {
+            RichTextHelper.LogException(e.Error);
+            MessageBox.Show(e.Error.Message, Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
+            AppState.Instance.SetSource(null, 0);
+        }
+        else if (e.Cancelled)
         {
             AppState.Instance.SelectedExam = ExamFactory.CreateDefaultExam();
             AppState.Instance.SelectedExam.FileName = "";

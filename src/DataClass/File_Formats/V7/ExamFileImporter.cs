@@ -57,7 +57,7 @@ namespace ExamCreator.DataClass.File_Formats.V7
             // The stream stays open until every question and image record has been read. The
             // fields are read one after another, so the read order below must match the file
             // layout exactly.
-            using (FileStream stream = new FileStream(FileTitle, FileMode.Open, FileAccess.ReadWrite))
+            using (FileStream stream = new FileStream(FileTitle, FileMode.Open, FileAccess.Read))
             {
                 // Locks the whole file for the length of the read.
                 stream.Lock(0L, stream.Length);
@@ -249,9 +249,12 @@ namespace ExamCreator.DataClass.File_Formats.V7
                 }
             }
 
-            // The exam model is rebuilt from the file's info record, and its sections are added
-            // before any question is linked to them through GetSectionById.
+            // The exam model is rebuilt from the file's info record, keeping the keys chosen
+            // above, and its sections are added before any question is linked to them through
+            // GetSectionById.
+            KeyPair apiKey = importedExam.ApiKey;
             importedExam = examFile.Info.ToModel();
+            importedExam.ApiKey = apiKey;
 
             foreach (QuestionSection section in examFile.Sections)
                 importedExam.Sections.Add(section.ToModel());
@@ -389,8 +392,9 @@ namespace ExamCreator.DataClass.File_Formats.V7
                                 modelQuestion.TestletId = (container as Exam3).Id;
 
                             // The section is matched by Id against the file's sections. Its
-                            // LocalId is then used to find the model section created from it.
-                            QuestionSection matchedSection = examFile.Sections.FirstOrDefault(x => x.Id == question.Section.Id);
+                            // LocalId is then used to find the model section created from it. A
+                            // question with no section (the file has none) gets no link.
+                            QuestionSection matchedSection = examFile.Sections.FirstOrDefault(x => x.Id == question.Section?.Id);
 
                             if (matchedSection != null)
                                 modelQuestion.SectionLink = importedExam.GetSectionById(matchedSection.LocalId);
@@ -424,10 +428,11 @@ namespace ExamCreator.DataClass.File_Formats.V7
             }
             catch (Exception)
             {
+                throw;
             }
 
-            // The finish marker clears the status display even when the rebuild above stopped on
-            // an exception.
+            // The finish marker clears the status display. When the rebuild above throws, the
+            // completed handler clears it instead.
             worker.ReportProgress((int)ImportProgressMarker.Finish);
         }
 
@@ -450,9 +455,16 @@ namespace ExamCreator.DataClass.File_Formats.V7
 
         private void ImportWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Cancelled is true only when DoWork set e.Cancel. A default exam then replaces the
-            // selection.
-            if (e.Cancelled)
+            // A failed import keeps the current exam: the error is shown and the progress status
+            // cleared. Cancelled is true only when DoWork set e.Cancel. A default exam then
+            // replaces the selection.
+            if (e.Error != null)
+            {
+                ExamCreator.ServiceClasses.RichTextHelper.LogException(e.Error);
+                System.Windows.MessageBox.Show(e.Error.Message, Properties.Resources.AppName, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                AppState.Instance.SetSource(null, 0);
+            }
+            else if (e.Cancelled)
             {
                 AppState.Instance.SelectedExam = ExamCreator.ServiceClasses.ExamFactory.CreateDefaultExam();
                 AppState.Instance.SelectedExam.FileName = "";

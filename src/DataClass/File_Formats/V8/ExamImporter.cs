@@ -40,7 +40,7 @@ namespace ExamCreator.DataClass.File_Formats.V8
             backgroundWorker.ReportProgress((int)ProgressCode.Start);
             int totalOperations = 0;
             int completedOperations = 0;
-            using (var fileStream = new FileStream(FileTitle, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite))
+            using (var fileStream = new FileStream(FileTitle, System.IO.FileMode.Open, System.IO.FileAccess.Read))
             {
                 // The whole file stays locked while the import reads it, and the lock lasts until
                 // the stream is disposed.
@@ -174,9 +174,11 @@ namespace ExamCreator.DataClass.File_Formats.V8
                     catch (Exception) { }
                 }
             }
-            // This replaces the exam whose ApiKey was filled in above with a fresh record built
-            // from the header details.
+            // This replaces the exam with a fresh record built from the header details, keeping
+            // the ApiKey filled in above.
+            KeyPair apiKey = importedExam.ApiKey;
             importedExam = metadata.Info.ToRecord();
+            importedExam.ApiKey = apiKey;
             foreach (var testlet in metadata.Sections)
                 importedExam.Sections.Add(testlet.ToRecord());
             try
@@ -243,10 +245,9 @@ namespace ExamCreator.DataClass.File_Formats.V8
                             questionInQuestionnaire.ExamId = questionOrTestlet.Id;
                             questionInQuestionnaire.AssignLabels();
                             if (internalObject is Exam3) questionInQuestionnaire.TestletId = (internalObject as Exam3).Id;
-                            // This assumes Section is set. It is null only when the header had no
-                            // sections, and the resulting exception is caught by the outer
-                            // handler.
-                            var testlet = metadata.Sections.FirstOrDefault(x => x.Id == questionVariation.Section.Id);
+                            // Section is null only when the header had no sections; such a
+                            // variation gets no section link.
+                            var testlet = metadata.Sections.FirstOrDefault(x => x.Id == questionVariation.Section?.Id);
                             if (testlet is not null)
                                 questionInQuestionnaire.SectionLink = importedExam.GetSectionById(testlet.Guid);
                             Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -256,8 +257,8 @@ namespace ExamCreator.DataClass.File_Formats.V8
                             }));
                             questionInQuestionnaire.ReadPlainText();
                             questionInQuestionnaire.Validate();
-                            // A failure anywhere in this rebuild is swallowed, so the import can
-                            // finish with only part of the content.
+                            // A failure anywhere in this rebuild reaches the completed handler as
+                            // e.Error, so a partly built exam is never selected.
                             if (internalObject is ExamCreator.DataClass.Exam) (internalObject as ExamCreator.DataClass.Exam).Questions.Add(questionInQuestionnaire);
                             else if (internalObject is Exam3) (internalObject as Exam3).Questions.Add(questionInQuestionnaire);
                         }
@@ -267,9 +268,8 @@ namespace ExamCreator.DataClass.File_Formats.V8
                     importedExam.Questions.Add(questionOrTestlet);
                 }
             }
-            catch (Exception) { }
-            // Finish is reported even after a partial failure, so the progress display is always
-            // reset.
+            catch (Exception) { throw; }
+            // Finish resets the progress display; after a failure the completed handler resets it.
             backgroundWorker.ReportProgress((int)ProgressCode.Finish);
         }
 
@@ -290,8 +290,16 @@ namespace ExamCreator.DataClass.File_Formats.V8
 
         private void ImportWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // On cancel a blank default exam with no file name takes the place of the current one.
-            if (e.Cancelled)
+            // A failed import keeps the current exam: the error is shown and the progress display
+            // reset. On cancel a blank default exam with no file name takes the place of the
+            // current one.
+            if (e.Error != null)
+            {
+                RichTextHelper.LogException(e.Error);
+                MessageBox.Show(e.Error.Message, Properties.Resources.AppName, MessageBoxButton.OK, MessageBoxImage.Error);
+                AppState.Instance.SetSource(null, 0);
+            }
+            else if (e.Cancelled)
             {
                 AppState.Instance.SelectedExam = ExamFactory.CreateDefaultExam();
                 AppState.Instance.SelectedExam.FileName = "";
