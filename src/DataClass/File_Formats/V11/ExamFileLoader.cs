@@ -63,9 +63,9 @@ namespace ExamCreator.DataClass.File_Formats.V11
             int count = 0;
             List<Exam3> imports;
             List<QuestionBlock> imports2;
-            // The file is opened read/write and locked for its full length while reading; it is
+            // The file is opened for reading and locked for its full length while reading; it is
             // deleted once the stream is closed, so it must not be reused after this method.
-            using (FileStream filestream = new FileStream(FileTitle, FileMode.Open, FileAccess.ReadWrite))
+            using (FileStream filestream = new FileStream(FileTitle, FileMode.Open, FileAccess.Read))
             {
                 // Lock file to disallow outside manipulation
                 filestream.Lock(0, filestream.Length);
@@ -233,8 +233,11 @@ namespace ExamCreator.DataClass.File_Formats.V11
             // Restore Application Directory
             Directory.SetCurrentDirectory(FileExtension);
 
-            // Import application defined data -- first assign basic structures for in-app use
+            // Import application defined data -- first assign basic structures for in-app use,
+            // keeping the keys taken above
+            KeyPair apiKey = MainDataContainer.ApiKey;
             MainDataContainer = importStruct.ToSummary();
+            MainDataContainer.ApiKey = apiKey;
             MainDataContainer.State = ExamState.Imported;
             MainDataContainer.Sections = importStruct.BuildEntries();
 
