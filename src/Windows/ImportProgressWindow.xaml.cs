@@ -147,7 +147,7 @@ namespace ExamCreator.Windows
                 foreach (XmlNode pageNode in xmlDocument.GetElementsByTagName(TextUtilities.DecryptText(_L("pSqc0+5BPsA+OYoYGDzHSg==")))) {
                     foreach (XmlAttribute att in pageNode.Attributes)
                         if (att.Name == TextUtilities.DecryptText(_L("P9Iiiiwh7ZnYU3hp5+zI6Q==")))
-                            double.TryParse(att.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out height);
+                            height = ImageUtility.ParseLocalizedDouble(att.Value);
                 }
                 foreach (XmlNode textNode in xmlDocument.GetElementsByTagName(TextUtilities.DecryptText(_L("IoJ6H4eF5dz/z/sp8zkSkw==")))) {
                     var textRun = new ValueStore();
